@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class ExitGameAlertView : AnimationAlertView
+{
+    public void OnGemButtonClicked()
+    {
+        // Quits the application.
+        Application.Quit();
+    }
+
+}

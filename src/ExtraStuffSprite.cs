@@ -1,0 +1,159 @@
+using System;
+using UnityEngine;
+
+public class ExtraStuffSprite : ExtraStuff
+{
+	protected override void Awake()
+	{
+		base.Awake();
+		// Static flag stays true for later instances; nothing here resets it.
+		ExtraStuffSprite.existsThisLevel = true;
+	}
+
+	public override void Drop(CallFunctionUtils.CallFunction callback)
+	{
+		if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Boss)
+		{
+			// In Boss levels every fairy lost, dropped or removed, lowers the boss's fairy count.
+			Singleton<Battle>.Instance.boss.fairyCount--;
+		}
+		UnityEngine.Object.Destroy(base.gameObject);
+		if (callback != null)
+		{
+			callback();
+		}
+	}
+
+	public override void Remove(CallFunctionUtils.CallFunction callback)
+	{
+		// After game over the fairy just disappears; the callback waits a frame.
+		if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResult.NONE)
+		{
+			UnityEngine.Object.Destroy(base.gameObject);
+			CallFunctionUtils.CallNextFrame(Singleton<Battle>.Instance, callback);
+			return;
+		}
+		if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Boss)
+		{
+			Singleton<Battle>.Instance.boss.fairyCount--;
+		}
+		Grid grid = this.FindHitGrid();
+		if (grid == null)
+		{
+			UnityEngine.Object.Destroy(base.gameObject);
+			CallFunctionUtils.CallNextFrame(Singleton<Battle>.Instance, callback);
+			return;
+		}
+		// The hit bubble and its same-colour group are all processed as Bombed.
+		BubbleBox.RemoveInfo value = new BubbleBox.RemoveInfo(BubbleBox.RemoveType.Bombed, grid, 0, BubbleBox.RemoveScoreType.Normal);
+		System.Collections.Generic.Dictionary<Vector2, BubbleBox.RemoveInfo> dictionary = new System.Collections.Generic.Dictionary<Vector2, BubbleBox.RemoveInfo>();
+		dictionary.Add(grid.logicPos, value);
+		Singleton<Battle>.Instance.bubbleBox.BuildSameColorGrids(value, dictionary);
+		Singleton<Battle>.Instance.BeforeProcess();
+		foreach (BubbleBox.RemoveInfo removeInfo in dictionary.Values)
+		{
+			removeInfo.type = BubbleBox.RemoveType.Bombed;
+		}
+		// Process returns the call that plays the removal; it runs only after the fairy reaches
+		// its target.
+		CallFunctionUtils.CallFunction behaviourCall = Singleton<Battle>.Instance.Process(dictionary, delegate()
+		{
+			Singleton<Battle>.Instance.AfterProcess();
+			if (callback != null)
+			{
+				callback();
+			}
+		});
+		this._behaviour.Remove(delegate()
+		{
+			(this._behaviour as ExtraStuffSpriteBehaviour).HitGrid(grid, delegate
+			{
+				if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Boss)
+				{
+					// In Boss levels the boss attack animation finishes before the removal plays.
+					Singleton<Battle>.Instance.boss.Attacked(delegate
+					{
+						behaviourCall();
+					});
+				}
+				else
+				{
+					behaviourCall();
+				}
+				grid.Crashed(Bubble.CrashFactors.fairyFactors, 6, null);
+				UnityEngine.Object.Destroy(base.gameObject);
+			});
+		});
+	}
+
+	/// <summary>
+	/// Prefers bubbles within 5 rows below the fairy or above it that touch no same-colour
+	/// neighbour; colourless or touching bubbles are the fallback. In Boss levels a random boss
+	/// grid is returned instead.
+	/// </summary>
+	private Grid FindHitGrid()
+	{
+		if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Boss)
+		{
+			return Singleton<Battle>.Instance.boss.bossGrids[Singleton<ReplayManager>.Instance.GetRandomRange(0, Singleton<Battle>.Instance.boss.bossGrids.Count, "default")];
+		}
+		System.Collections.Generic.List<Grid> list = new System.Collections.Generic.List<Grid>();
+		System.Collections.Generic.List<Grid> list2 = new System.Collections.Generic.List<Grid>();
+		System.Collections.Generic.Dictionary<Vector2, Grid> grids = Singleton<Battle>.Instance.bubbleBox.grids;
+		foreach (Grid grid in grids.Values)
+		{
+			if (!(grid == this.grid))
+			{
+				if (grid.logicPos.y >= this.grid.logicPos.y - 5f)
+				{
+					if (!(grid.bubble == null))
+					{
+						if (grid.bubble.color == BubbleColor.NONE)
+						{
+							list2.Add(grid);
+						}
+						else
+						{
+							bool flag = false;
+							foreach (Vector2 logicPos in grid.aroundGridLogicPoses)
+							{
+								if (!(logicPos == Grid.kUnvalidGridLogicPos))
+								{
+									if (grids.ContainsKey(logicPos))
+									{
+										Grid grid2 = grids[logicPos];
+										if (!(grid2.bubble == null))
+										{
+											if (grid2.bubble.color == grid.bubble.color)
+											{
+												list2.Add(grid);
+												flag = true;
+												break;
+											}
+										}
+									}
+								}
+							}
+							if (!flag)
+							{
+								list.Add(grid);
+							}
+						}
+					}
+				}
+			}
+		}
+		if (list.Count > 0)
+		{
+			return list[Singleton<ReplayManager>.Instance.GetRandomRange(0, list.Count, "default")];
+		}
+		if (list2.Count > 0)
+		{
+			return list2[Singleton<ReplayManager>.Instance.GetRandomRange(0, list2.Count, "default")];
+		}
+		// Null when nothing qualifies; Remove then just destroys the fairy.
+		return null;
+	}
+
+	public static bool existsThisLevel = false;
+}

@@ -1,0 +1,6 @@
+namespace Spine {
+    public interface IConstraint : IUpdatable
+    {
+        int Order { get; }
+    }
+}

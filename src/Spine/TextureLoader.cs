@@ -1,0 +1,6 @@
+namespace Spine {
+	public interface TextureLoader {
+		void Load (AtlasPage page, string path);
+		void Unload (object texture);
+	}
+}
