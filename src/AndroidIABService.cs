@@ -65,9 +65,7 @@ public class AndroidIABService : MonoBehaviour
 
         if (kProductInfoReceivedCallback != null)
         {
-            // The values are passed positionally, so their order here sets what the delegate's
-            // title, description and price parameters receive.
-            kProductInfoReceivedCallback(productId, price, productTitle, productDescription);
+            kProductInfoReceivedCallback(productId, productTitle, productDescription, price);
         }
     }
 

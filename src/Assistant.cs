@@ -63,7 +63,7 @@ public class Assistant : MonoBehaviour {
 	}
 
 	public void OnAssistantClicked() {
-		if (Battle.Instance.gameOverResult != Battle.BattleResultType.ResultUndefined) {
+		if (Battle.Instance.gameOverResult != Battle.GameOverResultType.Processing) {
 			return;
 		}
 		if (!magicBallProgress.gameObject.activeSelf) {

@@ -248,7 +248,7 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
         }
         // Normal and ghost targets are set after InitGrids because they read the built grid count
         // and row count. Save-bird and boss targets come straight from the meta.
-        if (levelMeta.levelMode == LevelMeta.LevelMode.Normal)
+        if (levelMeta.levelMode == LevelMeta.LevelMode.RemoveAllBubble)
         {
             remaindTargetCount = bubbleBox.grids.Count;
         }
@@ -478,7 +478,7 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
     /// </summary>
     public void RefreshTarget()
     {
-        if (levelMeta.levelMode == LevelMeta.LevelMode.Normal)
+        if (levelMeta.levelMode == LevelMeta.LevelMode.RemoveAllBubble)
         {
             remaindTargetCount = bubbleBox.grids.Count;
         }

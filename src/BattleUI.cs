@@ -20,7 +20,7 @@ public class BattleUI : Singleton<BattleUI>
     public void OnMagicItemButtonClicked(SubMagicItem.Type type)
     {
         // Power-ups are ignored once the battle has any game-over result.
-        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResult.NA)
+        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResultType.Processing)
         {
             return;
         }
@@ -80,7 +80,7 @@ public class BattleUI : Singleton<BattleUI>
     public void OnMagicItemCancelButtonClicked()
     {
         // Restores the item buttons panel and destroys the pending item from the shooter.
-        magicItemCancelButtonObj.SetActive(true);
+        magicItemCancelButtonObj.SetActive(false);
         magicItemButtonsPanelObj.SetActive(true);
         Singleton<Battle>.Instance.shooter.DestroyMagicItem();
     }
@@ -350,13 +350,12 @@ public class BattleUI : Singleton<BattleUI>
                    {
                        ParticleSystem starParticle = starObj.GetComponentInChildren<ParticleSystem>();
                        starParticle.Stop();
-                       // Destroys the star object once the wait condition on its stopped particle
-                       // system is met.
+                       // Destroys the star object once its stopped particle system has died out.
                        CallFunctionUtils.CallAfter(Singleton<Battle>.Instance, () => 
                        {
                            Destroy(starObj);
                        }
-                       ,new WaitUntil(()=>starParticle.IsAlive()) );
+                       ,new WaitWhile(()=>starParticle.IsAlive()) );
                    }
                         );
                 });
@@ -406,7 +405,7 @@ public class BattleUI : Singleton<BattleUI>
             // SaveBird shows saved/total, e.g. target 5 with 2 remaining gives "3/5".
             targetText.text = (target - Singleton<Battle>.Instance.remaindTargetCount).ToString() + "/" + target;
         }
-        else if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Normal)
+        else if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.RemoveAllBubble)
         {
             targetText.text = Singleton<Battle>.Instance.remaindTargetCount.ToString();
         }

@@ -135,7 +135,7 @@ public class Bubble : MonoBehaviour, IShootable
             GameObject.Destroy(gameObject);
             if (callback != null) callback();
         }); 
-        if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Clean) {
+        if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.RemoveAllBubble) {
             Singleton<Battle>.Instance.AchieveTarget();
         }
     }
@@ -147,14 +147,14 @@ public class Bubble : MonoBehaviour, IShootable
         if (special != null) {
             special.OnBubbleDroped();
         }
-        if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Clean) {
+        if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.RemoveAllBubble) {
             Singleton<Battle>.Instance.AchieveTarget();
         }
         gameObject.layer = LayerMask.NameToLayer("DropBubble");
         _r2d.isKinematic = false;
         // The impulse points upward with a random sideways part: x lies in -1 to 1 and y in 0 to
         // 1, scaled by bubblesDropForce.
-        _r2d.AddForce(new Vector2(Random.value * 2 - 1, Random.value) * BattleMeta.bubblesDropForce, ForceMode2D.Impulse);
+        _r2d.AddForce(new Vector2(Random.value * 2 - 1, Random.value) * (float)BattleMeta.bubblesDropForce, ForceMode2D.Impulse);
         _r2d.gravityScale = 1;
         _r2d.constraints = RigidbodyConstraints2D.None;
         _dropOutOfScreenCallback = callback;
@@ -268,7 +268,7 @@ public class Bubble : MonoBehaviour, IShootable
         transform.localPosition = Vector2.zero;
         _r2d.isKinematic = true;
         _r2d.gravityScale = 0;
-        if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.Clean) {
+        if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.RemoveAllBubble) {
             Singleton<Battle>.Instance.IncreateTarget();
         }
     }

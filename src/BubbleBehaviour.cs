@@ -23,7 +23,7 @@ public class BubbleBehaviour : MonoBehaviour
     {
         if (type == LevelMeta.BubbleType.Normal)
         {
-            if (color == LevelMeta.BubbleColor.None)
+            if (color == LevelMeta.BubbleColor.Random)
             {
                 // A colorless normal bubble keeps its current sprite and is only tinted gray.
                 _spriteRenderer.color = Color.gray;

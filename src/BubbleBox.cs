@@ -71,7 +71,7 @@ public class BubbleBox : MonoBehaviour
     {
         get
         {
-            float bubbleRadius = BattleMeta.bubbleRadius;
+            float bubbleRadius = (float)BattleMeta.bubbleRadius;
             // Hex rows are sqrt(3)·r apart. For example, 10 rows with r 0.5 give 9·0.866 + 1 ≈
             // 8.79 before the bottom area is added.
             float result = (rowCount - 1) * bubbleRadius * 1.732f + bubbleRadius * 2;
@@ -221,11 +221,11 @@ public class BubbleBox : MonoBehaviour
 
         leftSideCollider.offset = new Vector2(leftSideCollider.offset.x, height / 2);
         leftSideCollider.size = new Vector2(leftSideCollider.size.x, height);
-        leftSideCollider.transform.position = new Vector2(-BattleMeta.bubblesCountPerRow * BattleMeta.bubbleRadius, -5f);
+        leftSideCollider.transform.position = new Vector2((float)(-BattleMeta.bubblesCountPerRow * BattleMeta.bubbleRadius), -5f);
 
         rightSideCollider.offset = new Vector2(rightSideCollider.offset.x, height / 2);
         rightSideCollider.size = new Vector2(rightSideCollider.size.x, height);
-        rightSideCollider.transform.position = new Vector2(BattleMeta.bubblesCountPerRow * BattleMeta.bubbleRadius, -5f);
+        rightSideCollider.transform.position = new Vector2((float)(BattleMeta.bubblesCountPerRow * BattleMeta.bubbleRadius), -5f);
 
         upSideCollider.offset = new Vector2(upSideCollider.offset.x, height + upSideCollider.size.y / 2 - topUiHeight);
 		
@@ -493,7 +493,7 @@ public class BubbleBox : MonoBehaviour
             // rows but not toward the colours present.
             rowCount = Mathf.Max(rowCount, (int)grid.logicPos.y + 1);
             // 判断颜色。
-            if (grid.bubble.color == LevelMeta.BubbleColor.White)
+            if (grid.bubble.color == LevelMeta.BubbleColor.Random)
             {
                 continue;
             }
@@ -1078,7 +1078,7 @@ public class BubbleBox : MonoBehaviour
         {
             return;
         }
-        if (gridRemoveInfo.grid.bubble.color == LevelMeta.BubbleColor.White)
+        if (gridRemoveInfo.grid.bubble.color == LevelMeta.BubbleColor.Random)
         {
             return;
         }

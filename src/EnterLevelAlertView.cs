@@ -39,7 +39,7 @@ public class EnterLevelAlertView : AnimationAlertView
         }
         // Boss levels keep the target images as laid out; other modes show only the image whose
         // index equals the mode, which assumes modes 0 to 2.
-        if (gameMode != (int)Battle.GameMode.BossHP)
+        if (gameMode != (int)LevelMeta.LevelMode.Boss)
         {
             for (int i = 0; i < 3; i++)
             {

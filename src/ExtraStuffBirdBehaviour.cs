@@ -64,7 +64,7 @@ public class ExtraStuffBirdBehaviour : ExtraStuffFlyDropBehaviour
 	{
 		// Null colour only greys the sprite and keeps the previous _color, so a later Remove uses
 		// the last real colour's skin.
-		if (color == LevelMeta.BubbleColor.Null)
+		if (color == LevelMeta.BubbleColor.Random)
 		{
 			this._spriteRenderer.color = UnityEngine.Color.gray;
 			return;

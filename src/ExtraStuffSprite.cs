@@ -27,7 +27,7 @@ public class ExtraStuffSprite : ExtraStuff
 	public override void Remove(CallFunctionUtils.CallFunction callback)
 	{
 		// After game over the fairy just disappears; the callback waits a frame.
-		if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResult.NONE)
+		if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResultType.Processing)
 		{
 			UnityEngine.Object.Destroy(base.gameObject);
 			CallFunctionUtils.CallNextFrame(Singleton<Battle>.Instance, callback);
@@ -108,7 +108,7 @@ public class ExtraStuffSprite : ExtraStuff
 				{
 					if (!(grid.bubble == null))
 					{
-						if (grid.bubble.color == BubbleColor.NONE)
+						if (grid.bubble.color == LevelMeta.BubbleColor.Random)
 						{
 							list2.Add(grid);
 						}

@@ -246,7 +246,7 @@ public class Ghost : MonoBehaviour
             _currentGridPos = pathPoints[i];
             Singleton<Battle>.Instance.RefreshTarget();
 
-            var call = Singleton<Battle>.Instance.bubbleBox.RefreshGridsInfo();
+            var call = Singleton<Battle>.Instance.bubbleBox.RefreshGridsInfo(null);
             if (call != null)
                 call();
         }

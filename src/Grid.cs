@@ -147,7 +147,7 @@ public class Grid : MonoBehaviour
                     // A Normal entry without a colour gets a random one from 1 to colorCount
                     // through the replay RNG, so replays reproduce it. Colour 0 (None) is never
                     // picked.
-                    if (bubble.color == LevelMeta.BubbleColor.None)
+                    if (bubble.color == LevelMeta.BubbleColor.Random)
                     {
                         bubble.color = (LevelMeta.BubbleColor)(Singleton<ReplayManager>.Instance.GetRandomRange(
                             0, Singleton<Battle>.Instance.levelMeta.colorCount, "default") + 1);

@@ -25,7 +25,7 @@ public class LevelButton : MonoBehaviour
         var levelInfo = LevelInfoMeta.levelInfos[levelId];
         var gameMode = int.Parse(levelInfo.levelHeader.gameMode);
 
-        if (gameMode == (int)Battle.GameMode.BossHP)
+        if (gameMode == (int)LevelMeta.LevelMode.Boss)
         {
             levelButtonImage.sprite = ResourceCarrier.GetSpriteByName("LevelIconBoss");
         }

@@ -591,9 +591,14 @@ public class LevelInfoEditor : MonoBehaviour
 
         //关卡玩法参数
         data["gm"] = (int)meta.levelMode;
-        // The mode-property object is created only when absent, so keys already stored for the
-        // other mode stay in the file when the mode is switched.
-        if (!((IDictionary)data).Contains("gmp"))
+        // Modes 0 and 1 keep none (an empty one reads back as a bird mode without its
+        // distribution). Otherwise the object is created only when absent, so keys already stored
+        // for the other mode stay in the file when the mode is switched.
+        if (meta.levelMode < LevelMeta.LevelMode.SaveBird)
+        {
+            ((IDictionary)data).Remove("gmp");
+        }
+        else if (!((IDictionary)data).Contains("gmp"))
         {
             data["gmp"] = new JsonData();
             data["gmp"].SetJsonType(JsonType.Object);
@@ -691,7 +696,7 @@ public class LevelInfoEditor : MonoBehaviour
                 {
                     var bubbleJson = new JsonData();
                     bubbleJson.SetJsonType(JsonType.Object);
-                    if (b.type == LevelMeta.BubbleType.Color)
+                    if (b.type == LevelMeta.BubbleType.Normal)
                     {
                         bubbleJson["p"] = new JsonData();
                         bubbleJson["p"].SetJsonType(JsonType.Object);
@@ -711,7 +716,7 @@ public class LevelInfoEditor : MonoBehaviour
                         bubbleJson["p"]["g"] = 1;
                     }
                     bubbleJson["id"] = (int)b.type;
-                    randomIdAndPropertyJson["b"].Add(bubbleJson["id"]);
+                    randomIdAndPropertyJson["b"].Add(bubbleJson);
                 }
                 randomIdAndPropertyJson["id"] = randomIdAndProperty.randomId;
                 data["gmp"]["rct"]["rip"].Add(randomIdAndPropertyJson);
@@ -737,7 +742,7 @@ public class LevelInfoEditor : MonoBehaviour
                 JsonData bubbleData = new JsonData();
                 bubbleData.SetJsonType(JsonType.Object);
                 bubbleData["id"] = (int)bubble.type;
-                if (bubble.type == LevelMeta.BubbleType.Color)
+                if (bubble.type == LevelMeta.BubbleType.Normal)
                 {
                     bubbleData["p"] = new JsonData();
                     bubbleData["p"].SetJsonType(JsonType.Object);

@@ -129,7 +129,7 @@ public class LevelMap : MonoBehaviour
             Singleton<AlertViewManager>.Instance.ShowAlertView(lockView);
             return;
         }
-        else if (LevelInfoMeta.levelInfos[levelId].levelHeader.gameMode == ((int)Battle.GameMode.BossHP).ToString())
+        else if (LevelInfoMeta.levelInfos[levelId].levelHeader.gameMode == ((int)LevelMeta.LevelMode.Boss).ToString())
         {
             var enterLevelAlertView = Singleton<AlertViewManager>.Instance.GetAlertViewByName("EnterBossLevelAlertView") as EnterLevelAlertView;
             enterLevelAlertView.levelId = levelId;

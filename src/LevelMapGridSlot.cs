@@ -68,7 +68,7 @@ public class LevelMapGridSlot : Grid {
             bubble = obj.GetComponent<Bubble>();
             // setup bubble according to meta
             foreach (var bubbleMeta in gridMeta.bubbles) {
-                if (bubbleMeta.type == LevelMeta.BubbleType.NormalColor) {
+                if (bubbleMeta.type == LevelMeta.BubbleType.Normal) {
                     bubble.color = bubbleMeta.color;
                     bubble.type = bubbleMeta.type;
                     bubble.Refresh();

@@ -207,7 +207,7 @@ public class LevelMeta
 				public void Decode(JsonData jsonData)
 				{
 					randomId = ((IDictionary)jsonData).Contains("id") ? (int)jsonData["id"] : 0;
-					randomPercentage = ((IDictionary)jsonData).Contains("p") ? (float)jsonData["p"] : 0;
+					randomPercentage = ((IDictionary)jsonData).Contains("p") ? (float)(double)jsonData["p"] : 0;
 				}
 			}
 
@@ -312,7 +312,7 @@ public class LevelMeta
 					color = (BubbleColor)(((IDictionary)jsonData).Contains("p") && ((IDictionary)jsonData["p"]).Contains("c") ? (int)jsonData["p"]["c"] : 0);
 					rocketDirection = ((IDictionary)jsonData).Contains("p") && ((IDictionary)jsonData["p"]).Contains("d") ? (int)jsonData["p"]["d"] : 0;
 				}
-				else if(jsonData.IsNumber)
+				else if(jsonData.IsInt || jsonData.IsLong || jsonData.IsDouble)
 				{
 					type = (BubbleType)(int)jsonData;
 				}

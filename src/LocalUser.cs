@@ -13,7 +13,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
-using CallFunctionUtils;
+using static CallFunctionUtils;
 
 public class LocalUser : User {
 	/// <summary>

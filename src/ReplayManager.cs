@@ -30,13 +30,13 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
             int poseIndex = 0;
             foreach (JsonData pos in poses)
             {
-                shootPoses[poseIndex] = new Vector3((float)pos[0], (float)pos[1], 0f);
+                shootPoses[poseIndex] = new Vector3((float)(double)pos[0], (float)(double)pos[1], 0f);
                 ++poseIndex;
             }
-            this.delay = (float)data["delay"];
+            this.delay = (float)(double)data["delay"];
             this.round = (int)data["round"];
             JsonData targetGrid = data["target_grid"];
-            this.targetGrid = new Vector2((float)targetGrid[0], (float)targetGrid[1]);
+            this.targetGrid = new Vector2((float)(double)targetGrid[0], (float)(double)targetGrid[1]);
         }
         public void Encode(JsonData data)
         {
@@ -49,8 +49,8 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
                 {
                     JsonData jPos = new JsonData();
                     jPos.SetJsonType(JsonType.Array);
-                    jPos.Add(pos.x);
-                    jPos.Add(pos.y);
+                    jPos.Add((double)pos.x);
+                    jPos.Add((double)pos.y);
                     poses.Add(jPos);
                 }
             }
@@ -59,8 +59,8 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
             data["round"] = this.round;
             JsonData targetGrid = new JsonData();
             targetGrid.SetJsonType(JsonType.Array);
-            targetGrid.Add(this.targetGrid.x);
-            targetGrid.Add(this.targetGrid.y);
+            targetGrid.Add((double)this.targetGrid.x);
+            targetGrid.Add((double)this.targetGrid.y);
             data["target_grid"] = targetGrid;
         }
     }
@@ -433,7 +433,7 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
             jFloatQueue.SetJsonType(JsonType.Array);
             foreach (float random in floatQueue)
             {
-                jFloatQueue.Add(random);
+                jFloatQueue.Add((double)random);
             }
             jRandomFloatQueues[key] = jFloatQueue;
         }
@@ -482,7 +482,7 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
             Queue<float> floatQueue = new Queue<float>();
             foreach (JsonData jRandom in jRandomFloatQueues[key])
             {
-                floatQueue.Enqueue((float)jRandom);
+                floatQueue.Enqueue((float)(double)jRandom);
             }
             this.keyedRandomFloatQueues.Add(key, floatQueue);
         }

@@ -463,11 +463,9 @@ public class Shooter : MonoBehaviour
             if (!effectPool.isLoaded)
                 effectPool.LoadObjs();
 
+            var index = i;
             iTween.MoveTo(bubbleObj, iTween.Hash("position", targetPos, "time", 0.5f, "easetype", iTween.EaseType.easeOutQuad, "oncomplete", (iTween.iTweenCallbackType)((param) => {
-                // The lambda captures the loop variable i. A C# for-loop variable is shared across
-                // iterations, so by the time the tween completes, i may already hold a later value
-                // or the final count.
-                Singleton<Battle>.Instance.Score((int)BattleMeta.baseRemainScore * i, bubbleObj.transform.position);
+                Singleton<Battle>.Instance.Score((int)BattleMeta.baseRemainScore * index, bubbleObj.transform.position);
 
                 var effect = effectPool.GetObj();
 
@@ -552,7 +550,7 @@ public class Shooter : MonoBehaviour
             return;
         }
 
-        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResult.Unkown)
+        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResultType.Processing)
         {
             return;
         }
@@ -604,7 +602,7 @@ public class Shooter : MonoBehaviour
         {
             return;
         }
-        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResult.Unkown)
+        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResultType.Processing)
         {
             return;
         }
@@ -634,7 +632,7 @@ public class Shooter : MonoBehaviour
             {
                 return;
             }
-            if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResult.Unkown)
+            if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResultType.Processing)
             {
                 return;
             }
@@ -666,7 +664,7 @@ public class Shooter : MonoBehaviour
         {
             return;
         }
-        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResult.Unkown)
+        if (Singleton<Battle>.Instance.gameOverResult != Battle.GameOverResultType.Processing)
         {
             return;
         }

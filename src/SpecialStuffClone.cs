@@ -132,7 +132,7 @@ public class SpecialStuffClone : SpecialStuff
     /// </summary>
     public static void BuildCloneGrids(Grid removeGrid, HashSet<Grid> cloneGrids)
     {
-        if (removeGrid.bubble == null || removeGrid.bubble.color == LevelMeta.BubbleColor.Invalid)
+        if (removeGrid.bubble == null || removeGrid.bubble.color == LevelMeta.BubbleColor.Random)
         {
             return;
         }

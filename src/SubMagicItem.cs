@@ -8,6 +8,7 @@ public abstract class SubMagicItem : MagicItem
     // 道具类型
     public enum Type
     {
+        None = 0,
         MagicItem1 = 1,
         MagicItem2 = 2,
         MagicItem3 = 3,

@@ -7,14 +7,19 @@
  */
 using UnityEngine;
 
-public interface IUpdateSchedulable
+public interface IBaseSchedulable
 {
-    void ScheduledUpdate(); 
+    
 }
 
-public interface IFixedUpdateSchedulable
+public interface IUpdateSchedulable : IBaseSchedulable
 {
-    void ScheduledFixedUpdate(); 
+    void ScheduledUpdate();
+}
+
+public interface IFixedUpdateSchedulable : IBaseSchedulable
+{
+    void ScheduledFixedUpdate();
 }
 
 public class UpdateManager : MonoBehaviour {

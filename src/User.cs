@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using LitJson;
 using System.Linq;
 
@@ -28,8 +29,8 @@ public class User
 
 	protected virtual void Decode(JsonData jsonData) {
 		// Missing keys keep the current values, so older saves load with defaults.
-		level = jsonData.Contains("level") ? (int)jsonData["level"] : level;
-		stars = jsonData.Contains("stars") ? (int)jsonData["stars"] : stars;
-		nickName = jsonData.Contains("nick_name") ? (string)jsonData["nick_name"] : nickName;
+		level = ((IDictionary)jsonData).Contains("level") ? (int)jsonData["level"] : level;
+		stars = ((IDictionary)jsonData).Contains("stars") ? (int)jsonData["stars"] : stars;
+		nickName = ((IDictionary)jsonData).Contains("nick_name") ? (string)jsonData["nick_name"] : nickName;
 	}
 }
