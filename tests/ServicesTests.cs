@@ -24,4 +24,44 @@ public class ServicesTests
         Assert.Equal(gem, user.gem);
         Assert.Equal(3, user.GetItemCount("magic_item_2"));
     }
+
+    [Fact]
+    public void ALifeComesBackWhenTheRefillTimerFiresAndTheRefillGoesOnAcrossARestart()
+    {
+        string dir = Play.Start();
+        Play.Until(() => Play.Screen().Contains("Touch to start"));
+        LocalUser user = LocalUser.Instance;
+        int max = user.life;
+        Assert.True(user.ChangeLife(-2));
+        Assert.True(user.lifeTimer.running);
+        Assert.Equal(max - 2, user.life);
+
+        TimerManager.timeDiff += LobbyMeta.lifeRecoverDuration + 1;
+        Play.Wait(0.1f);
+        Assert.Equal(max - 1, user.life);
+
+        // The archive keeps the timer's start, so a period that passes while the game is closed still counts.
+        TimerManager.timeDiff += LobbyMeta.lifeRecoverDuration;
+        Play.Start("LoadingScene", dir);
+        Play.Until(() => Play.Screen().Contains("Touch to start"));
+        Assert.Equal(max, LocalUser.Instance.life);
+        Assert.False(LocalUser.Instance.lifeTimer.running);
+        TimerManager.timeDiff = 0;
+    }
+
+    [Fact]
+    public void SettingsAndDailyFlagsSurviveARestartTheSameDayAndTheFlagsResetOnANewDay()
+    {
+        string dir = Play.Start();
+        Settings.isMusicOn = false;
+        Settings.freeRewardToday = true;
+        Play.Start("LoadingScene", dir);
+        Assert.False(Settings.isMusicOn);
+        Assert.True(Settings.freeRewardToday);
+
+        Settings.preLoginDate -= 86400;
+        Play.Start("LoadingScene", dir);
+        Assert.False(Settings.freeRewardToday);
+        Assert.False(Settings.isMusicOn);
+    }
 }
