@@ -52,7 +52,8 @@ public class EnterLevelAlertView : AnimationAlertView
     {
         (lifeCostText.transform as RectTransform).anchoredPosition = _originLifeCostTextPosition;
         lifeCostText.color = Color.white;
-        lifeCostText.GetComponentInChildren<Image>().color = Color.white;
+        // The view is already inactive here, so the heart is looked up among inactive children.
+        lifeCostText.GetComponentInChildren<Image>(true).color = Color.white;
 		_lock = false;
     }
 

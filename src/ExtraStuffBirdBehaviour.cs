@@ -70,12 +70,11 @@ public class ExtraStuffBirdBehaviour : ExtraStuffFlyDropBehaviour
 			return;
 		}
 		this._color = color;
-		// Sprite lists are indexed from Blue, so each list must follow the enum order starting at
-		// Blue.
-		this._spriteRenderer.sprite = this._birdSprites[(int)(color - LevelMeta.BubbleColor.Blue)];
-		this._zoomBirdSpriteRenderer.sprite = this._birdZoomSprites[(int)(color - LevelMeta.BubbleColor.Blue)];
-		this._leftRingSpriteRenderer.sprite = this._ringSprites[(int)(color - LevelMeta.BubbleColor.Blue)];
-		this._rightRingSpriteRenderer.sprite = this._ringSprites[(int)(color - LevelMeta.BubbleColor.Blue)];
+		// Sprite lists follow the colours' order from Red, as every colour list does.
+		this._spriteRenderer.sprite = this._birdSprites[(int)color - 1];
+		this._zoomBirdSpriteRenderer.sprite = this._birdZoomSprites[(int)color - 1];
+		this._leftRingSpriteRenderer.sprite = this._ringSprites[(int)color - 1];
+		this._rightRingSpriteRenderer.sprite = this._ringSprites[(int)color - 1];
 	}
 
 	public override void Remove(CallFunctionUtils.CallFunction callback)

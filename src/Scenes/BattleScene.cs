@@ -383,7 +383,9 @@ public static class BattleScene
         Animator animator = ViewKit.Add<Animator>("Star", null);
         animator.AddState("Fly", 1f, true);
         animator.AddState("Exit", 0.5f);
+        animator.AddState("Win", 0.5f);
         animator.AddTransition(Animator.AnyState, "Exit", "exit");
+        animator.AddTransition(Animator.AnyState, "Win", "win");
         animator.gameObject.AddComponent<SpriteRenderer>().sprite = ViewKit.Blank("Star");
         Particle("StarParticle", animator.transform, true, true);
         return animator.gameObject;

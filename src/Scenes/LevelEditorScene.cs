@@ -28,10 +28,13 @@ public static class LevelEditorScene
         GameObject services = ViewKit.Node("Services", null, typeof(DynamicResourceManager), typeof(UpdateManager), typeof(ReplayManager));
         services.GetComponent<ReplayManager>().enabled = false;
         ResourceCarrier carrier = services.AddComponent<ResourceCarrier>();
-        for (int i = 0; i < 28; ++i)
+        foreach (LevelMeta.BubbleColor color in Enum.GetValues(typeof(LevelMeta.BubbleColor)))
         {
-            carrier.sprites.Add(ViewKit.Blank("NormalBubble" + i));
-            carrier.sprites.Add(ViewKit.Blank("SpecialBubble" + i));
+            carrier.sprites.Add(ViewKit.Blank("NormalBubble" + (int)color));
+        }
+        foreach (LevelMeta.BubbleType type in Enum.GetValues(typeof(LevelMeta.BubbleType)))
+        {
+            carrier.sprites.Add(ViewKit.Blank("SpecialBubble" + (int)type));
         }
         Camera camera = ViewKit.Camera("MainCamera", null, true);
         Canvas canvas = ViewKit.Canvas("LevelEditor", null, camera);

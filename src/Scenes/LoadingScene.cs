@@ -21,7 +21,7 @@ public static class LoadingScene
     public static void Build()
     {
         GameObject director = ViewKit.Node("Director");
-        Camera camera = ViewKit.Camera("GlobalCamera", director.transform, true);
+        Camera camera = ViewKit.Camera("GlobalCamera", director.transform, false);
         Canvas canvas = ViewKit.Canvas("GlobalCanvas", director.transform, camera);
         Image blackFade = ViewKit.Picture("BlackFade", canvas.transform);
         ViewKit.Stretch(blackFade.rectTransform);
@@ -33,7 +33,9 @@ public static class LoadingScene
         directorComponent.fadeTime = 0.3f;
         director.AddComponent<DynamicResourceManager>();
         director.AddComponent<UpdateManager>();
-        director.AddComponent<ReplayManager>().enabled = false;
+        ReplayManager replayManager = director.AddComponent<ReplayManager>();
+        replayManager.mode = ReplayManager.Mode.Record;
+        replayManager.enabled = false;
         director.AddComponent<ZYTools>();
         director.AddComponent<AndroidIABService>();
         director.AddComponent<BusinessManager>();
@@ -58,7 +60,7 @@ public static class LoadingScene
         Font cnFont = new Font("CNFont");
         carrier.fonts.Add(cnFont);
 
-        Canvas loadingCanvas = ViewKit.Canvas("LoadingCanvas", null, camera);
+        Canvas loadingCanvas = ViewKit.Canvas("LoadingCanvas", null, ViewKit.Camera("Main Camera", null, true));
         RectTransform screen = ViewKit.Panel("Loading", loadingCanvas.transform, typeof(NonDrawingGraphic));
         screen.GetComponent<NonDrawingGraphic>().raycastTarget = false;
         Loading loading = screen.gameObject.AddComponent<Loading>();

@@ -25,8 +25,12 @@ namespace UnityEngine.Headless
         public static bool Click(GameObject go)
         {
             if (!Hittable(go)) return false;
+            // A mouse reaches the object (enter, button up) before it presses.
+            var e = new PointerEventData();
+            Move(e, go, last);
+            bool entered = Hover(go, e);
             bool down = Down(go, last);
-            return Up(go, last) || down;
+            return Up(go, last) || down || entered;
         }
 
         public static bool Down(GameObject go, Vector2 screenPos)

@@ -94,24 +94,36 @@ namespace UnityEngine.Headless
             foreach (var g in live.ToList()) if (Object.Alive(g) && g.transform.root.gameObject.sceneData != null) yield return g;
         }
 
-        /// <summary>The object at a hierarchy path "Root/Child/...", active or not, in any loaded scene.</summary>
+        /// <summary>The object at a hierarchy path "Root/Child/...", active or not, in any loaded scene;
+        /// "Name[2]" is the third of the siblings (or roots) with that name.</summary>
         public static GameObject FindByPath(string path)
         {
-            var parts = path.Trim('/').Split(new[] { '/' }, 2);
-            foreach (var g in AllObjects())
+            GameObject found = null;
+            foreach (var part in path.Trim('/').Split('/'))
             {
-                if (g.transform.parent != null || g.name != parts[0]) continue;
-                if (parts.Length == 1) return g;
-                var t = g.transform.Find(parts[1]);
-                if (t != null) return t.gameObject;
+                int index = 0, open = part.LastIndexOf('[');
+                string name = part;
+                if (open > 0 && part.EndsWith("]") && int.TryParse(part.Substring(open + 1, part.Length - open - 2), out index))
+                    name = part.Substring(0, open);
+                var candidates = found == null
+                    ? AllObjects().Where(g => g.transform.parent == null)
+                    : found.transform.children.Where(Object.Alive).Select(t => t.gameObject);
+                found = candidates.Where(g => g.name == name).Skip(index).FirstOrDefault();
+                if (found == null) return null;
             }
-            return null;
+            return found;
         }
 
         public static string PathOf(GameObject g)
         {
             var names = new List<string>();
-            for (var t = g.transform; t != null; t = t.parent) names.Insert(0, t.name);
+            for (var t = g.transform; t != null; t = t.parent)
+            {
+                var siblings = t.parent != null ? t.parent.children.Where(Object.Alive).Select(c => c.gameObject)
+                    : AllObjects().Where(o => o.transform.parent == null);
+                int index = siblings.TakeWhile(o => o != t.gameObject).Count(o => o.name == t.name);
+                names.Insert(0, index > 0 ? t.name + "[" + index + "]" : t.name);
+            }
             return string.Join("/", names);
         }
 

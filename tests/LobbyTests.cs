@@ -1,0 +1,205 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using LitJson;
+using UnityEngine;
+using UnityEngine.Headless;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class LobbyTests
+{
+    const string Views = "Director/GlobalCanvas/AlertViewManager(Clone)/";
+    const string Map = "LobbyCanvas/LevelMap/LevelListPanel/Viewport/Content/";
+    const string Level1 = Map + "FirstLevelModule/Frame/Slot1/LevelButton(Clone)";
+
+    // Starts the game (a new save unless given) and taps through the loading screen into the lobby's map.
+    static string EnterLobby(string dir = null)
+    {
+        dir = Play.Start("LoadingScene", dir);
+        // A fresh process reads the settings file again.
+        typeof(Settings).GetField("_values", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        Play.Until(() => Play.Screen().Contains("Touch to start"));
+        // A tap is lost when the "touch to start" pulse's next tween replaces the tap's; a user taps again.
+        for (int i = 0; i < 3 && Play.Screen().Contains("Touch to start"); i++)
+        {
+            Play.Do("click LoadingCanvas/Loading");
+            Play.Wait(0.3f);
+        }
+        Play.Until(() => Play.Screen().Contains("LevelButton(Clone)"));
+        return dir;
+    }
+
+    static JsonData Archive(string dir)
+    {
+        return JsonMapper.ToObject(Encrypter.Decrypt(File.ReadAllText(Directory.GetFiles(dir, "*.zyr").Single())));
+    }
+
+    static AlertViewBehaviour Current() { return AlertViewManager.Instance.GetCurrentAlertView(); }
+
+    [Fact]
+    public void ALevelTapOpensItsDialogAndEnterSpendsALifeSavesAndLoadsTheBattle()
+    {
+        string dir = EnterLobby();
+        Play.Do("click " + Level1);
+        Play.Wait(0.5f);
+        string screen = Play.Screen();
+        Assert.Contains("EnterLevelAlertView/TitleText: 1", screen);
+        Assert.Contains("EnterLevelAlertView/LevelModeText: Remove all bubbles", screen);
+        Assert.Contains("EnterLevelAlertView/LifeCostText: -1", screen);
+
+        Play.Do("click " + Views + "EnterLevelAlertView/EnterButton");
+        Play.Until(() => SceneManager.GetActiveScene().name == "BattleScene");
+        Assert.Equal(4, LocalUser.Instance.life);
+        Assert.Equal(4, (int)Archive(dir)["life"]);
+        Assert.Null(Current());
+
+        // Back in the lobby the same dialog enters again.
+        Director.Instance.LoadLobby();
+        Play.Until(() => Play.Screen().Contains("LevelButton(Clone)"));
+        Play.Do("click " + Level1);
+        Play.Wait(0.5f);
+        Play.Do("click " + Views + "EnterLevelAlertView/EnterButton");
+        Play.Until(() => SceneManager.GetActiveScene().name == "BattleScene");
+        Assert.Equal(3, LocalUser.Instance.life);
+        Assert.Empty(Play.Errors());
+    }
+
+    [Fact]
+    public void TheMapShowsStarsOpenAndClosedLevelsAndTheLockWhoseDialogTellsTheStarsNeeded()
+    {
+        string dir = EnterLobby();
+        LocalUser user = LocalUser.Instance;
+        user.level = 2;
+        user.stars = 2;
+        user.levelInfos[1] = new LocalUser.LevelInfo { levelId = 1, star = 2 };
+        user.levelInfos[2] = new LocalUser.LevelInfo { levelId = 2 };
+        user.SaveArchive();
+        EnterLobby(dir);
+
+        string screen = Play.Screen();
+        Assert.True(Engine.FindByPath(Level1 + "/Star2").activeSelf);
+        Assert.False(Engine.FindByPath(Level1 + "/Star3").activeSelf);
+        Assert.Contains("Slot3/LevelButton(Clone)/LevelIdText: 3", screen);
+        Assert.DoesNotContain("Slot5/LevelButton", screen);
+        Assert.Contains("Slot4/LevelLock(Clone)", screen);
+
+        Play.Do("click " + Map + "Modules/Cell(Clone)/LevelMapModule2(Clone)/Slot4/LevelLock(Clone)");
+        Play.Wait(0.5f);
+        Assert.Contains("LockAlertView/StarText: (2/3)", Play.Screen());
+    }
+
+    [Fact]
+    public void WithNoLivesEnterOpensTheBuyHealthViewAndBuyingALifeSpendsGems()
+    {
+        EnterLobby();
+        LocalUser user = LocalUser.Instance;
+        Assert.True(user.ChangeLife(-user.life));
+        Play.Do("click " + Level1);
+        Play.Wait(0.5f);
+        Play.Do("click " + Views + "EnterLevelAlertView/EnterButton");
+        Play.Wait(1f);
+        Assert.Equal("BuyHealthView", Current().name);
+        Assert.Equal("LobbyScene", SceneManager.GetActiveScene().name);
+        Assert.Contains("BuyHealthView/HealthText: 0/5", Play.Screen());
+
+        int gem = user.gem;
+        Play.Do("click " + Views + "BuyHealthView/BuyHealthBars/BuyHealthBar1/BuyButton");
+        Play.Wait(1f);
+        Assert.Equal(1, user.life);
+        Assert.Equal(gem - 20, user.gem);
+        Assert.Contains("BuyHealthView/HealthText: 1/5", Play.Screen());
+        Assert.Contains("TopBar/LifeText: 1", Play.Screen());
+        Assert.Contains("TopBar/GemText: " + (gem - 20), Play.Screen());
+
+        // The buy-health view was pushed over the level dialog, which is current again when it closes.
+        Play.Do("click " + Views + "BuyHealthView/CloseButton");
+        Play.Wait(0.5f);
+        Assert.Equal("EnterLevelAlertView", Current().name);
+        Play.Do("click " + Views + "EnterLevelAlertView/EnterButton");
+        Play.Until(() => SceneManager.GetActiveScene().name == "BattleScene");
+        Assert.Equal(0, user.life);
+    }
+
+    [Fact]
+    public void FillingLivesCostsByTheMissingOnesAndTooFewGemsAskForTheShop()
+    {
+        EnterLobby();
+        LocalUser user = LocalUser.Instance;
+        Assert.True(user.ChangeLife(-3));
+        Play.Do("click LobbyCanvas/TopBar/AddLifeButton");
+        Play.Wait(0.5f);
+        Assert.Contains("BuyHealthBar3/GemCostText: 35", Play.Screen());
+        int gem = user.gem;
+        Play.Do("click " + Views + "BuyHealthView/BuyHealthBars/BuyHealthBar3/BuyButton");
+        Assert.Equal(5, user.life);
+        Assert.Equal(gem - 35, user.gem);
+
+        Assert.True(user.ChangeLife(-1));
+        user.gem = 10;
+        Play.Log.Clear();
+        Play.Do("click " + Views + "BuyHealthView/BuyHealthBars/BuyHealthBar1/BuyButton");
+        Play.Wait(0.5f);
+        Assert.Equal(4, user.life);
+        Assert.Equal(10, user.gem);
+        Assert.Contains(Play.Log, l => l.Contains("ShopScene"));
+    }
+
+    [Fact]
+    public void TheSettingToggleSoundAndMusicAndAreKeptAcrossARestart()
+    {
+        string dir = EnterLobby();
+        Play.Do("click LobbyCanvas/LevelMap/SettingButton");
+        Play.Wait(0.5f);
+        Play.Do("click " + Views + "SettingView/MusicToggle", "click " + Views + "SettingView/SoundToggle");
+        Assert.Equal(0f, Lobby.Instance.audioSource.volume);
+        Assert.Equal(0f, AudioListener.volume);
+
+        EnterLobby(dir);
+        Assert.Equal(0f, Lobby.Instance.audioSource.volume);
+        Assert.Equal(0f, AudioListener.volume);
+        Play.Do("click LobbyCanvas/LevelMap/SettingButton");
+        Play.Wait(0.5f);
+        Assert.Contains("SettingView/MusicToggle: off", Play.Screen());
+        Play.Do("click " + Views + "SettingView/MusicToggle");
+        Assert.Equal(1f, Lobby.Instance.audioSource.volume);
+    }
+
+    [Fact]
+    public void EscapeOpensTheExitDialogOnlyWhenNoOtherIsShownAndItsConfirmQuits()
+    {
+        EnterLobby();
+        Play.Do("click LobbyCanvas/LevelMap/SettingButton");
+        Play.Wait(0.5f);
+        Play.Do("key Escape");
+        Assert.Equal("SettingView", Current().name);
+        Play.Do("click " + Views + "SettingView/CloseButton");
+        Play.Wait(0.5f);
+        Play.Do("key Escape");
+        Play.Wait(0.5f);
+        Assert.Contains("ExitGameAlertView/ConfirmButton", Play.Screen());
+        Play.Do("click " + Views + "ExitGameAlertView/ConfirmButton");
+        Assert.True(Engine.quitRequested);
+    }
+
+    [Fact]
+    public void TheTopBarCountsTheRefillDownAndShowsFullLivesWhenItEnds()
+    {
+        EnterLobby();
+        LocalUser user = LocalUser.Instance;
+        Assert.Contains("TopBar/MaxHealthText", Play.Screen());
+        Assert.True(user.ChangeLife(-1));
+        Play.Wait(0.1f);
+        Assert.Contains("TopBar/LifeText: 4", Play.Screen());
+        Assert.Contains("TopBar/LifeTimerText: 29:59", Play.Screen());
+        TimerManager.timeDiff += 65;
+        Play.Wait(0.1f);
+        Assert.Contains("TopBar/LifeTimerText: 28:54", Play.Screen());
+        TimerManager.timeDiff += LobbyMeta.lifeRecoverDuration;
+        Play.Wait(0.1f);
+        TimerManager.timeDiff = 0;
+        Assert.Contains("TopBar/LifeText: 5", Play.Screen());
+        Assert.DoesNotContain("LifeTimerText", Play.Screen());
+        Assert.Contains("TopBar/MaxHealthText", Play.Screen());
+    }
+}
