@@ -29,6 +29,7 @@ public class BattleExtrasTests
 
     static void ShootAt(int x, int y)
     {
+        Battle.kBattleCheckRemoveStepExitEvent += () => System.Console.WriteLine("remove step exit at " + Time.time);
         Vector3 screen = Camera.main.WorldToScreenPoint(Grid.GetWorldRenderPosFromLogicPos(new Vector2(x, y)));
         Play.Do($"down TouchCanvas/TouchArea {screen.x} {screen.y}", $"drag TouchCanvas/TouchArea {screen.x + 2} {screen.y}",
             $"up TouchCanvas/TouchArea {screen.x + 2} {screen.y}");
@@ -51,15 +52,23 @@ public class BattleExtrasTests
     [Fact]
     public void Explore()
     {
-        Battle battle = Enter(3);
-        System.Console.WriteLine(Dump(battle));
-        ShootAt(4, 1);
-        System.Console.WriteLine(Dump(battle));
-        ShootAt(2, 1);
-        System.Console.WriteLine(Dump(battle));
-        ShootAt(8, 1);
-        System.Console.WriteLine(Dump(battle));
+        Play.Start();
+        Play.Until(() => Play.Screen().Contains("Touch to start"));
+        Singleton<Director>.Instance.InitAlertViewManager();
+        Singleton<Director>.Instance.LoadBattle(4);
+        Play.Until(() => Battle.Instance != null);
+        Battle battle = Battle.Instance;
+        battle.shield.transform.position = new Vector3(0, 0.465f);
+        battle.shield.GetComponent<BoxCollider2D>().size = new Vector2(6.6f, 0.05f);
+        Play.Until(() => Battle.Instance.round > 0, 15);
+        Ready();
+        Play.Wait(2);
+        System.Func<string> st = () => $"ghost {battle.ghost.currentGridPos} rows {battle.bubbleBox.rowCount} grids {battle.bubbleBox.grids.Count} target {battle.remaindTargetCount} score {battle.score} {battle.gameOverResult}";
+        System.Console.WriteLine(st());
+        foreach (Grid g in Object.FindObjectsOfType<Grid>()) if (g.logicPos.y >= 5) System.Console.WriteLine(g.logicPos + " y " + g.transform.position.y + " in grids " + (battle.bubbleBox.GetGrid(g.logicPos) == g) + " layer " + (g.bubble != null ? LayerMask.LayerToName(g.bubble.gameObject.layer) : "-"));
+        ShootAt(5, 4);
         Play.Wait(3);
+        System.Console.WriteLine(st());
         System.Console.WriteLine(Play.Screen());
         System.Console.WriteLine(string.Join("\n", Play.Log.TakeLast(40)));
         Assert.Empty(Play.Errors());

@@ -240,7 +240,17 @@ public class BattleTests
         Press("BuyMagicItemView/Cards/BuyItemCard2/BuyButton");
         Play.Wait(1);
         Assert.True(LocalUser.Instance.gem < gem);
-        Assert.True(SubMagicItem.GetMagicItemCount(SubMagicItem.Type.MagicItem2) > 0);
+        int count = SubMagicItem.GetMagicItemCount(SubMagicItem.Type.MagicItem2);
+        Assert.True(count > 0);
+        Press("BuyMagicItemView/CloseButton");
+        Play.Wait(1);
+        Play.Do("click BattleUI/Canvas1/MagicItemButtons/MagicItemButton2");
+        Play.Wait(1);
+        grids = battle.bubbleBox.grids.Count;
+        // The row item takes the bubble it hits, (5,1), and two cells each side of it.
+        ShootAt(new Vector2(5, 1));
+        Assert.Equal(count - 1, SubMagicItem.GetMagicItemCount(SubMagicItem.Type.MagicItem2));
+        Assert.True(battle.bubbleBox.grids.Count <= grids - 3);
         NoErrors();
     }
 

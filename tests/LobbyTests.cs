@@ -4,6 +4,7 @@ using System.Reflection;
 using LitJson;
 using UnityEngine;
 using UnityEngine.Headless;
+using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -14,14 +15,14 @@ public class LobbyTests
     const string Level1 = Map + "FirstLevelModule/Frame/Slot1/LevelButton(Clone)";
 
     // Starts the game (a new save unless given) and taps through the loading screen into the lobby's map.
-    static string EnterLobby(string dir = null)
+    static string EnterLobby(string dir = null, params string[] options)
     {
-        dir = Play.Start("LoadingScene", dir);
-        // A fresh process reads the settings file again.
-        typeof(Settings).GetField("_values", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-        Play.Until(() => Play.Screen().Contains("Touch to start"));
+        dir = Play.Start("LoadingScene", dir, options);
+        Text status = Engine.FindByPath("LoadingCanvas/Loading/DoingWhatText").GetComponent<Text>();
+        System.Func<bool> touchToStart = () => status.text == TextManager.GetLocalizedText("cover_touch_start", "Cover");
+        Play.Until(touchToStart);
         // A tap is lost when the "touch to start" pulse's next tween replaces the tap's; a user taps again.
-        for (int i = 0; i < 3 && Play.Screen().Contains("Touch to start"); i++)
+        for (int i = 0; i < 3 && touchToStart(); i++)
         {
             Play.Do("click LoadingCanvas/Loading");
             Play.Wait(0.3f);
@@ -66,25 +67,36 @@ public class LobbyTests
     }
 
     [Fact]
-    public void TheMapShowsStarsOpenAndClosedLevelsAndTheLockWhoseDialogTellsTheStarsNeeded()
+    public void TheMapShowsStarsOpenAndClosedLevelsThePlayerAndTheLockWhoseDialogTellsTheStarsNeeded()
     {
         string dir = EnterLobby();
         LocalUser user = LocalUser.Instance;
-        user.level = 2;
+        user.level = 3;
         user.stars = 2;
-        user.levelInfos[1] = new LocalUser.LevelInfo { levelId = 1, star = 2 };
-        user.levelInfos[2] = new LocalUser.LevelInfo { levelId = 2 };
+        for (int id = 1; id <= 3; ++id)
+        {
+            user.levelInfos[id] = new LocalUser.LevelInfo { levelId = id, star = id == 1 ? 2 : 0 };
+        }
         user.SaveArchive();
         EnterLobby(dir);
+        Play.Wait(0.5f);
 
-        string screen = Play.Screen();
         Assert.True(Engine.FindByPath(Level1 + "/Star2").activeSelf);
         Assert.False(Engine.FindByPath(Level1 + "/Star3").activeSelf);
+        string screen = Play.Screen();
+        string module2 = Map + "Modules/Cell(Clone)/LevelMapModule2(Clone)/";
         Assert.Contains("Slot3/LevelButton(Clone)/LevelIdText: 3", screen);
+        Assert.Contains(module2 + "Slot4/LevelButton(Clone)/LevelIdText: 4", screen);
+        Assert.Contains(module2 + "Slot4/LevelLock(Clone)", screen);
         Assert.DoesNotContain("Slot5/LevelButton", screen);
-        Assert.Contains("Slot4/LevelLock(Clone)", screen);
+        // The player's icon stands 40 units above the next level, in the second module.
+        Transform content = Engine.FindByPath(Map + "LocalUserIcon").transform.parent;
+        Vector3 next = content.InverseTransformPoint(Engine.FindByPath(module2 + "Slot4").transform.position);
+        Vector3 icon = Engine.FindByPath(Map + "LocalUserIcon").transform.localPosition;
+        Assert.Equal(next.x, icon.x, 1);
+        Assert.Equal(next.y + 40, icon.y, 1);
 
-        Play.Do("click " + Map + "Modules/Cell(Clone)/LevelMapModule2(Clone)/Slot4/LevelLock(Clone)");
+        Play.Do("click " + module2 + "Slot4/LevelLock(Clone)");
         Play.Wait(0.5f);
         Assert.Contains("LockAlertView/StarText: (2/3)", Play.Screen());
     }
@@ -201,5 +213,25 @@ public class LobbyTests
         Assert.Contains("TopBar/LifeText: 5", Play.Screen());
         Assert.DoesNotContain("LifeTimerText", Play.Screen());
         Assert.Contains("TopBar/MaxHealthText", Play.Screen());
+    }
+
+    [Fact]
+    public void TheLogoFollowsTheLanguageAndPlatformAndTheLayoutFollowsTheScreenRatio()
+    {
+        EnterLobby(null, "--language", "cn");
+        string screen = Play.Screen();
+        Assert.Contains("Logo/LogoCN", screen);
+        Assert.DoesNotContain("LogoEN", screen);
+        Assert.DoesNotContain("AppStoreLogo", screen);
+        Text maxHealth = Engine.FindByPath("LobbyCanvas/TopBar/MaxHealthText").GetComponent<Text>();
+        Assert.Equal(TextManager.GetLocalizedText("ui_max_health"), maxHealth.text);
+        Assert.Same(ResourceCarrier.GetFontByName("CNFont"), maxHealth.font);
+        Assert.Equal(6.4f, Engine.FindByPath("LobbyCamera").GetComponent<Camera>().orthographicSize);
+
+        EnterLobby(null, "--screen", "768x1024");
+        Assert.DoesNotContain("Logo", Play.Screen());
+        Assert.Equal(4.8f, Engine.FindByPath("LobbyCamera").GetComponent<Camera>().orthographicSize);
+        Assert.Equal(1f, Engine.FindByPath("LobbyCanvas").GetComponent<CanvasScaler>().matchWidthOrHeight);
+        Assert.Equal(0.8f, Engine.FindByPath("LobbyCanvas/TopBar").transform.localScale.x);
     }
 }

@@ -45,6 +45,7 @@ static class Play
             if (typeof(Delegate).IsAssignableFrom(field.FieldType) && !field.IsInitOnly && !field.IsLiteral) field.SetValue(null, null);
         ((System.Collections.IDictionary)typeof(TextManager).GetField("_texts", statics).GetValue(null)).Clear();
         typeof(LocalUser).GetField("_instance", statics).SetValue(null, null);
+        typeof(Settings).GetField("_values", statics).SetValue(null, null);
     }
 
     public static void Wait(float seconds) { Engine.RunSeconds(seconds); }

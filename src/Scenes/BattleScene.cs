@@ -5,6 +5,7 @@
  * that the code never puts back end themselves when their particles end (ParticleDeadTrigger).
  */
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -28,7 +29,12 @@ public static class BattleScene
         for (int i = 1; i <= 4; ++i)
         {
             string name = "Tutorial" + i;
-            Engine.RegisterPrefab("Prefabs/" + name, () => ViewKit.Picture("Image", ViewKit.Panel(name, null), name).transform.parent.gameObject);
+            Engine.RegisterPrefab("Prefabs/" + name, () =>
+            {
+                RectTransform tutorial = ViewKit.Panel(name, null);
+                ViewKit.Picture("Image", tutorial, name);
+                return tutorial.gameObject;
+            });
         }
         Engine.RegisterPrefab("Prefabs/Star", BuildStar);
         Engine.RegisterPrefab("Prefabs/WinExpEffect", () =>
@@ -99,7 +105,7 @@ public static class BattleScene
         battle.skyObj = sky.gameObject;
 
         battle.bubbleBox = BuildBubbleBox();
-        battle.shooter = BuildShooter(battle);
+        battle.shooter = BuildShooter();
         battle.role = BuildRole();
         battle.assistant = BuildAssistant();
         battle.shield = BuildShield();
@@ -114,6 +120,9 @@ public static class BattleScene
         battle.birdTargetChangeEffectPool = EffectPool("BirdTargetChangeEffectPool", pools, false);
         battle.fairyHitEffectPool = EffectPool("FairyHitEffectPool", pools, false);
         battle.fairyHitEffectPool.objParent = battle.fairyHitEffectPool.transform;
+        // The fairy's hit effect rides with it for 1.5 s before it lands.
+        ParticleSystem.MainModule fairyHit = battle.fairyHitEffectPool.template.GetComponent<ParticleSystem>().main;
+        fairyHit.duration = 2.5f;
         battle.stoneRemoveEffectPool = EffectPool("StoneRemoveEffectPool", pools, false);
         battle.rocketRemoveEffectPool = EffectPool("RocketRemoveEffectPool", pools, false);
         battle.cloneAnimPool = EffectPool("CloneAnimPool", pools, false);
@@ -167,18 +176,18 @@ public static class BattleScene
         return trigger;
     }
 
-    static Shooter BuildShooter(Battle battle)
+    static Shooter BuildShooter()
     {
         GameObject shooterObj = ViewKit.Node("Shooter");
         shooterObj.transform.position = new Vector3(0, kShooterY);
         ShooterBehaviour behaviour = shooterObj.AddComponent<ShooterBehaviour>();
         Shooter shooter = shooterObj.AddComponent<Shooter>();
         behaviour.lineRenderer = ViewKit.Add<LineRenderer>("ShootLine", shooterObj.transform);
-        behaviour.lineBasesMaterails = new System.Collections.Generic.List<Material>();
-        behaviour.lineTopsMaterials = new System.Collections.Generic.List<Material>();
-        behaviour.rootParticles = new System.Collections.Generic.List<ParticleSystem>();
-        behaviour.cornerParticles = new System.Collections.Generic.List<ParticleSystem>();
-        behaviour.terminalParticles = new System.Collections.Generic.List<ParticleSystem>();
+        behaviour.lineBasesMaterails = new List<Material>();
+        behaviour.lineTopsMaterials = new List<Material>();
+        behaviour.rootParticles = new List<ParticleSystem>();
+        behaviour.cornerParticles = new List<ParticleSystem>();
+        behaviour.terminalParticles = new List<ParticleSystem>();
         foreach (ShooterBehaviour.LineType type in Enum.GetValues(typeof(ShooterBehaviour.LineType)))
         {
             behaviour.lineBasesMaterails.Add(new Material((Shader)null) { name = "LineBase" + type });
@@ -194,8 +203,8 @@ public static class BattleScene
         shooter.magicItemSlot = Slot("MagicItemSlot", shooter.bubbleChanger);
         shooter.magicItemSlot.transform.localPosition = new Vector3(0, shooter.radius);
         shooter.magicItemSlot.gameObject.SetActive(false);
-        shooter.remainderBubbleEffectPools = new System.Collections.Generic.List<GameObjectPool>();
-        shooter.bubbleSmokeEffectPools = new System.Collections.Generic.List<GameObjectPool>();
+        shooter.remainderBubbleEffectPools = new List<GameObjectPool>();
+        shooter.bubbleSmokeEffectPools = new List<GameObjectPool>();
         for (int color = 1; color <= 5; ++color)
         {
             shooter.remainderBubbleEffectPools.Add(EffectPool("RemainderBubbleEffectPool" + color, shooterObj.transform, false));
@@ -347,7 +356,7 @@ public static class BattleScene
             text.gameObject.AddComponent<Text>().raycastTarget = false;
             return text;
         });
-        System.Collections.Generic.List<Sprite> feathers = new System.Collections.Generic.List<Sprite>();
+        List<Sprite> feathers = new List<Sprite>();
         for (int color = 1; color <= 5; ++color)
         {
             feathers.Add(ViewKit.Blank("Feather" + color));

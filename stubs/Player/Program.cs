@@ -37,6 +37,8 @@ public static class Boot
         string scene = "LoadingScene";
         string persistent = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".bubble-player");
         Debug.isDebugBuild = false;
+        Screen.width = 720;
+        Screen.height = 1280;
         Application.systemLanguage = SystemLanguage.English;
         for (int i = 0; i < args.Length; i++)
         {
