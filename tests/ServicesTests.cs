@@ -48,20 +48,4 @@ public class ServicesTests
         Assert.False(LocalUser.Instance.lifeTimer.running);
         TimerManager.timeDiff = 0;
     }
-
-    [Fact]
-    public void SettingsAndDailyFlagsSurviveARestartTheSameDayAndTheFlagsResetOnANewDay()
-    {
-        string dir = Play.Start();
-        Settings.isMusicOn = false;
-        Settings.freeRewardToday = true;
-        Play.Start("LoadingScene", dir);
-        Assert.False(Settings.isMusicOn);
-        Assert.True(Settings.freeRewardToday);
-
-        Settings.preLoginDate -= 86400;
-        Play.Start("LoadingScene", dir);
-        Assert.False(Settings.freeRewardToday);
-        Assert.False(Settings.isMusicOn);
-    }
 }

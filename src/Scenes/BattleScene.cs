@@ -89,7 +89,7 @@ public static class BattleScene
         }
     }
 
-    static void Build()
+    public static void Build()
     {
         // Battle is made first: its Awake must run before Shooter's, whose slots read
         // Battle.Instance.shooter.radius.

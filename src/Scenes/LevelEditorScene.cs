@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
@@ -59,15 +58,14 @@ public static class LevelEditorScene
     }
 
     /// <summary>
-    /// The test play's templates, made by BattleScene's own builder (reached by reflection: it is
-    /// private) and kept inactive: BattleUI stays its own root, every other new root (the board,
-    /// shooter, role, touch canvas...) goes under Battle so that the copy's references point into
-    /// the copy. BattleScene's camera is dropped: Battle shakes the editor's main camera.
+    /// The test play's templates, made by BattleScene's own builder and kept inactive: BattleUI
+    /// stays its own root, every other new root (the board, shooter, role, touch canvas...) goes
+    /// under Battle so that the copy's references point into the copy. BattleScene's camera is dropped: Battle shakes the editor's main camera.
     /// </summary>
     static void BuildBattleTemplates(LevelEditor editor)
     {
         HashSet<GameObject> before = new HashSet<GameObject>(Engine.AllObjects());
-        typeof(BattleScene).GetMethod("Build", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+        BattleScene.Build();
         List<GameObject> roots = Engine.AllObjects().Where(g => g.transform.parent == null && !before.Contains(g)).ToList();
         editor.battle = roots.Select(g => g.GetComponent<Battle>()).First(b => b != null);
         editor.battleUi = roots.Select(g => g.GetComponent<BattleUI>()).First(b => b != null);
