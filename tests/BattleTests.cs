@@ -151,7 +151,10 @@ public class BattleTests
         Play.Until(() => Play.Screen().Contains("Star1: on"));
         ShootAt(new Vector2(6, 0));
         Assert.Equal(Battle.GameOverResultType.Win, battle.gameOverResult);
+        int score = battle.score, left = battle.remaindBubbles;
         Play.Until(() => Text("WinAlertView/ScoreText") != null, 20);
+        // Each bubble left is thrown and scores the base remain score times its own place in the throw.
+        Assert.Equal(score + (int)BattleMeta.baseRemainScore * left * (left - 1) / 2, battle.score);
         Assert.Equal(battle.score.ToString(), Text("WinAlertView/ScoreText"));
         Assert.Equal(battle.GetStar(), LocalUser.Instance.levelInfos[1].star);
         Assert.Equal(battle.score, LocalUser.Instance.levelInfos[1].maxScore);
@@ -226,6 +229,8 @@ public class BattleTests
         Assert.IsType<MagicItem1>(battle.shooter.magicItemSlot.bubble);
         Press("Canvas1/MagicItemCancelButton");
         Assert.False(battle.shooter.magicItemSlot.gameObject.activeSelf);
+        Assert.False(BattleUI.Instance.magicItemCancelButtonObj.activeSelf);
+        Assert.True(BattleUI.Instance.magicItemButtonsPanelObj.activeSelf);
         Play.Do("click BattleUI/Canvas1/MagicItemButtons/MagicItemButton1");
         Play.Wait(1);
         int grids = battle.bubbleBox.grids.Count;

@@ -40,6 +40,10 @@ public class ShopTests
         Assert.Equal(new[] { "10 gems", "33 gems", "110 gems", "230 gems", "650 gems" }, bars.Select(b => b.productDescriptionText.text));
         Assert.Equal(new[] { "¥1", "¥3", "¥10", "¥20", "¥55" }, bars.Select(b => b.priceText.text));
         Assert.All(bars, b => Assert.Equal("shop_dia0" + b.gemProductId, b.productIcon.sprite.name));
+        // The device sends product info by message, joined in the order id, title, price, description.
+        UnityEngine.Object.FindObjectOfType<AndroidIABService>().SendMessage("OnProductInfoReceived", "gem_product_2#&$&#Pile#&$&#¥6#&$&#Many gems");
+        Assert.Equal("Pile", bars[1].productDescriptionText.text);
+        Assert.Equal("¥6", bars[1].priceText.text);
 
         Play.Do("key Escape");
         Play.Until(() => Shop.Instance == null);
