@@ -286,7 +286,7 @@ public static class BattleScene
 
     static Shield BuildShield()
     {
-        BoxCollider2D collider = Trigger("Shield", null, new Vector2(0, 0.8f), new Vector2(6.6f, 0.3f));
+        BoxCollider2D collider = Trigger("Shield", null, new Vector2(0, 0.365f), new Vector2(6.6f, 0.05f));
         collider.gameObject.AddComponent<SpriteRenderer>().sprite = ViewKit.Blank("Shield");
         collider.gameObject.AddComponent<AudioSource>().clip = ViewKit.Clip("shield");
         Shield shield = collider.gameObject.AddComponent<Shield>();

@@ -253,6 +253,8 @@ namespace UnityEngine.Headless
                 if (ready.Count == 0) break;
                 foreach (var b in ready)
                 {
+                    // One Start may deactivate another object: its Start then waits until it is enabled again.
+                    if (!b.destroyed && !b.started && !b.onEnableCalled) continue;
                     pendingStart.Remove(b);
                     if (b.destroyed || b.started) continue;
                     b.started = true;
