@@ -1,6 +1,7 @@
 /*
  * The ghost, save-the-birds and boss modes and the extra stuff on the board (issue 7), played
- * through the game's code as the player joins it.
+ * through the game's code as the player joins it: levels 4 (ghost), 5 (birds), 6 (boss) and 3
+ * (bat, cloud, spider net, rocket), whose shot colours are scripted by their "pq" queues.
  */
 using System.Linq;
 using UnityEngine;
@@ -19,58 +20,138 @@ public class BattleExtrasTests
         return Battle.Instance;
     }
 
+    // Waits until the round has settled (or the game is over).
     static void Ready()
     {
-        Play.Until(() => Battle.Instance.gameOverResult != Battle.GameOverResultType.Processing || Battle.Instance.processCount == 0
-            && !Battle.Instance.shooter.bubbleSlots1.isMoving && !Battle.Instance.shooter.bubbleSlots2.isMoving
-            && Battle.Instance.shooter.GetComponentsInChildren<Bubble>().Length > 0, 20);
-        Play.Wait(0.5f);
+        Battle battle = Battle.Instance;
+        Play.Until(() => battle.gameOverResult != Battle.GameOverResultType.Processing || battle.processCount == 0
+            && !battle.shooter.bubbleSlots1.isMoving && !battle.shooter.bubbleSlots2.isMoving
+            && battle.shooter.GetComponentsInChildren<Bubble>().Length > 0, 20);
+        Play.Wait(1);
+    }
+
+    // A pointer event on the touch area at a cell of the board.
+    static void Aim(int x, int y, string phase = "down")
+    {
+        Vector3 screen = Camera.main.WorldToScreenPoint(Grid.GetWorldRenderPosFromLogicPos(new Vector2(x, y)));
+        Play.Do($"{phase} TouchCanvas/TouchArea {screen.x} {screen.y}");
     }
 
     static void ShootAt(int x, int y)
     {
-        Battle.kBattleCheckRemoveStepExitEvent += () => System.Console.WriteLine("remove step exit at " + Time.time);
-        Vector3 screen = Camera.main.WorldToScreenPoint(Grid.GetWorldRenderPosFromLogicPos(new Vector2(x, y)));
-        Play.Do($"down TouchCanvas/TouchArea {screen.x} {screen.y}", $"drag TouchCanvas/TouchArea {screen.x + 2} {screen.y}",
-            $"up TouchCanvas/TouchArea {screen.x + 2} {screen.y}");
+        Aim(x, y);
+        Aim(x, y, "drag");
+        Aim(x, y, "up");
         Play.Wait(2.5f);
         Ready();
     }
 
-    static string Dump(Battle battle)
+    static string Target()
     {
-        return string.Join(" ", battle.bubbleBox.grids.Values.OrderBy(g => g.logicPos.y).ThenBy(g => g.logicPos.x)
-            .Select(g => $"{g.logicPos}:{g.bubble.color}{(g.HasExtraStuff() ? "+" : "")}{(g.bubble.special != null ? "*" : "")}"))
-            + $" | target {battle.remaindTargetCount} shots {battle.remaindBubbles} next {Current(battle)?.color} result {battle.gameOverResult}";
+        string line = Play.Screen().Split('\n').FirstOrDefault(l => l.Contains("/TargetText: "));
+        return line == null ? null : line.Substring(line.IndexOf(": ") + 2);
     }
 
-    static Bubble Current(Battle battle)
+    static Grid At(int x, int y) { return Battle.Instance.bubbleBox.GetGrid(new Vector2(x, y)); }
+
+    static void Won()
     {
-        return new[] { battle.shooter.bubbleSlots1, battle.shooter.bubbleSlots2 }.First(s => s.currentIndex == 0).bubble as Bubble;
+        Play.Until(() => Play.Screen().Contains("WinAlertView/NextButton"), 15);
+        Assert.Empty(Play.Errors());
     }
 
     [Fact]
-    public void Explore()
+    public void TheGhostClimbsEachRoundFadesWhenAimedAtAndWinsAtTheTop()
     {
-        Play.Start();
-        Play.Until(() => Play.Screen().Contains("Touch to start"));
-        Singleton<Director>.Instance.InitAlertViewManager();
-        Singleton<Director>.Instance.LoadBattle(4);
-        Play.Until(() => Battle.Instance != null);
-        Battle battle = Battle.Instance;
-        battle.shield.transform.position = new Vector3(0, 0.465f);
-        battle.shield.GetComponent<BoxCollider2D>().size = new Vector2(6.6f, 0.05f);
-        Play.Until(() => Battle.Instance.round > 0, 15);
+        Battle battle = Enter(4);
+        // Round 0: the ghost flies up through the open room into the pocket under the red plug;
+        // the board is cut 3 rows below it and the cut row falls through the shield, the live rows
+        // stay.
+        Assert.Equal(new Vector2(5, 4), battle.ghost.currentGridPos);
+        Assert.Equal("4", Target());
+        Assert.Equal(7, battle.bubbleBox.rowCount);
+        Assert.Equal(64, battle.bubbleBox.grids.Count);
+        Play.Until(() => battle.score == 6 * (int)BattleMeta.dropScore);
+        Aim(5, 4);
+        Aim(5, 4, "drag");
+        Play.Wait(0.5f);
+        Assert.True(battle.ghost.skeletonAnimator.skeleton.A < 0.5f);
+        Aim(3, 5, "drag");
+        Play.Wait(0.5f);
+        Assert.Equal(1f, battle.ghost.skeletonAnimator.skeleton.A);
+        Aim(5, 4, "drag");
+        // Red pops the red plug of column 5; the ghost climbs it row by row and wins at row 0.
+        Aim(5, 4, "up");
+        Play.Until(() => battle.ghost.currentGridPos.y == 2);
+        Assert.Equal("2", Target());
+        Won();
+        Assert.Equal(0, battle.ghost.currentGridPos.y);
+        Assert.Equal(0, battle.remaindTargetCount);
+    }
+
+    [Fact]
+    public void BirdsAreFreedWhenTheirBubblesGoAndSavingAllWins()
+    {
+        Battle battle = Enter(5);
+        Assert.Equal("0/2", Target());
+        // Red joins the red bird's pair: the bird leaves and its feather flies to the counter.
+        ShootAt(2, 1);
+        Assert.Null(At(3, 1));
+        Assert.Equal("1/2", Target());
+        Assert.Equal(1, battle.remaindTargetCount);
+        ShootAt(4, 1);
+        Won();
+        Assert.Equal(0, battle.remaindTargetCount);
+    }
+
+    [Fact]
+    public void FairiesHitTheBossTracksRefillAndLifeZeroWins()
+    {
+        Battle battle = Enter(6);
+        // Round 0: the boss attacks and each track brings three yellow bubbles with a fairy.
+        Assert.All(new[] { At(3, 1), At(3, 2), At(3, 3), At(7, 1), At(7, 2), At(7, 3) },
+            grid => Assert.NotNull(grid.GetExtraStuffByType(LevelMeta.BubbleType.Sprite)));
+        Assert.Equal(5, battle.boss.life);
+        Assert.Equal(1f, Singleton<BattleUI>.Instance.bossLifeProgressBar1.fillAmount);
+        // Yellow pops the left track: three fairies hit the boss, its bar drops, the track refills.
+        ShootAt(3, 4);
+        Assert.Equal(2, battle.boss.life);
+        Assert.Equal(0.4f, Singleton<BattleUI>.Instance.bossLifeProgressBar1.fillAmount, 3);
+        Assert.Equal(Battle.GameOverResultType.Processing, battle.gameOverResult);
+        Play.Until(() => At(3, 3) != null && battle.round == 2);
         Ready();
-        Play.Wait(2);
-        System.Func<string> st = () => $"ghost {battle.ghost.currentGridPos} rows {battle.bubbleBox.rowCount} grids {battle.bubbleBox.grids.Count} target {battle.remaindTargetCount} score {battle.score} {battle.gameOverResult}";
-        System.Console.WriteLine(st());
-        foreach (Grid g in Object.FindObjectsOfType<Grid>()) if (g.logicPos.y >= 5) System.Console.WriteLine(g.logicPos + " y " + g.transform.position.y + " in grids " + (battle.bubbleBox.GetGrid(g.logicPos) == g) + " layer " + (g.bubble != null ? LayerMask.LayerToName(g.bubble.gameObject.layer) : "-"));
-        ShootAt(5, 4);
-        Play.Wait(3);
-        System.Console.WriteLine(st());
-        System.Console.WriteLine(Play.Screen());
-        System.Console.WriteLine(string.Join("\n", Play.Log.TakeLast(40)));
-        Assert.Empty(Play.Errors());
+        ShootAt(7, 4);
+        Won();
+        Assert.True(battle.boss.life <= 0);
+        Assert.True(battle.boss.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Dead"));
+    }
+
+    [Fact]
+    public void ACloudClearsABatFliesItsBubbleANetHoldsAndARocketClearsItsRow()
+    {
+        Battle battle = Enter(3);
+        // Red pops the reds under the cloud: the cloud clears, its yellow stays.
+        ShootAt(4, 1);
+        Assert.Null(At(4, 0));
+        Assert.NotNull(At(5, 1));
+        Assert.Null(At(5, 1).GetExtraStuffByType(LevelMeta.BubbleType.Cloud));
+        // Yellow pops the yellows the bat hangs from: the bat flies its blue to the only free
+        // cell by a blue, instead of falling.
+        ShootAt(2, 1);
+        Assert.Null(At(3, 1));
+        Assert.NotNull(At(6, 1).GetExtraStuffByType(LevelMeta.BubbleType.Bat));
+        Assert.Equal(LevelMeta.BubbleColor.Blue, At(6, 1).bubble.color);
+        // Blue pops the top blues and the bat's: the cloud's yellow falls, the spider net holds
+        // the red under it and the yellow and rocket beside it.
+        ShootAt(6, 2);
+        Assert.Null(At(6, 0));
+        Assert.Null(At(5, 1));
+        Assert.Equal(new[] { new Vector2(7, 1), new Vector2(8, 1), new Vector2(7, 2), new Vector2(9, 2) },
+            battle.bubbleBox.grids.Keys.OrderBy(p => p.y).ThenBy(p => p.x));
+        // Yellow on the net's pair touches the rocket, which now points left along row 2.
+        Assert.Equal(5, (At(9, 2).bubble.special as SpecialStuffRocket).direction);
+        ShootAt(8, 2);
+        Won();
+        Assert.Empty(battle.bubbleBox.grids);
     }
 }

@@ -86,10 +86,10 @@ public static class BattleExtrasViews
     {
         GameObject root = ViewKit.Node("ExtraStuffBird", null, typeof(Animator), typeof(ExtraStuffBirdBehaviour), typeof(ExtraStuffBird));
         ExtraStuffBirdBehaviour behaviour = root.GetComponent<ExtraStuffBirdBehaviour>();
-        Set(behaviour, "_spriteRenderer", Sprite("Bird", root.transform, null, true));
-        Set(behaviour, "_zoomBirdSpriteRenderer", Sprite("ZoomBird", root.transform, null, true));
-        Set(behaviour, "_leftRingSpriteRenderer", Sprite("LeftRing", root.transform, null, true));
-        Set(behaviour, "_rightRingSpriteRenderer", Sprite("RightRing", root.transform, null, true));
+        Set(behaviour, "_spriteRenderer", Sprite("Bird", root.transform, null, false));
+        Set(behaviour, "_zoomBirdSpriteRenderer", Sprite("ZoomBird", root.transform, null, false));
+        Set(behaviour, "_leftRingSpriteRenderer", Sprite("LeftRing", root.transform, null, false));
+        Set(behaviour, "_rightRingSpriteRenderer", Sprite("RightRing", root.transform, null, false));
         // One sprite a colour, in the colours' order: Red, Blue, Yellow, Green, Purple.
         foreach (string list in new[] { "_birdSprites", "_birdZoomSprites", "_ringSprites" })
         {
@@ -118,8 +118,7 @@ public static class BattleExtrasViews
 
     static GameObject BuildCloud()
     {
-        GameObject root = ViewKit.Node("ExtraStuffCloud", null, typeof(Animator), typeof(SpriteRenderer), typeof(ExtraStuffCloud));
-        root.GetComponent<SpriteRenderer>().sprite = ViewKit.Blank("Cloud");
+        GameObject root = ViewKit.Node("ExtraStuffCloud", null, typeof(Animator), typeof(ExtraStuffCloud));
         Sound(root, "cloud");
         Animator animator = root.GetComponent<Animator>();
         animator.AddState("Idle", 2f, true);
@@ -130,17 +129,17 @@ public static class BattleExtrasViews
 
     static GameObject BuildSpiderNet()
     {
+        // The web fades out when removed; a strand a neighbour direction, hidden and transparent
+        // until a bubble sits there.
         GameObject root = ViewKit.Node("ExtraStuffSpiderNet", null, typeof(SpriteRenderer), typeof(ExtraStuffSpiderNet));
         root.GetComponent<SpriteRenderer>().sprite = ViewKit.Blank("SpiderNet");
         Sound(root, "spider_net");
-        // A strand a neighbour direction, hidden and transparent until a bubble sits there.
         ExtraStuffSpiderNet net = root.GetComponent<ExtraStuffSpiderNet>();
         net.aroundNetObjs = new List<GameObject>();
         for (int i = 0; i < 6; ++i)
         {
             SpriteRenderer strand = Sprite("Net" + i, root.transform, "SpiderNetStrand", false);
             strand.color = new Color(1, 1, 1, 0);
-            strand.transform.localEulerAngles = Vector3.forward * (120 - 60 * i);
             strand.gameObject.SetActive(false);
             net.aroundNetObjs.Add(strand.gameObject);
         }
@@ -149,12 +148,9 @@ public static class BattleExtrasViews
 
     static GameObject BuildFairy()
     {
-        GameObject root = ViewKit.Node("ExtraStuffSprite", null, typeof(SpriteRenderer), typeof(ExtraStuffSpriteBehaviour), typeof(ExtraStuffSprite));
-        root.GetComponent<SpriteRenderer>().sprite = ViewKit.Blank("SpriteNest");
+        GameObject root = ViewKit.Node("ExtraStuffSprite", null, typeof(ExtraStuffSpriteBehaviour), typeof(ExtraStuffSprite));
         ExtraStuffSpriteBehaviour behaviour = root.GetComponent<ExtraStuffSpriteBehaviour>();
         behaviour.headParticle = ViewKit.Add<ParticleSystem>("HeadParticle", root.transform);
-        ParticleSystem.MainModule main = behaviour.headParticle.main;
-        main.loop = true;
         behaviour.hitClip = ViewKit.Clip("fairy_hit");
         behaviour.enterClip = ViewKit.Clip("fairy_enter");
         return root;
