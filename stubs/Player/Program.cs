@@ -11,8 +11,7 @@ public static class Program
 {
     public static int Main(string[] args)
     {
-        string scene;
-        try { scene = Boot.Start(args); }
+        try { Boot.Start(args); }
         catch (ArgumentException e) { Console.Error.WriteLine(e.Message); return 2; }
         Engine.RunSeconds(1f);
         string line;
@@ -31,7 +30,7 @@ public static class Program
 /// <summary>The player's start and commands (DESIGN.md section 5); the tests drive the game through it too.</summary>
 public static class Boot
 {
-    public static string Start(string[] args)
+    public static void Start(string[] args)
     {
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         string scene = "LoadingScene";
@@ -69,7 +68,6 @@ public static class Boot
         LayData(Path.Combine(AppContext.BaseDirectory, "StreamingAssets"), Application.streamingAssetsPath);
         Views.RegisterAll();
         Engine.LoadFirstScene(scene);
-        return scene;
     }
 
     /// <summary>Writes each source .json as the encrypted .zyc the game reads, the step Unity's build did.</summary>
@@ -153,7 +151,7 @@ public static class Boot
             var dropdown = go.GetComponent<Dropdown>();
             if (dropdown != null && dropdown.options.Count > 0) print("pick   " + path + ": " + dropdown.value + " " + dropdown.options[dropdown.value].text);
             var button = go.GetComponent<Button>();
-            if (button != null) print("button " + path + (button.interactable && (go.GetComponent<Graphic>() == null || go.GetComponent<Graphic>().raycastTarget) ? "" : " (takes no clicks)"));
+            if (button != null) print("button " + path + (button.interactable && Pointer.Hittable(go) ? "" : " (takes no clicks)"));
         }
         foreach (var label in Engine.guiLabels) print("gui    " + label);
     }

@@ -169,10 +169,7 @@ namespace UnityEngine.UI
         public class OptionData
         {
             public string text { get; set; }
-            public Sprite image { get; set; }
-            public OptionData() { }
             public OptionData(string text) { this.text = text; }
-            public OptionData(string text, Sprite image) { this.text = text; this.image = image; }
         }
 
         [Serializable]
@@ -180,8 +177,7 @@ namespace UnityEngine.UI
 
         int m_Value;
         List<OptionData> m_Options = new List<OptionData>();
-        public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
-        public Text captionText { get; set; }
+        public List<OptionData> options { get { return m_Options; } set { m_Options = value; } }
         public DropdownEvent onValueChanged { get; set; } = new DropdownEvent();
 
         // As in Unity: a value other than the current one is clamped to the options and reported, even if it clamps back.
@@ -192,7 +188,6 @@ namespace UnityEngine.UI
             {
                 if (value == m_Value || m_Options.Count == 0) return;
                 m_Value = Mathf.Clamp(value, 0, m_Options.Count - 1);
-                RefreshShownValue();
                 onValueChanged.Invoke(m_Value);
             }
         }
@@ -200,19 +195,6 @@ namespace UnityEngine.UI
         public void AddOptions(List<string> texts)
         {
             foreach (var t in texts) m_Options.Add(new OptionData(t));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            m_Options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
-        }
-
-        public void RefreshShownValue()
-        {
-            if (captionText != null) captionText.text = m_Value < m_Options.Count ? m_Options[m_Value].text : "";
         }
     }
 

@@ -83,9 +83,7 @@ namespace UnityEngine
         public void SetTrigger(string name) { triggers.Add(name); }
         public void ResetTrigger(string name) { triggers.Remove(name); }
         public void SetBool(string name, bool value) { values[name] = value ? 1 : 0; }
-        public bool GetBool(string name) { return Get(name) != 0; }
         public void SetInteger(string name, int value) { values[name] = value; }
-        public int GetInteger(string name) { return (int)Get(name); }
         public void SetFloat(string name, float value) { values[name] = value; }
         float Get(string name) { return values.TryGetValue(name, out var v) ? v : 0; }
 

@@ -13,14 +13,14 @@ namespace UnityEngine
         public static bool pause { get; set; }
     }
 
-    // Paused sources don't play; playing lasts the clip's length (scaled by pitch) in scaled time, or until Stop when looping.
+    // Playing lasts the clip's length (scaled by pitch) in scaled time, or until Stop when looping.
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f;
         public bool mute, loop, ignoreListenerVolume, playOnAwake = true;
-        [System.NonSerialized] bool playing, paused;
-        [System.NonSerialized] float startTime, oneShotUntil = float.NegativeInfinity;
+        [System.NonSerialized] bool playing;
+        [System.NonSerialized] float startTime;
 
         float Seconds(AudioClip c) => pitch == 0f ? float.PositiveInfinity : c.length / Mathf.Abs(pitch);
         bool Live => enabled && gameObject.activeInHierarchy;
@@ -29,28 +29,18 @@ namespace UnityEngine
         {
             get
             {
-                if (paused) return false;
                 if (playing && (clip == null || !loop && Time.time - startTime >= Seconds(clip))) playing = false;
-                return playing || Time.time < oneShotUntil;
+                return playing;
             }
         }
 
         public void Play()
         {
-            paused = false;
             playing = clip != null && Live;
             startTime = Time.time;
         }
 
-        public void PlayOneShot(AudioClip c, float volumeScale = 1f)
-        {
-            if (c != null && Live) oneShotUntil = Mathf.Max(oneShotUntil, Time.time + Seconds(c));
-        }
-
-        public void Stop() { playing = paused = false; oneShotUntil = float.NegativeInfinity; }
-
-        // A paused source is not playing until Play starts it again.
-        public void Pause() { paused = true; }
+        public void Stop() { playing = false; }
 
         void OnEnable() { if (playOnAwake && clip != null) Play(); }
         void OnDisable() { Stop(); }

@@ -46,7 +46,6 @@ namespace UnityEngine
             return new Vector3((local.x / w + 1f) * 0.5f * Screen.width, (local.y / h + 1f) * 0.5f * Screen.height, local.z);
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
     }
 
     public class Shader : Object
@@ -82,7 +81,6 @@ namespace UnityEngine
         }
         public Vector2 GetTextureOffset(string prop) => offsets.TryGetValue(prop, out var v) ? v : Vector2.zero;
         public void SetTextureOffset(string prop, Vector2 v) { offsets[prop] = v; }
-        public Vector2 GetTextureScale(string prop) => scales.TryGetValue(prop, out var v) ? v : Vector2.one;
         public void SetTextureScale(string prop, Vector2 v) { scales[prop] = v; }
     }
 

@@ -17,7 +17,6 @@ namespace UnityEngine
     public static class Application
     {
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
         public static RuntimePlatform platform = RuntimePlatform.Android;
         public static string version { get { return "1.0"; } }
         public static string identifier = "com.bubble.game";
@@ -27,7 +26,6 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage = SystemLanguage.English;
         public static NetworkReachability internetReachability { get { return NetworkReachability.NotReachable; } }
         public static int targetFrameRate = -1;
-        public static bool runInBackground;
         public static void Quit() { Debug.Trace("Application.Quit"); Engine.quitRequested = true; PlayerPrefs.Save(); }
         [Obsolete] public static void LoadLevel(string name) { SceneManager.LoadScene(name); }
     }
@@ -37,19 +35,12 @@ namespace UnityEngine
         internal const float frameDelta = 1f / 60f;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
-        public static float realtimeSinceStartup { get { return unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return time; } }
         public static float fixedDeltaTime = frameDelta;
-        public static float fixedTime { get { return time; } }
         public static float timeScale = 1f;
         public static int frameCount { get; private set; }
         internal static void Advance()
         {
             frameCount++;
-            unscaledDeltaTime = frameDelta;
-            unscaledTime += frameDelta;
             deltaTime = frameDelta * timeScale;
             time += deltaTime;
         }
@@ -59,16 +50,9 @@ namespace UnityEngine
     {
         public static bool isDebugBuild;
         public static void Log(object message) { Engine.LogHandler(LogType.Log, Convert.ToString(message)); }
-        public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Engine.LogHandler(LogType.Warning, Convert.ToString(message)); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Engine.LogHandler(LogType.Error, Convert.ToString(message)); }
-        public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception e) { Engine.LogHandler(LogType.Exception, e.ToString()); }
-        public static void Assert(bool condition, object message = null) { if (!condition) Engine.LogHandler(LogType.Assert, Convert.ToString(message)); }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c = default(Color), float duration = 0f) { }
         internal static void Trace(string text) { Engine.LogHandler(LogType.Log, "[engine] " + text); }
     }
 
@@ -76,23 +60,18 @@ namespace UnityEngine
     {
         public static int width = 720;
         public static int height = 1280;
-        public static float dpi { get { return 320f; } }
     }
 
     public static class Input
     {
-        static readonly HashSet<KeyCode> queued = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
+        static readonly HashSet<KeyCode> queued = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), held = new HashSet<KeyCode>();
         static readonly HashSet<int> buttonsHeld = new HashSet<int>();
         public static Vector3 mousePosition;
         public static bool GetKeyDown(KeyCode key) { return down.Contains(key); }
         public static bool GetKey(KeyCode key) { return held.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetMouseButton(int button) { return buttonsHeld.Contains(button); }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static int touchCount { get { return buttonsHeld.Count; } }
 
-        /// <summary>Player side: a key pressed for the next frame (down and held in it, up after it).</summary>
+        /// <summary>Player side: a key pressed for the next frame (down and held in it).</summary>
         public static void PressKey(KeyCode key) { queued.Add(key); }
         /// <summary>Player side: the pointer's button held or released at a screen position.</summary>
         public static void SetPointer(Vector2 position, bool pressed)
@@ -101,34 +80,27 @@ namespace UnityEngine
             if (pressed) buttonsHeld.Add(0); else buttonsHeld.Remove(0);
         }
         internal static void BeginFrame() { down.UnionWith(queued); held.UnionWith(queued); queued.Clear(); }
-        internal static void EndFrame() { up.Clear(); up.UnionWith(down); held.ExceptWith(down); down.Clear(); }
-        internal static void Clear() { queued.Clear(); down.Clear(); held.Clear(); up.Clear(); buttonsHeld.Clear(); }
+        internal static void EndFrame() { held.ExceptWith(down); down.Clear(); }
+        internal static void Clear() { queued.Clear(); down.Clear(); held.Clear(); buttonsHeld.Clear(); }
     }
 
     public static class PlayerPrefs
     {
-        static Dictionary<string, JsonElement> values;
+        static Dictionary<string, string> values;
         static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
-        static Dictionary<string, JsonElement> Values
+        static Dictionary<string, string> Values
         {
             get
             {
                 if (values != null) return values;
                 values = File.Exists(FilePath)
-                    ? JsonSerializer.Deserialize<Dictionary<string, JsonElement>>(File.ReadAllText(FilePath))
-                    : new Dictionary<string, JsonElement>();
+                    ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(FilePath))
+                    : new Dictionary<string, string>();
                 return values;
             }
         }
-        static void Set(string key, object value) { Values[key] = JsonSerializer.SerializeToElement(value); }
-        public static void SetString(string key, string value) { Set(key, value); }
-        public static void SetInt(string key, int value) { Set(key, value); }
-        public static void SetFloat(string key, float value) { Set(key, value); }
-        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.String ? v.GetString() : defaultValue; }
-        public static int GetInt(string key, int defaultValue = 0) { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetInt32() : defaultValue; }
-        public static float GetFloat(string key, float defaultValue = 0f) { return Values.TryGetValue(key, out var v) && v.ValueKind == JsonValueKind.Number ? v.GetSingle() : defaultValue; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); }
+        public static void SetString(string key, string value) { Values[key] = value; }
+        public static string GetString(string key, string defaultValue = "") { return Values.TryGetValue(key, out var v) ? v : defaultValue; }
         public static void DeleteAll() { Values.Clear(); }
         public static void Save()
         {
@@ -141,8 +113,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static Object Load(string path) { return Engine.LoadPrefab(path); }
-        public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-        public static void UnloadUnusedAssets() { }
     }
 
     public class TextAsset : Object
@@ -151,7 +121,6 @@ namespace UnityEngine
         public TextAsset() : this("") { }
         public TextAsset(string text) { content = text; }
         public string text { get { return content; } }
-        public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(content); } }
     }
 
     /// <summary>Reads file:// URLs at once; any other URL fails, as there is no network.</summary>
@@ -161,9 +130,7 @@ namespace UnityEngine
         public byte[] bytes { get; private set; }
         public string error { get; private set; }
         public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
         public Dictionary<string, string> responseHeaders { get; private set; }
-        public string text { get { return bytes == null ? "" : System.Text.Encoding.UTF8.GetString(bytes); } }
         public override bool keepWaiting { get { return false; } }
 
         public WWW(string url)
@@ -196,9 +163,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0, m_Type1, m_Type2;
+        public Type m_Type0;
         public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-        public RequireComponent(Type a, Type b) { m_Type0 = a; m_Type1 = b; }
-        public RequireComponent(Type a, Type b, Type c) { m_Type0 = a; m_Type1 = b; m_Type2 = c; }
     }
 }

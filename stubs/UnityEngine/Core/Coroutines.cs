@@ -1,4 +1,4 @@
-// Stand-in for Unity's coroutines and yield instructions (Coroutine, WaitForSeconds, WaitUntil, WaitWhile, AsyncOperation...).
+// Stand-in for Unity's coroutines and yield instructions (Coroutine, WaitForSeconds, WaitUntil, WaitWhile, AsyncOperation).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator root;
-        internal bool done, isInvoke;
+        internal bool done;
         internal int steppedFrame = -1;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waiting;
@@ -32,7 +32,6 @@ namespace UnityEngine
             switch (waiting)
             {
                 case null: return true;
-                case WaitForSecondsRealtime r: return Time.realtimeSinceStartup >= resumeAt;
                 case WaitForSeconds w: return Time.time >= resumeAt;
                 case Coroutine c: return c.done;
                 case AsyncOperation a: return a.isDone;
@@ -54,7 +53,6 @@ namespace UnityEngine
                 object y = stack.Peek().Current;
                 switch (y)
                 {
-                    case WaitForSecondsRealtime r: waiting = r; resumeAt = Time.realtimeSinceStartup + r.waitTime; return;
                     case WaitForSeconds w: waiting = w; resumeAt = Time.time + w.seconds; return;
                     case Coroutine c: if (!c.done) { waiting = c; return; } continue;
                     case AsyncOperation a: if (!a.isDone) { waiting = a; return; } continue;
@@ -71,17 +69,6 @@ namespace UnityEngine
         internal float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        public float waitTime;
-        readonly float until;
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public override bool keepWaiting { get { return Time.realtimeSinceStartup < until; } }
-    }
-
-    public class WaitForEndOfFrame : YieldInstruction { }
-    public class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {
@@ -110,25 +97,19 @@ namespace UnityEngine
         internal Action work;
         internal int startFrame;
         bool finished;
-        public bool allowSceneActivation = true;
-        public int priority;
-        public event Action<AsyncOperation> completed;
 
         public AsyncOperation() { startFrame = Time.frameCount; }
         internal AsyncOperation(Action work) : this() { this.work = work; Engine.asyncOps.Add(this); }
 
         public bool isDone { get { return finished; } }
-        public float progress { get { return finished ? 1f : allowSceneActivation ? 0f : 0.9f; } }
 
-        /// <summary>Runs the operation once a later frame has begun and activation is allowed.</summary>
+        /// <summary>Runs the operation once a later frame has begun.</summary>
         internal bool TryFinish()
         {
-            if (finished || Time.frameCount <= startFrame || !allowSceneActivation) return finished;
+            if (finished || Time.frameCount <= startFrame) return finished;
             finished = true;
             work?.Invoke();
-            completed?.Invoke(this);
             return true;
         }
-        internal void Finish() { finished = true; completed?.Invoke(this); }
     }
 }

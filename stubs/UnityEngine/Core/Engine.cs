@@ -10,7 +10,6 @@ namespace UnityEngine.Headless
     public static class Engine
     {
         public static event Action FixedStep;
-        public static int frame { get { return Time.frameCount; } }
         /// <summary>Receives every log line (type, text); prints to the console by default.</summary>
         public static Action<LogType, string> LogHandler = (type, text) =>
             Console.WriteLine(type == LogType.Log ? text : "[" + type + "] " + text);
@@ -19,7 +18,6 @@ namespace UnityEngine.Headless
         public static readonly List<string> guiLabels = new List<string>();
 
         static readonly Dictionary<string, Action> sceneBuilders = new Dictionary<string, Action>();
-        static readonly List<string> sceneOrder = new List<string>();
         static readonly Dictionary<string, Func<GameObject>> prefabBuilders = new Dictionary<string, Func<GameObject>>();
         static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
         static GameObject prefabHolder;
@@ -38,14 +36,11 @@ namespace UnityEngine.Headless
         static bool buildingPrefab;
         static readonly List<Component> builtComponents = new List<Component>();
 
-        public static void RegisterScene(string name, Action build) { if (!sceneBuilders.ContainsKey(name)) sceneOrder.Add(name); sceneBuilders[name] = build; }
+        public static void RegisterScene(string name, Action build) { sceneBuilders[name] = build; }
         public static void RegisterPrefab(string path, Func<GameObject> build) { prefabBuilders[path] = build; prefabs.Remove(path); }
-        public static bool HasScene(string name) { return sceneBuilders.ContainsKey(name); }
-        internal static int SceneIndex(string name) { return sceneOrder.IndexOf(name); }
-        internal static string SceneName(int index) { return index >= 0 && index < sceneOrder.Count ? sceneOrder[index] : "#" + index; }
         internal static bool CheckScene(string name)
         {
-            if (HasScene(name)) return true;
+            if (sceneBuilders.ContainsKey(name)) return true;
             Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
             return false;
         }

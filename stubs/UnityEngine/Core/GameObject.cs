@@ -39,7 +39,6 @@ namespace UnityEngine
                 return transform.root.gameObject.sceneData != null;
             }
         }
-        public Scene scene { get { return new Scene(transform.root.gameObject.sceneData); } }
         public bool CompareTag(string t) { return objectTag == t; }
 
         public void SetActive(bool value)
@@ -85,12 +84,11 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (req != null && GetComponent(req) == null)
-                    {
-                        if (req == typeof(RectTransform)) ConvertToRect();
-                        else AddComponent(req);
-                    }
+                if (GetComponent(r.m_Type0) == null)
+                {
+                    if (r.m_Type0 == typeof(RectTransform)) ConvertToRect();
+                    else AddComponent(r.m_Type0);
+                }
             if (type == typeof(RectTransform)) { ConvertToRect(); return transform; }
             if (type == typeof(Transform)) return transform;
             var c = AddComponentRaw(type);
@@ -105,7 +103,6 @@ namespace UnityEngine
             return null;
         }
         public T[] GetComponents<T>() { return components.Where(c => c is T && Alive(c)).Cast<T>().ToArray(); }
-        public Component[] GetComponents(Type type) { return components.Where(c => type.IsInstanceOfType(c) && Alive(c)).ToArray(); }
 
         IEnumerable<GameObject> Descendants(bool includeInactive)
         {
@@ -151,20 +148,12 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            foreach (var g in Descendants(false).ToList()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-        }
 
         public static GameObject Find(string name)
         {
             if (name.Contains("/")) { var g = Engine.FindByPath(name); return g != null && g.activeInHierarchy ? g : null; }
             return Engine.AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-        public static GameObject FindGameObjectWithTag(string tag) { return Engine.AllObjects().FirstOrDefault(g => g.tag == tag && g.activeInHierarchy); }
-        public static GameObject[] FindGameObjectsWithTag(string tag) { return Engine.AllObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray(); }
     }
 
     /// <summary>Calls engine messages by name on a component, the most derived declaration first, any access level.</summary>

@@ -52,18 +52,10 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static Object Instantiate(Object original) { return Clone(original, null, false, null); }
-        public static Object Instantiate(Object original, Transform parent) { return Clone(original, parent, false, null); }
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays) { return Clone(original, parent, worldPositionStays, null); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) { return Clone(original, null, false, (position, rotation)); }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) { return Clone(original, parent, false, (position, rotation)); }
-        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null, false, null); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent, false, null); }
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object { return (T)Clone(original, parent, worldPositionStays, null); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return (T)Clone(original, null, false, (position, rotation)); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return (T)Clone(original, parent, false, (position, rotation)); }
+        public static T Instantiate<T>(T original) where T : Object { return (T)Clone(original, null); }
+        public static T Instantiate<T>(T original, Transform parent) where T : Object { return (T)Clone(original, parent); }
 
-        static Object Clone(Object original, Transform parent, bool worldStays, (Vector3 pos, Quaternion rot)? placement)
+        static Object Clone(Object original, Transform parent)
         {
             if (!Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject source = original as GameObject ?? (original as Component)?.gameObject;
@@ -82,15 +74,10 @@ namespace UnityEngine
                 clone = Shell(source, map);
                 clone.name = source.name + "(Clone)";
                 foreach (var pair in map.ToList())
-                    if (pair.Key is Component c && !(c is Transform && !(c is RectTransform)))
-                        CopyFields(c, (Component)pair.Value, map);
-                    else if (pair.Key is RectTransform)
-                        CopyFields(pair.Key, pair.Value, map);
-                Transform t = clone.transform, st = source.transform;
-                if (parent != null) t.SetParent(parent, false);
+                    if (pair.Key is Component c && (!(c is Transform) || c is RectTransform))
+                        CopyFields(c, pair.Value, map);
+                if (parent != null) clone.transform.SetParent(parent, false);
                 else clone.SetScene(Engine.TargetScene());
-                if (placement.HasValue) { t.position = placement.Value.pos; t.rotation = placement.Value.rot; }
-                else if (parent != null && worldStays) { t.position = st.position; t.rotation = st.rotation; }
             }
             finally { Engine.EndBuild(); }
             return map[original] as Object;

@@ -10,11 +10,8 @@ namespace UnityEngine.SceneManagement
 
     internal sealed class SceneData
     {
-        internal string name;
-        internal bool loaded = true;
-        internal readonly int handle;
-        static int next;
-        internal SceneData(string name) { this.name = name; handle = ++next; }
+        internal readonly string name;
+        internal SceneData(string name) { this.name = name; }
     }
 
     public struct Scene
@@ -22,49 +19,26 @@ namespace UnityEngine.SceneManagement
         internal readonly SceneData data;
         internal Scene(SceneData data) { this.data = data; }
         public string name { get { return data?.name; } }
-        public bool isLoaded { get { return data != null && data.loaded; } }
-        public int handle { get { return data?.handle ?? 0; } }
-        public int buildIndex { get { return Engine.SceneIndex(name); } }
-        public bool IsValid() { return data != null; }
-        public GameObject[] GetRootGameObjects() { var d = data; return Engine.AllObjects().Where(g => g.transform.parent == null && g.sceneData == d).ToArray(); }
-        public static bool operator ==(Scene a, Scene b) { return a.data == b.data; }
-        public static bool operator !=(Scene a, Scene b) { return a.data != b.data; }
-        public override bool Equals(object o) { return o is Scene s && s.data == data; }
-        public override int GetHashCode() { return handle; }
     }
 
     public static class SceneManager
     {
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
         public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount { get { return Engine.scenes.Count; } }
         public static Scene GetActiveScene() { return new Scene(Engine.activeScene); }
-        public static Scene GetSceneAt(int i) { return new Scene(Engine.scenes[i]); }
-        public static Scene GetSceneByName(string name) { return new Scene(Engine.scenes.FirstOrDefault(s => s.name == name)); }
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded) return false;
-            var old = Engine.activeScene;
-            Engine.activeScene = scene.data;
-            activeSceneChanged?.Invoke(new Scene(old), scene);
-            return true;
-        }
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             if (!Engine.CheckScene(sceneName)) return;
             Engine.pendingLoads.Add(() => Load(sceneName, mode));
         }
-        public static void LoadScene(int index, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(Engine.SceneName(index), mode); }
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             if (!Engine.CheckScene(sceneName)) return null;
             return new AsyncOperation(() => Load(sceneName, mode));
         }
-        public static AsyncOperation LoadSceneAsync(int index, LoadSceneMode mode = LoadSceneMode.Single) { return LoadSceneAsync(Engine.SceneName(index), mode); }
 
         public static AsyncOperation UnloadSceneAsync(string sceneName)
         {
@@ -72,7 +46,6 @@ namespace UnityEngine.SceneManagement
             if (data == null) { Debug.LogError("Scene to unload is invalid"); return null; }
             return new AsyncOperation(() => Unload(data));
         }
-        public static AsyncOperation UnloadSceneAsync(Scene scene) { return scene.isLoaded ? UnloadSceneAsync(scene.name) : null; }
 
         internal static void Load(string sceneName, LoadSceneMode mode)
         {
@@ -90,7 +63,6 @@ namespace UnityEngine.SceneManagement
         {
             foreach (var g in Engine.AllObjects().Where(g => g.transform.parent == null && g.sceneData == data).ToList())
                 Engine.DestroyNow(g);
-            data.loaded = false;
             Engine.scenes.Remove(data);
             if (Engine.activeScene == data) Engine.activeScene = Engine.scenes.LastOrDefault();
             sceneUnloaded?.Invoke(new Scene(data));
