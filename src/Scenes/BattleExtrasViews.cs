@@ -5,7 +5,6 @@
  * its code waits on.
  */
 using System.Collections.Generic;
-using System.Reflection;
 using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -78,7 +77,7 @@ public static class BattleExtrasViews
         behaviour.hand = Sprite("Hand", root.transform, "BatHand", true);
         Animator animator = root.GetComponent<Animator>();
         FlyDropStates(animator);
-        Set(behaviour, "_animator", animator);
+        ViewKit.SetSerialized(behaviour, "_animator", animator);
         return root;
     }
 
@@ -86,10 +85,10 @@ public static class BattleExtrasViews
     {
         GameObject root = ViewKit.Node("ExtraStuffBird", null, typeof(Animator), typeof(ExtraStuffBirdBehaviour), typeof(ExtraStuffBird));
         ExtraStuffBirdBehaviour behaviour = root.GetComponent<ExtraStuffBirdBehaviour>();
-        Set(behaviour, "_spriteRenderer", Sprite("Bird", root.transform, null, false));
-        Set(behaviour, "_zoomBirdSpriteRenderer", Sprite("ZoomBird", root.transform, null, false));
-        Set(behaviour, "_leftRingSpriteRenderer", Sprite("LeftRing", root.transform, null, false));
-        Set(behaviour, "_rightRingSpriteRenderer", Sprite("RightRing", root.transform, null, false));
+        ViewKit.SetSerialized(behaviour, "_spriteRenderer", Sprite("Bird", root.transform, null, false));
+        ViewKit.SetSerialized(behaviour, "_zoomBirdSpriteRenderer", Sprite("ZoomBird", root.transform, null, false));
+        ViewKit.SetSerialized(behaviour, "_leftRingSpriteRenderer", Sprite("LeftRing", root.transform, null, false));
+        ViewKit.SetSerialized(behaviour, "_rightRingSpriteRenderer", Sprite("RightRing", root.transform, null, false));
         // One sprite a colour, in the colours' order: Red, Blue, Yellow, Green, Purple.
         foreach (string list in new[] { "_birdSprites", "_birdZoomSprites", "_ringSprites" })
         {
@@ -98,7 +97,7 @@ public static class BattleExtrasViews
             {
                 sprites.Add(ViewKit.Blank(list.Substring(1) + color));
             }
-            Set(behaviour, list, sprites);
+            ViewKit.SetSerialized(behaviour, list, sprites);
         }
         Animator animator = root.GetComponent<Animator>();
         FlyDropStates(animator);
@@ -112,7 +111,7 @@ public static class BattleExtrasViews
             animator.AddTransition(state, "Idle", null, true);
         }
         animator.AddBehaviour(new ExtraStuffBirdStateMachine());
-        Set(behaviour, "_animator", animator);
+        ViewKit.SetSerialized(behaviour, "_animator", animator);
         return root;
     }
 
@@ -182,20 +181,5 @@ public static class BattleExtrasViews
         AudioSource source = go.AddComponent<AudioSource>();
         source.clip = ViewKit.Clip(clip);
         source.playOnAwake = false;
-    }
-
-    // A serialized field that the inspector sets on a prefab and code never assigns.
-    static void Set(object target, string field, object value)
-    {
-        for (System.Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new System.MissingFieldException(target.GetType().Name, field);
     }
 }

@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -361,7 +360,7 @@ public static class BattleScene
         {
             feathers.Add(ViewKit.Blank("Feather" + color));
         }
-        typeof(BattleUI).GetField("_featherSprites", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(ui, feathers);
+        ViewKit.SetSerialized(ui, "_featherSprites", feathers);
     }
 
     static GameObject BuildBubble()

@@ -3,6 +3,7 @@
  * read. Art is a blank placeholder named as the code asks for it.
  */
 using System;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
@@ -139,5 +140,20 @@ public static class ViewKit
         source.loop = true;
         source.playOnAwake = true;
         return source;
+    }
+
+    // A serialized field that the inspector sets on a prefab and code never assigns.
+    public static void SetSerialized(object target, string field, object value)
+    {
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 }
