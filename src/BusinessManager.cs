@@ -596,6 +596,8 @@ public class BusinessManager : MonoBehaviour
         {
             return;
         }
+
+        _zyTools.ShowAdTriangle();
     }
 
     public static void ShowBigPic()
@@ -604,6 +606,8 @@ public class BusinessManager : MonoBehaviour
         {
             return;
         }
+
+        _zyTools.ShowBigPic();
     }
 
 
@@ -621,5 +625,7 @@ public class BusinessManager : MonoBehaviour
         {
             return;
         }
+
+        _zyTools.HideAdTriangle();
     }
 }

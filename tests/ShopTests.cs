@@ -7,9 +7,9 @@ using Xunit;
 /// <summary>The shop (issue 8): opened over the lobby, its products, unpaid purchases, free gems, the timed offer.</summary>
 public class ShopTests
 {
-    static void ToLobby(string dir = null)
+    static void ToLobby(string dir = null, params string[] options)
     {
-        Play.Start("LoadingScene", dir);
+        Play.Start("LoadingScene", dir, options);
         Play.Until(() => Play.Screen().Contains("Touch to start"));
         Play.Do("click LoadingCanvas/Loading");
         Play.Until(() => Lobby.Instance != null);
@@ -153,24 +153,26 @@ public class ShopTests
     }
 
     [Fact]
-    public void OfferBarCountsDownWhileTheOfferTimerRuns()
+    public void OfferBarShowsWhenTheOnlineParameterIsOnAndCountsDownWhileTheOfferTimerRuns()
     {
-        ToLobby();
-        LocalUser.ShopOfferInfo offer = LocalUser.Instance.shopOfferInfo;
-        // The last offer ended eight days ago, past the 7-day gap: a new one is drawn and runs.
-        offer.preOfferOverDate = DateTime.Now.AddDays(-8).ToBinary();
-        offer.RefreshOfferTimers();
-        Assert.True(offer.offerTimer.running);
-        Shop shop = OpenShop();
-        // The special bar replaces the offered product's bar only while the remote switch is on.
-        ShopProducBar[] bars = Bars(shop);
-        Assert.Equal(5, bars.Length);
-        Assert.Equal(BusinessManager.IsGemProductOfferEnable(), bars.Any(b => b is ShopProductSpecialOfferBar && b.gemProductId == offer.productId));
+        LocalUser.ShopOfferInfo offer = null;
+        ShopProducBar offered = null;
+        // The special bar replaces the offered product's bar only while the online parameter is on.
+        foreach (bool enabled in new[] { false, true })
+        {
+            ToLobby(null, enabled ? new[] { "--param", "gem_offer_enable=1" } : new string[0]);
+            offer = LocalUser.Instance.shopOfferInfo;
+            // The last offer ended eight days ago, past the 7-day gap: a new one is drawn and runs.
+            offer.preOfferOverDate = DateTime.Now.AddDays(-8).ToBinary();
+            offer.RefreshOfferTimers();
+            Assert.True(offer.offerTimer.running);
+            ShopProducBar[] bars = Bars(OpenShop());
+            Assert.Equal(5, bars.Length);
+            offered = bars.Single(b => b.gemProductId == offer.productId);
+            Assert.Equal(enabled, offered is ShopProductSpecialOfferBar);
+        }
 
-        ShopProductSpecialOfferBar bar = UnityEngine.Object.Instantiate(DynamicResourceManager.GetPrefab("ShopProductSpecialOfferBar"), shop.productBarsContainer).GetComponent<ShopProductSpecialOfferBar>();
-        bar.bonusItemIndex = offer.bonusItemIndex;
-        bar.gemProductId = offer.productId;
-        bar.Refresh();
+        ShopProductSpecialOfferBar bar = (ShopProductSpecialOfferBar)offered;
         ProductMeta.GemProduct product = ProductMeta.gemProducts[offer.productId];
         Assert.Equal(((int)product.gemCount).ToString(), bar.productCountText.text);
         Assert.Equal(((int)product.offerInfo.bonusItems[offer.bonusItemIndex].count).ToString(), bar.bonusItemCountText.text);

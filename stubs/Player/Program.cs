@@ -39,6 +39,7 @@ public static class Boot
         Screen.width = 720;
         Screen.height = 1280;
         Application.systemLanguage = SystemLanguage.English;
+        AndroidJavaClass.onlineParams.Clear();
         for (int i = 0; i < args.Length; i++)
         {
             switch (args[i])
@@ -49,6 +50,11 @@ public static class Boot
                     string lang = args[++i];
                     if (lang != "cn" && lang != "en") throw new ArgumentException("--language takes cn or en");
                     Application.systemLanguage = lang == "cn" ? SystemLanguage.ChineseSimplified : SystemLanguage.English;
+                    break;
+                case "--param":
+                    string[] kv = args[++i].Split(new[] { '=' }, 2);
+                    if (kv.Length != 2) throw new ArgumentException("--param takes KEY=VALUE");
+                    AndroidJavaClass.onlineParams[kv[0]] = kv[1];
                     break;
                 case "--screen":
                     var wh = args[++i].Split('x');

@@ -1,5 +1,6 @@
 // Stand-in for AndroidJavaClass/AndroidJavaObject: the Android device and its SDKs; logs each call and answers as an unpaid device.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -36,7 +37,7 @@ public class AndroidJavaObject : IDisposable
             + (args == null ? "" : "(" + string.Join(", ", args.Select(a => a is string s ? "\"" + s + "\"" : Convert.ToString(a, System.Globalization.CultureInfo.InvariantCulture))) + ")"));
 
     // Objects come back as new device objects named after the member (the activity, its package
-    // manager, the package info); strings as ""; anything else as default (GetParamOf "", IsCanRate false).
+    // manager, the package info); strings as ""; anything else as default (IsCanRate false).
     protected static T Answer<T>(string member)
     {
         if (typeof(T) == typeof(AndroidJavaObject))
@@ -69,6 +70,9 @@ public class AndroidJavaObject : IDisposable
 
 public class AndroidJavaClass : AndroidJavaObject
 {
+    /// <summary>The SDK's online parameters, which GetParamOf answers (the player's --param KEY=VALUE); "" for any other key.</summary>
+    public static readonly Dictionary<string, string> onlineParams = new Dictionary<string, string>();
+
     public AndroidJavaClass(string className) : base(className) { }
 
     public void CallStatic(string methodName, params object[] args) => Log(methodName, args);
@@ -76,6 +80,8 @@ public class AndroidJavaClass : AndroidJavaObject
     public T CallStatic<T>(string methodName, params object[] args)
     {
         Log(methodName, args);
+        if (methodName == "GetParamOf")
+            return (T)(object)(onlineParams.TryGetValue((string)args[0], out string value) ? value : "");
         return Answer<T>(methodName);
     }
 
