@@ -1,7 +1,8 @@
 /*
  * The ghost, save-the-birds and boss modes and the extra stuff on the board (issue 7), played
  * through the game's code as the player joins it: levels 4 (ghost), 5 (birds), 6 (boss) and 3
- * (bat, cloud, spider net, rocket), whose shot colours are scripted by their "pq" queues.
+ * (bat, cloud, spider net, rocket), whose shot colours are scripted by their "pq" queues; and the
+ * item levels' tutorial mask over the free item (level 2).
  */
 using System.Linq;
 using UnityEngine;
@@ -10,6 +11,15 @@ using Xunit;
 public class BattleExtrasTests
 {
     static Battle Enter(int levelId)
+    {
+        Load(levelId);
+        Play.CloseTutorials();
+        Ready();
+        return Battle.Instance;
+    }
+
+    // Enters the level and waits for its first round and its tutorial.
+    static Battle Load(int levelId)
     {
         Play.Start();
         Play.Until(() => Play.Screen().Contains("Touch to start"));
@@ -58,6 +68,31 @@ public class BattleExtrasTests
     {
         Play.Until(() => Play.Screen().Contains("WinAlertView/NextButton"), 15);
         Assert.Empty(Play.Errors());
+    }
+
+    [Fact]
+    public void AnItemLevelsTutorialEndsInAMaskOverItsFreeItemWhoseTapArmsItForTheNextShot()
+    {
+        Battle battle = Load(2);
+        const string views = "Director/GlobalCanvas/AlertViewManager(Clone)/";
+        Assert.Contains(views + "TutorialView/TutorialText: Magic item 1: tap it, then shoot it at the bubbles.", Play.Screen());
+        Play.Do("click " + views + "TutorialView/CloseButton");
+        Play.Wait(1);
+        Assert.Contains(views + "TutorialMaskView/ContentText: Tap here to use the free magic item", Play.Screen());
+        TutorialMaskView mask = Singleton<AlertViewManager>.Instance.GetCurrentAlertView() as TutorialMaskView;
+        Transform button = Singleton<BattleUI>.Instance.magicItemButtonsPanelObj.transform.Find("MagicItemButton1");
+        Assert.Equal((Vector2)button.position, (Vector2)mask.maskObj.transform.position);
+        Play.Do("click " + views + "TutorialMaskView/Mask");
+        Play.Wait(1);
+        Assert.IsType<MagicItem1>(battle.shooter.magicItemSlot.bubble);
+        Assert.True(Singleton<BattleUI>.Instance.magicItemCancelButtonObj.activeSelf);
+        // The shot is the item's: it leaves the slot and takes no move.
+        Aim(4, 2);
+        Aim(4, 2, "drag");
+        Aim(4, 2, "up");
+        Assert.Null(battle.shooter.magicItemSlot.bubble);
+        Assert.Equal(6, battle.remaindBubbles);
+        Won();
     }
 
     [Fact]
@@ -150,6 +185,10 @@ public class BattleExtrasTests
             battle.bubbleBox.grids.Keys.OrderBy(p => p.y).ThenBy(p => p.x));
         // Yellow on the net's pair touches the rocket, which now points left along row 2.
         Assert.Equal(5, (At(9, 2).bubble.special as SpecialStuffRocket).direction);
+        // Three shots without the level's free item bring its mask back.
+        Assert.IsType<TutorialMaskView>(Singleton<AlertViewManager>.Instance.GetCurrentAlertView());
+        Play.CloseTutorials();
+        Ready();
         ShootAt(8, 2);
         Won();
         Assert.Empty(battle.bubbleBox.grids);

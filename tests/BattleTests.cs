@@ -29,10 +29,7 @@ public class BattleTests
         Press("EnterLevelAlertView/EnterButton");
         Play.Until(() => Battle.Instance != null && Battle.Instance.round > 0, 15);
         Play.Wait(0.5f);
-        if (Play.Screen().Contains("TutorialView/CloseButton"))
-        {
-            Press("TutorialView/CloseButton");
-        }
+        Play.CloseTutorials();
         Ready();
         return Battle.Instance;
     }

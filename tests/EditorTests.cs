@@ -187,6 +187,7 @@ public class EditorTests
         Play.Start();
         Boot.LayData(data, Application.streamingAssetsPath);
         Play.Until(() => Play.Screen().Contains("Touch to start"));
+        Director.Instance.InitAlertViewManager();
         foreach (int id in levels)
         {
             Director.Instance.LoadBattle(id);

@@ -74,5 +74,22 @@ static class Play
         Assert.True(condition(), "timed out; log:\n" + string.Join("\n", Log.TakeLast(30)));
     }
 
+    /// <summary>Closes a battle's tutorial and its item mask, if shown, as a player would: the mask's tap arms the free item, which is then put back.</summary>
+    public static void CloseTutorials()
+    {
+        const string views = "Director/GlobalCanvas/AlertViewManager(Clone)/";
+        if (Screen().Contains(views + "TutorialView/CloseButton"))
+        {
+            Do("click " + views + "TutorialView/CloseButton");
+            Wait(1);
+        }
+        if (Screen().Contains(views + "TutorialMaskView/Mask"))
+        {
+            Do("click " + views + "TutorialMaskView/Mask");
+            Wait(1);
+            Do("click BattleUI/Canvas1/MagicItemCancelButton");
+        }
+    }
+
     public static string[] Errors() { return Log.Where(l => l.StartsWith("[Exception]") || l.StartsWith("[Error]")).ToArray(); }
 }
