@@ -15,6 +15,8 @@ using Xunit;
 public class EditorTests
 {
     const string Info = "LevelEditor/Info/", Map = "LevelEditor/Map/", Cell = "Bubbles/Content/Cell(Clone)/";
+    // The open message covers the editor until it is closed.
+    const string Close = "click LevelEditor/AlertViewManager/TextAlert/CloseButton";
 
     /// <summary>A copy of the game's data folder (what the player lays out at start).</summary>
     static string Data()
@@ -34,7 +36,7 @@ public class EditorTests
     {
         persistent = Play.Start("LevelEditorScene", persistent);
         Play.Do("type LevelEditor/Settings/Path " + folder, "type LevelEditor/Settings/User alice",
-            "type LevelEditor/Settings/Password secret", "click LevelEditor/Settings/Save");
+            "type LevelEditor/Settings/Password secret", "click LevelEditor/Settings/Save", Close);
         return persistent;
     }
 
@@ -93,6 +95,7 @@ public class EditorTests
         Play.Do("click " + Info + "PopQueue5", "type " + Info + "GridLoop 1", "click " + Info + "Save");
         Assert.Equal("保存成功!", Said());
         Assert.Empty(Play.Errors());
+        Play.Do(Close);
 
         JsonData file = Saved(levels, 1);
         Assert.False(((System.Collections.IDictionary)file).Contains("gmp"));
@@ -130,6 +133,7 @@ public class EditorTests
             "pick " + rate + "Color 3", "click " + Info + "Boss/AddRate", "click " + Info + "Save");
         Assert.Equal("保存成功!", Said());
         Assert.Empty(Play.Errors());
+        Play.Do(Close);
 
         LevelMeta meta = new LevelMeta(levels + "/Level6.json");
         LevelMeta.LevelModeProperty boss = meta.levelModeProperty;
@@ -182,6 +186,7 @@ public class EditorTests
             // Not for the boss: BubbleBox reads the bird distribution of a looping level with a gmp.
             Play.Do("type " + Info + "GridLoop " + (id == 6 ? 0 : 1), "click " + Info + "Save");
             Assert.Equal("保存成功!", Said());
+            Play.Do(Close);
         }
 
         Play.Start();
@@ -208,15 +213,17 @@ public class EditorTests
         Editor(wc);
         Play.Do("click LevelEditor/Settings/CommitAll");
         Assert.StartsWith("提交成功！ : Adding", Said());
-        Play.Do("click LevelEditor/Settings/UpdateAll");
+        // Commit and update save the settings first: two messages to close.
+        Play.Do(Close, Close, "click LevelEditor/Settings/UpdateAll");
         Assert.StartsWith("更新成功！ : Updating", Said());
 
+        Play.Do(Close, Close);
         Go(1);
-        Play.Do("click " + Info + "PopQueue4", "click " + Info + "Save", "click " + Info + "Commit");
+        Play.Do("click " + Info + "PopQueue4", "click " + Info + "Save", Close, "click " + Info + "Commit");
         Assert.Contains("Committed revision 2.", Said());
         Assert.Contains("r2 | alice", Run("svn", "log " + wc + " -r 2 -q"));
 
-        Play.Do("type LevelEditor/Settings/Path " + root, "click LevelEditor/Settings/UpdateAll");
+        Play.Do(Close, "type LevelEditor/Settings/Path " + root, "click LevelEditor/Settings/UpdateAll");
         Assert.StartsWith("错误 : svn: E155007", Said());
     }
 }

@@ -102,6 +102,24 @@ public class LobbyTests
     }
 
     [Fact]
+    public void AnOpenDialogCoversTheMapSoTheLockTakesATapOnlyOnceItCloses()
+    {
+        EnterLobby();
+        string lockButton = Map + "Modules/Cell(Clone)/LevelMapModule2(Clone)/Slot4/LevelLock(Clone)";
+        Play.Do("click " + Level1);
+        Play.Wait(0.5f);
+        Play.Do("click " + lockButton);
+        Assert.Contains("button " + lockButton + " (takes no clicks)", Play.Screen());
+        Play.Do("click " + Views + "EnterLevelAlertView/CloseButton");
+        Play.Wait(0.5f);
+        Assert.Null(Current());
+
+        Play.Do("click " + lockButton);
+        Play.Wait(0.5f);
+        Assert.Equal("LockAlertView", Current().name);
+    }
+
+    [Fact]
     public void WithNoLivesEnterOpensTheBuyHealthViewAndBuyingALifeSpendsGems()
     {
         EnterLobby();

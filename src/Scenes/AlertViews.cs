@@ -1,6 +1,6 @@
 /*
- * The AlertViewManager prefab with every view the code shows by name, each hidden, its fields and
- * buttons wired to the view's own methods (so that the manager's clone calls the clone), and the
+ * The AlertViewManager prefab with every view the code shows by name, each hidden over a full-screen
+ * raycast background, its fields and buttons wired to the view's own methods (so that the manager's clone calls the clone), and the
  * ShareImageCarrier prefab that registers the share images.
  */
 using System.Collections.Generic;
@@ -78,10 +78,11 @@ public static class AlertViews
         return root.gameObject;
     }
 
-    // A hidden full-screen view, with a close button unless it has none.
+    // A hidden full-screen view on a raycast background that keeps taps from what lies beneath, with a close
+    // button unless it has none.
     static T View<T>(Transform manager, string name, bool closeButton = true) where T : AlertViewBehaviour
     {
-        GameObject go = ViewKit.Panel(name, manager).gameObject;
+        GameObject go = ViewKit.Panel(name, manager, typeof(Image)).gameObject;
         go.SetActive(false);
         T view = go.AddComponent<T>();
         if (closeButton)

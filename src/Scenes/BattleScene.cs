@@ -306,7 +306,8 @@ public static class BattleScene
         ViewKit.OnPointer(touchArea.gameObject, EventTriggerType.PointerDown, shooter.OnPointerDown);
         ViewKit.OnPointer(touchArea.gameObject, EventTriggerType.Drag, shooter.OnDrag);
         ViewKit.OnPointer(touchArea.gameObject, EventTriggerType.PointerUp, shooter.OnPointerUp);
-        RectTransform changer = ViewKit.Panel("BubbleChanger", touchCanvas.transform, typeof(NonDrawingGraphic));
+        RectTransform changer = ViewKit.Node("BubbleChanger", touchCanvas.transform, typeof(RectTransform), typeof(NonDrawingGraphic)).transform as RectTransform;
+        changer.position = shooter.transform.position;
         ViewKit.OnPointer(changer.gameObject, EventTriggerType.PointerClick, shooter.OnPointerClickBubbleChanger);
 
         GameObject uiObj = ViewKit.Node("BattleUI");

@@ -36,7 +36,9 @@ public static class LevelEditorScene
             carrier.sprites.Add(ViewKit.Blank("SpecialBubble" + (int)type));
         }
         Camera camera = ViewKit.Camera("MainCamera", null, true);
+        // Above a test play's canvases, so that its stop button takes clicks.
         Canvas canvas = ViewKit.Canvas("LevelEditor", null, camera);
+        canvas.sortingOrder = 1;
         LevelEditor editor = canvas.gameObject.AddComponent<LevelEditor>();
 
         Transform settings = ViewKit.Panel("Settings", canvas.transform);
@@ -53,8 +55,9 @@ public static class LevelEditorScene
         BuildBattleTemplates(editor);
         editor.infoEditor = BuildInfo(canvas.transform);
         editor.mapEditor = BuildMap(canvas.transform);
-        // The game's alert manager (its "TextAlert" view, and the tutorial views a test play shows).
-        UnityEngine.Object.Instantiate(DynamicResourceManager.GetPrefab("AlertViewManager")).name = "AlertViewManager";
+        // The game's alert manager (its "TextAlert" view, and the tutorial views a test play shows),
+        // drawn over the editor.
+        UnityEngine.Object.Instantiate(DynamicResourceManager.GetPrefab("AlertViewManager"), canvas.transform).name = "AlertViewManager";
     }
 
     /// <summary>

@@ -22,7 +22,9 @@ public static class LoadingScene
     {
         GameObject director = ViewKit.Node("Director");
         Camera camera = ViewKit.Camera("GlobalCamera", director.transform, false);
+        // The fade and the dialogs are drawn above the scenes' canvases.
         Canvas canvas = ViewKit.Canvas("GlobalCanvas", director.transform, camera);
+        canvas.sortingOrder = 1;
         Image blackFade = ViewKit.Picture("BlackFade", canvas.transform);
         ViewKit.Stretch(blackFade.rectTransform);
         blackFade.color = new Color(0, 0, 0, 0);

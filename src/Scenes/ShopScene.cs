@@ -19,8 +19,11 @@ public static class ShopScene
 
     static void Build()
     {
+        // Above the global canvas: the shop opens over the dialog whose purchase lacked gems. Its
+        // full-screen raycast background keeps taps from the scene and the dialogs beneath.
         Canvas canvas = ViewKit.Canvas("ShopCanvas", null, Camera.main);
-        RectTransform root = ViewKit.Panel("Shop", canvas.transform);
+        canvas.sortingOrder = 2;
+        RectTransform root = ViewKit.Panel("Shop", canvas.transform, typeof(Image));
         ViewKit.Music(root.gameObject, "ShopMusic");
         Shop shop = root.gameObject.AddComponent<Shop>();
         shop.productBarsContainer = ViewKit.Panel("ProductBars", root);

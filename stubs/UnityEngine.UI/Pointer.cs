@@ -14,12 +14,59 @@ namespace UnityEngine.Headless
         static Vector2 last;
         static GameObject hovered;
 
-        // False for an object not active in the hierarchy, or whose Graphic is disabled or not a raycast target.
+        // False for an object not active in the hierarchy, whose Graphic is disabled or not a raycast target, or that is covered.
         public static bool Hittable(GameObject go)
         {
             if (go == null || !go.activeInHierarchy) return false;
             var g = go.GetComponent<Graphic>();
-            return g == null || (g.enabled && g.raycastTarget);
+            return (g == null || (g.enabled && g.raycastTarget)) && !Covered(go);
+        }
+
+        // Covered by an active raycast target outside its own subtree, drawn above it and overlapping it. The views
+        // lay out nothing finer than full-screen covers (buttons keep their default rects), so a cover must be as
+        // large as the screen; a rect is in canvas pixels before scale, so a dialog popping in from small covers at once.
+        static bool Covered(GameObject go)
+        {
+            List<int> order = null;
+            foreach (var g in Object.FindObjectsOfType<Graphic>())
+            {
+                Rect r = g.rectTransform.rect;
+                if (!g.enabled || !g.raycastTarget || r.width < Screen.width || r.height < Screen.height || Within(g.transform, go.transform)) continue;
+                if (Above(DrawOrder(g.transform), order ?? (order = DrawOrder(go.transform)))) return true;
+            }
+            return false;
+        }
+
+        static bool Within(Transform t, Transform root)
+        {
+            for (; t != null; t = t.parent) if (t == root) return true;
+            return false;
+        }
+
+        // As Unity sorts hits: by the sorting order of the outermost canvas (0 outside any), then an object outside any
+        // canvas (a sprite, nearer the camera than the canvases' plane) above one inside, then the roots in the order
+        // they were made (a scene loaded later on top), then the hierarchy (a parent before its children, a sibling
+        // before later ones).
+        static List<int> DrawOrder(Transform t)
+        {
+            var order = new List<int>();
+            Canvas canvas = null;
+            for (; t.parent != null; t = t.parent)
+            {
+                order.Insert(0, t.parent.children.IndexOf(t));
+                canvas = t.GetComponent<Canvas>() ?? canvas;
+            }
+            canvas = t.GetComponent<Canvas>() ?? canvas;
+            order.Insert(0, Engine.live.IndexOf(t.gameObject));
+            order.Insert(0, canvas != null ? 0 : 1);
+            order.Insert(0, canvas != null ? canvas.sortingOrder : 0);
+            return order;
+        }
+
+        static bool Above(List<int> a, List<int> b)
+        {
+            for (int i = 0; i < a.Count && i < b.Count; i++) if (a[i] != b[i]) return a[i] > b[i];
+            return a.Count > b.Count;
         }
 
         public static bool Click(GameObject go)
