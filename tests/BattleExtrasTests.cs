@@ -72,6 +72,14 @@ public class BattleExtrasTests
         Assert.Equal(7, battle.bubbleBox.rowCount);
         Assert.Equal(64, battle.bubbleBox.grids.Count);
         Play.Until(() => battle.score == 6 * (int)BattleMeta.dropScore);
+        // A swapped yellow lands among the blues and pops nothing: its push on the last live row
+        // drops nothing at the shield.
+        Play.Do("click TouchCanvas/BubbleChanger");
+        Ready();
+        ShootAt(6, 5);
+        Assert.Equal(LevelMeta.BubbleColor.Yellow, At(6, 5).bubble.color);
+        Assert.Equal(65, battle.bubbleBox.grids.Count);
+        Assert.Equal(6 * (int)BattleMeta.dropScore, battle.score);
         Aim(5, 4);
         Aim(5, 4, "drag");
         Play.Wait(0.5f);
@@ -120,8 +128,12 @@ public class BattleExtrasTests
         Assert.Equal(Battle.GameOverResultType.Processing, battle.gameOverResult);
         Play.Until(() => At(3, 3) != null && battle.round == 2);
         Ready();
+        // Yellow pops the right track: its three fairies kill the boss. Each queued hit plays
+        // Hitted and runs its fairy's removal, then the boss dies.
         ShootAt(7, 4);
         Won();
+        Play.Until(() => battle.processCount == 0);
+        Assert.Empty(Play.Errors());
         Assert.True(battle.boss.life <= 0);
         Assert.True(battle.boss.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Dead"));
     }

@@ -53,7 +53,8 @@ public static class BattleExtrasViews
         behaviour.canvas = ViewKit.Canvas("Canvas", root.transform, null);
         behaviour.bossGraphic = ViewKit.Add<SkeletonGraphic>("BossGraphic", behaviour.canvas.transform);
         // An attack ends after its clip (the relive tracks start then); each queued hit plays
-        // Hitted once; the last hit at life 0 ends in Dead. The life parameter is only set by hits.
+        // Hitted once; the last hit at life 0 ends in Dead. The life parameter is only set by hits,
+        // and hitted counts the hit playing with those queued behind it until the Hitted exit.
         Animator animator = behaviour.bossAnimator = root.GetComponent<Animator>();
         animator.AddState(BossBehaviour.kIdleStateName, 1f, true);
         animator.AddState(BossBehaviour.kAttackStateName, 1f);
@@ -62,7 +63,7 @@ public static class BattleExtrasViews
         animator.AddTransition(BossBehaviour.kIdleStateName, BossBehaviour.kHittedStateName, "hitted>0");
         animator.AddTransition(BossBehaviour.kIdleStateName, BossBehaviour.kAttackStateName, "attack");
         animator.AddTransition(BossBehaviour.kAttackStateName, BossBehaviour.kIdleStateName, null, true);
-        animator.AddTransition(BossBehaviour.kHittedStateName, BossBehaviour.kDeadStateName, "life==0", true);
+        animator.AddTransition(BossBehaviour.kHittedStateName, BossBehaviour.kDeadStateName, "life==0 && hitted<2", true);
         animator.AddTransition(BossBehaviour.kHittedStateName, BossBehaviour.kIdleStateName, null, true);
         animator.AddBehaviour(new PZStateManchine());
         return root;

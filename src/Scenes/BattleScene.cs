@@ -285,7 +285,11 @@ public static class BattleScene
 
     static Shield BuildShield()
     {
-        BoxCollider2D collider = Trigger("Shield", null, new Vector2(0, 0.365f), new Vector2(6.6f, 0.05f));
+        // In a ghost level the last live row rests centred at y 0.7 (its bottom at 0.4) and the
+        // first cut row one row lower, at 0.18. The band lies on that line: every cut row crosses
+        // it as the board scrolls down (or rests on it), while a live bubble pushed by a landing or
+        // a fairy (0.12 at most) stays above it.
+        BoxCollider2D collider = Trigger("Shield", null, new Vector2(0, 0.18f), new Vector2(6.6f, 0.05f));
         collider.gameObject.AddComponent<SpriteRenderer>().sprite = ViewKit.Blank("Shield");
         collider.gameObject.AddComponent<AudioSource>().clip = ViewKit.Clip("shield");
         Shield shield = collider.gameObject.AddComponent<Shield>();
