@@ -131,6 +131,10 @@ public class BossReliveTrack : MonoBehaviour
                             var pproperty = mode.bossReliveBubbleCreateToken.bossReliveBubbleRandomIdAndProperties[rr[runningNewFairyRandom].randomId];
 					        meta.bubbles = pproperty.bubbles;
 					        effectGrid.SetMeta(meta);
+                            // A preset's fairy is counted as a random one is, since its removal lowers the count.
+                            if (effectGrid.GetExtraStuffByType(LevelMeta.BubbleType.Sprite)) {
+                                Singleton<Battle>.Instance.boss.fairyCount++;
+                            }
                         }
                     }
                     else {

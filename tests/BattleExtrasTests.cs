@@ -3,17 +3,20 @@
  * through the game's code as the player joins it: levels 4 (ghost), 5 (birds), 6 (boss) and 3
  * (bat, cloud, spider net, rocket), whose shot colours are scripted by their "pq" queues.
  */
+using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class BattleExtrasTests
 {
-    static Battle Enter(int levelId)
+    // A seed fixes the random draws that the game seeds from the clock at start.
+    static Battle Enter(int levelId, int? seed = null)
     {
         Play.Start();
         Play.Until(() => Play.Screen().Contains("Touch to start"));
         Singleton<Director>.Instance.InitAlertViewManager();
+        if (seed != null) UnityEngine.Random.InitState(seed.Value);
         Singleton<Director>.Instance.LoadBattle(levelId);
         Play.Until(() => Battle.Instance != null && Battle.Instance.round > 0, 15);
         Ready();
@@ -89,17 +92,29 @@ public class BattleExtrasTests
         Assert.Equal(0, battle.remaindTargetCount);
     }
 
+    static int Birds() { return Battle.Instance.bubbleBox.grids.Values.Count(g => g.GetExtraStuffByType(LevelMeta.BubbleType.Bird) != null); }
+
     [Fact]
-    public void BirdsAreFreedWhenTheirBubblesGoAndSavingAllWins()
+    public void TheLoopedRowsRepeatForTheTargetBirdsAreFreedWhenTheirBubblesGoAndSavingAllWins()
     {
         Battle battle = Enter(5);
-        Assert.Equal("0/2", Target());
-        // Red joins the red bird's pair: the bird leaves and its feather flies to the counter.
+        // Both rows loop: a loop holds two birds and the distribution adds one per two rows, so
+        // the target of 6 takes two loops, 4 rows, and the distribution places the last two birds.
+        Assert.Equal(4, battle.bubbleBox.rowCount);
+        Assert.Equal(16, battle.bubbleBox.grids.Count);
+        Assert.Equal(LevelMeta.BubbleColor.Red, At(3, 3).bubble.color);
+        Assert.NotNull(At(3, 3).GetExtraStuffByType(LevelMeta.BubbleType.Bird));
+        Assert.Equal(6, Birds());
+        Assert.Equal("0/6", Target());
+        // Red joins the reds of both loops: their birds leave and their feathers fly to the counter.
         ShootAt(2, 1);
         Assert.Null(At(3, 1));
-        Assert.Equal("1/2", Target());
-        Assert.Equal(1, battle.remaindTargetCount);
+        Assert.Null(At(3, 3));
+        Assert.Equal(Birds(), battle.remaindTargetCount);
+        Assert.Equal(6 - Birds() + "/6", Target());
         ShootAt(4, 1);
+        // A bird placed on a yellow of the lower loop flies up to the top yellows when its own fall.
+        if (battle.gameOverResult == Battle.GameOverResultType.Processing) ShootAt(7, 1);
         Won();
         Assert.Equal(0, battle.remaindTargetCount);
     }
@@ -107,10 +122,15 @@ public class BattleExtrasTests
     [Fact]
     public void FairiesHitTheBossTracksRefillAndLifeZeroWins()
     {
-        Battle battle = Enter(6);
-        // Round 0: the boss attacks and each track brings three yellow bubbles with a fairy.
-        Assert.All(new[] { At(3, 1), At(3, 2), At(3, 3), At(7, 1), At(7, 2), At(7, 3) },
+        Battle battle = Enter(6, 4);
+        // Round 0: the boss attacks and each new track bubble is mostly the preset yellow
+        // with a fairy, else a random colour with a fairy by the boss's fairy count: here a blue
+        // without one ends the right track.
+        Assert.All(new[] { At(3, 1), At(3, 2), At(3, 3), At(7, 1), At(7, 2) },
             grid => Assert.NotNull(grid.GetExtraStuffByType(LevelMeta.BubbleType.Sprite)));
+        Assert.Equal(LevelMeta.BubbleColor.Blue, At(7, 3).bubble.color);
+        Assert.Null(At(7, 3).GetExtraStuffByType(LevelMeta.BubbleType.Sprite));
+        Assert.Equal(5, battle.boss.fairyCount);
         Assert.Equal(5, battle.boss.life);
         Assert.Equal(1f, Singleton<BattleUI>.Instance.bossLifeProgressBar1.fillAmount);
         // Yellow pops the left track: three fairies hit the boss, its bar drops, the track refills.
@@ -120,7 +140,8 @@ public class BattleExtrasTests
         Assert.Equal(Battle.GameOverResultType.Processing, battle.gameOverResult);
         Play.Until(() => At(3, 3) != null && battle.round == 2);
         Ready();
-        ShootAt(7, 4);
+        // Yellow beside the right track's two yellows: their fairies end the boss.
+        ShootAt(6, 3);
         Won();
         Assert.True(battle.boss.life <= 0);
         Assert.True(battle.boss.GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Dead"));
@@ -130,6 +151,10 @@ public class BattleExtrasTests
     public void ACloudClearsABatFliesItsBubbleANetHoldsAndARocketClearsItsRow()
     {
         Battle battle = Enter(3);
+        // The rocket points a random way of those it turns through, and turns a step a round.
+        int[] turns = { 5, 0, 1, 2 };
+        int first = Array.IndexOf(turns, (At(9, 2).bubble.special as SpecialStuffRocket).direction);
+        Assert.True(first >= 0);
         // Red pops the reds under the cloud: the cloud clears, its yellow stays.
         ShootAt(4, 1);
         Assert.Null(At(4, 0));
@@ -148,8 +173,8 @@ public class BattleExtrasTests
         Assert.Null(At(5, 1));
         Assert.Equal(new[] { new Vector2(7, 1), new Vector2(8, 1), new Vector2(7, 2), new Vector2(9, 2) },
             battle.bubbleBox.grids.Keys.OrderBy(p => p.y).ThenBy(p => p.x));
-        // Yellow on the net's pair touches the rocket, which now points left along row 2.
-        Assert.Equal(5, (At(9, 2).bubble.special as SpecialStuffRocket).direction);
+        // Yellow on the net's pair touches the rocket, turned three steps; what it leaves falls.
+        Assert.Equal(turns[(first + 3) % 4], (At(9, 2).bubble.special as SpecialStuffRocket).direction);
         ShootAt(8, 2);
         Won();
         Assert.Empty(battle.bubbleBox.grids);
