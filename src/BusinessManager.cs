@@ -14,6 +14,9 @@ public class BusinessManager : MonoBehaviour
 
     private static bool _isInited = false;
 
+    // Whether this instance did the setup, so only it undoes the setup when destroyed.
+    private bool _didInit = false;
+
     public delegate void OnPaymentSuccessCallback(string product);
     public static OnPaymentSuccessCallback kOnPaymentSuccessCallback;
 
@@ -119,14 +122,15 @@ public class BusinessManager : MonoBehaviour
 
     void OnDestroy()
     {
-        // Only an instance that completed setup removes the handlers, and clearing the flag lets a
+        // Only the instance that did the setup removes the handlers, and clearing the flag lets a
         // later Awake set things up again.
-        if (!_isInited)
+        if (!_isInited || !_didInit)
         {
             return;
         }
 
         _zyTools.kOnGetParamBack -= ZYToolsOnGetParamBack;
+        _zyTools.kOnGetParamError -= ZYToolsOnGetParamError;
         _zyTools.kOnGetAdGift -= ZYToolsOnGetAdGift;
         _zyTools.kOnRateBlock -= ZYToolsOnRateBlock;
 
@@ -170,6 +174,7 @@ public class BusinessManager : MonoBehaviour
             }
 
             _isInited = true;
+            _didInit = true;
         }
     }
 

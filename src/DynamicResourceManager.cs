@@ -64,7 +64,11 @@ public class DynamicResourceManager : MonoBehaviour
     void Awake()
     {
         dynamicResourceUrlDebug = "https://www.resources.example:88/dyn_res/bubble_debug";
-        dynamicResourceUrlRelease = "https://www.resources.example:88/dyn_res/bubble_release_" + Mathf.Min(float.Parse(Application.version), 1.1f);
+        // The release folder is named by the major.minor part of the version, read and written
+        // the same way whatever the device's culture.
+        string[] versionParts = Application.version.Split('.');
+        float majorMinor = float.Parse(versionParts.Length > 1 ? versionParts[0] + "." + versionParts[1] : versionParts[0], System.Globalization.CultureInfo.InvariantCulture);
+        dynamicResourceUrlRelease = "https://www.resources.example:88/dyn_res/bubble_release_" + Mathf.Min(majorMinor, 1.1f).ToString(System.Globalization.CultureInfo.InvariantCulture);
         localResourcePath = Application.streamingAssetsPath;
         dynamicResourcePath = Application.persistentDataPath + "/dy_res";
         Debug.Log("dynamicResourcePath = " + dynamicResourcePath);
@@ -232,6 +236,15 @@ public class DynamicResourceManager : MonoBehaviour
                     yield return null;
                 }
                 timeoutTimer = 0;
+
+                if (www == null)
+                {
+                    if (callback != null)
+                    {
+                        callback("timeout: " + i);
+                    }
+                    yield break;
+                }
 
                 if (www != null)
                 {

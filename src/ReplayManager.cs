@@ -154,8 +154,8 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
                 if (replayControl.round == Singleton<Battle>.Instance.round)
                 {
                     // delay is measured from the start of the round or from the previous shot,
-                    // whichever came last, matching how _elapsedTime is reset by OnNewRound and
-                    // RecordShoot.
+                    // whichever came last, matching how _elapsedTime is reset by OnNewRound,
+                    // RecordShoot and a replayed shot.
                     if (_elapsedTime >= replayControl.delay)
                     {
                         this.Replay(this.replayControls.Dequeue());
@@ -212,8 +212,7 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
         replayControl.round = Singleton<Battle>.Instance.round;
         replayControl.targetGrid = targetGridPos;
         this.replayControls.Enqueue(replayControl);
-        // Only a shot restarts the timer; during replay the same reset is not done after
-        // ReplayShoot, so replay timing depends on the battle code matching this behaviour.
+        // Only a shot restarts the timer; Replay does the same after ReplayShoot.
         _elapsedTime = .0f;
     }
     private void Replay(ReplayManager.ReplayControl control)
@@ -226,6 +225,7 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
         if (control.type == ReplayManager.ReplayControl.Type.Shoot)
         {
             Singleton<Battle>.Instance.shooter.ReplayShoot(control.shootPoses, control.targetGrid);
+            _elapsedTime = .0f;
         }
         else if (control.type == ReplayManager.ReplayControl.Type.Exchange)
         {
@@ -512,6 +512,7 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
         tex.ReadPixels(rect, 0, 0);
         tex.Apply();
         File.WriteAllBytes(screenShotFile, tex.EncodeToPNG());
+        Destroy(tex);
         ServiceManager.SendMail("bugreport@mail.example", "【Bug & Report】", string.Empty, new string[]{ replayFile , screenShotFile});
     }
 

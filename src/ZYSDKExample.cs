@@ -29,6 +29,7 @@ public class ZYSDKExample : MonoBehaviour
         zyTools.kOnGetParamBack -= OnGetParamSuccess;
         zyTools.kOnRateBlock -= OnRateSuccess;
         zyTools.kOnBigPicClose -= OnBigPicAdClose;
+        zyTools.kOnGetParamError -= OnGetParamError;
     }
 	//获取在线参数失败
     void OnGetParamError(string errorMessage)

@@ -48,4 +48,21 @@ public class ServicesTests
         Assert.False(LocalUser.Instance.lifeTimer.running);
         TimerManager.timeDiff = 0;
     }
+
+    [Fact]
+    public void ASecondServicesObjectThatIsDestroyedLeavesTheFirstOnesSetupWorking()
+    {
+        Play.Start("LoadingScene", null, "--param", "launch_big_pic=1");
+        Play.Until(() => Play.Screen().Contains("Touch to start"));
+        UnityEngine.GameObject copy = new UnityEngine.GameObject("Director");
+        copy.AddComponent<ZYTools>();
+        copy.AddComponent<BusinessManager>();
+        UnityEngine.Object.Destroy(copy);
+        Play.Wait(0.1f);
+
+        Assert.True(BusinessManager.IsLaunchBigPicEnable());
+        int gem = LocalUser.Instance.gem;
+        Director.Instance.SendMessage("RateBlock");
+        Assert.Equal(gem + (int)LobbyMeta.rateRewardGem, LocalUser.Instance.gem);
+    }
 }
