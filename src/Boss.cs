@@ -19,8 +19,8 @@ public class Boss : MonoBehaviour
     BossBehaviour _behaviour;
 
     /// <summary>
-    /// The callback fires once, after the last track reports done. With no tracks the counter never
-    /// reaches the count, so nothing follows the attack.
+    /// The callback fires once, after the last track reports done, or at once when there are no
+    /// tracks.
     /// </summary>
     public void ReliveBubbles(CallFunctionUtils.CallFunction callback)
     { 
@@ -40,6 +40,14 @@ public class Boss : MonoBehaviour
                         }
                     }
                 });
+            }
+            if (tracks.Count == 0)
+            {
+                _behaviour.AttackDone();
+                if (callback != null)
+                {
+                    callback.Invoke();
+                }
             }
         });
     }

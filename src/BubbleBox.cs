@@ -289,7 +289,8 @@ public class BubbleBox : MonoBehaviour
         }
         int rowBeforeGridLoop = maxRowCount - levelMeta.gridLoop;
 
-        int loopCount = 0;
+        // The looped rows are placed at least once, even when no repeat is needed.
+        int loopCount = 1;
         if (levelMeta.gridLoop != 0 && levelMeta.levelModeProperty != null && levelMeta.levelModeProperty.birdDistribution.row != 0)
         {
             // This is the number of targets still missing after the tail rows and their share from
@@ -297,7 +298,7 @@ public class BubbleBox : MonoBehaviour
             // rows must repeat.
             float needToAdd = levelMeta.levelModeProperty.countOfTarget - tailEndBirdCount - (float)(rowBeforeGridLoop * levelMeta.levelModeProperty.birdDistribution.number) / levelMeta.levelModeProperty.birdDistribution.row;
             float perLoopAdd = levelBirdCount + (float)(levelMeta.gridLoop * levelMeta.levelModeProperty.birdDistribution.number) / levelMeta.levelModeProperty.birdDistribution.row;
-            loopCount = Mathf.CeilToInt(needToAdd / perLoopAdd);
+            loopCount = Mathf.Max(1, Mathf.CeilToInt(needToAdd / perLoopAdd));
         }
 
         // Rows below gridLoop form the tail and appear once. The first gridLoop rows repeat

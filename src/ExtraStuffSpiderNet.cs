@@ -50,10 +50,12 @@ public class ExtraStuffSpiderNet : ExtraStuff
 	}
 
 	/// <summary>
-	/// Shows a web strand for each of the six neighbours holding a bubble and hides the rest.
+	/// Shows a web strand for each of the six neighbours holding a bubble and hides the rest. The
+	/// rest are hidden after the loop, so the web only removes itself when no neighbour holds one.
 	/// </summary>
 	public void Refresh()
 	{
+		List<int> emptied = new List<int>();
 		for (int i = 0; i < 6; i++)
 		{
 			Grid aroundGrid = this.grid.GetAroundGrid(i);
@@ -63,9 +65,10 @@ public class ExtraStuffSpiderNet : ExtraStuff
 			}
 			else
 			{
-				this.RemoveAroundNet(i);
+				emptied.Add(i);
 			}
 		}
+		emptied.ForEach(this.RemoveAroundNet);
 	}
 
 	private void Start()

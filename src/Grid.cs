@@ -392,17 +392,20 @@ public class Grid : MonoBehaviour
     /// Spreads a blast ring by ring up to level steps out. Each cell is hit at most once, tracked
     /// in grids, and receives the level left when it is reached along with the blast centre in
     /// world space for the hit direction. Boss and empty-bubble cells are skipped and do not pass
-    /// the blast on. Missing cells pass it on only when skipEmpty is false.
+    /// the blast on. Missing cells pass it on only when skipEmpty is false. The outermost call
+    /// runs the queued rings in order, so every cell is reached first along a shortest path.
     /// </summary>
     public static void Crashed(Vector2 pos, Bubble.CrashFactors factors, int level = 6, HashSet<Grid> grids = null
-        , bool skipEmpty = true, Vector2 centerPos = default(Vector2))
+        , bool skipEmpty = true, Vector2? centerPos = null, Queue<CallFunctionUtils.CallFunction> rings = null)
     {
         if (grids == null)
             grids = new HashSet<Grid>();
 
-        CallFunctionUtils.CallFunction callItr = null;
+        bool outermost = rings == null;
+        if (outermost)
+            rings = new Queue<CallFunctionUtils.CallFunction>();
 
-        if (centerPos == default(Vector2))
+        if (centerPos == null)
             centerPos = pos;
 
         for (int i = 0; i < 6; i++)
@@ -427,22 +430,22 @@ public class Grid : MonoBehaviour
                     continue;
                 grids.Add(g);
 
-                g.bubble.Crashed(level, Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(GetRenderPosFromLogicPos(centerPos)), factors);
+                g.bubble.Crashed(level, Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(GetRenderPosFromLogicPos(centerPos.Value)), factors);
             }
 
-            // Level 1 is the last ring. All neighbours of this ring are hit before any recursion,
-            // so nearer cells are marked before farther ones.
+            // Level 1 is the last ring. The next ring is queued behind every cell of this one, so
+            // nearer cells are marked before farther ones.
             if (level != 1)
             {
-                callItr = callItr + (() =>
+                rings.Enqueue(() =>
                 {
-                    Crashed(aroundLogicPos, factors, level - 1, grids, skipEmpty, centerPos);
+                    Crashed(aroundLogicPos, factors, level - 1, grids, skipEmpty, centerPos, rings);
                 });
             }
         }
 
-        if (callItr != null)
-            callItr();
+        while (outermost && rings.Count > 0)
+            rings.Dequeue()();
     }
 
     public static Vector2 GetWorldRenderPosFromLogicPos(Vector2 pos)

@@ -52,7 +52,7 @@ public class SpecialStuffRocket : SpecialStuffBomb
         // way.
         this.direction++;
 
-        if (this.direction == 6)
+        if (this.direction >= 6)
         {
             this.direction = 0;
         }

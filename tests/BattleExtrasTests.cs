@@ -12,18 +12,22 @@ using Xunit;
 public class BattleExtrasTests
 {
     // A seed fixes the random draws that the game seeds from the clock at start.
-    static Battle Enter(int levelId, int? seed = null)
+    static Battle Enter(int levelId, int? seed = null, string level = null)
     {
-        Load(levelId, seed);
+        Load(levelId, seed, level);
         Play.CloseTutorials();
         Ready();
         return Battle.Instance;
     }
 
-    // Enters the level and waits for its first round and its tutorial.
-    static Battle Load(int levelId, int? seed = null)
+    // Enters the level and waits for its first round and its tutorial; a level given as JSON is
+    // laid out as the game's data first, as the player does with its StreamingAssets.
+    static Battle Load(int levelId, int? seed = null, string level = null)
     {
         Play.Start();
+        if (level != null)
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(Application.streamingAssetsPath, "Configs/Levels/Level" + levelId + ".zyc"),
+                Encrypter.Encrypt(System.Text.Encoding.UTF8.GetBytes(level)));
         Play.Until(() => Play.Screen().Contains("Touch to start"));
         Singleton<Director>.Instance.InitAlertViewManager();
         if (seed != null) UnityEngine.Random.InitState(seed.Value);
@@ -228,5 +232,109 @@ public class BattleExtrasTests
         ShootAt(8, 2);
         Won();
         Assert.Empty(battle.bubbleBox.grids);
+    }
+
+    [Fact]
+    public void ABossWithoutTracksEndsItsAttackAndTheRoundsGoOn()
+    {
+        // Its only relive path has one point, so the boss has no track to refill.
+        Battle battle = Enter(7, null, @"{""lid"": 7, ""gm"": 3, ""q"": 4, ""c"": 3, ""opc"": 10, ""sl"": [100, 200, 300], ""pq"": [1, 1], ""gl"": 0, ""fd"": {""r"": 0, ""n"": 0},
+ ""gmp"": {""bl"": 2, ""ml"": 2, ""mf"": 2, ""ff"": 1, ""rp"": [[[3, 0]]], ""rct"": {""rca"": [{""ri"": []}], ""rip"": []}},
+ ""g"": [
+  {""p"":[4,0],""b"":[{""id"":21}]}, {""p"":[5,0],""b"":[{""id"":21}]}, {""p"":[4,1],""b"":[{""id"":21}]},
+  {""p"":[0,0],""b"":[{""id"":0,""p"":{""c"":1}}]}, {""p"":[1,0],""b"":[{""id"":0,""p"":{""c"":1}}]}
+ ]}");
+        Assert.Empty(battle.boss.tracks);
+        Assert.Equal(1, battle.round);
+        // Red pops the reds: the boss attacks again, and the next round starts with a bubble.
+        ShootAt(1, 1);
+        Assert.Null(At(0, 0));
+        Play.Until(() => battle.round == 2);
+        Ready();
+        Assert.Equal(3, battle.remaindBubbles);
+        Assert.Empty(Play.Errors());
+    }
+
+    [Fact]
+    public void TailRowsWithEnoughBirdsPlaceTheLoopedRowOnceAndAddNoBirds()
+    {
+        // The tail rows' two birds and the distribution's two rows make up the target of 3 with
+        // the looped row's own bird: the looped row is placed once and nothing is added.
+        Battle battle = Enter(8, null, @"{""lid"": 8, ""gm"": 2, ""q"": 6, ""c"": 3, ""opc"": 10, ""sl"": [100, 200, 300], ""pq"": [1, 2, 3], ""gl"": 1, ""fd"": {""r"": 0, ""n"": 0},
+ ""gmp"": {""ct"": 3, ""cd"": {""r"": 1, ""n"": 1}},
+ ""g"": [
+  {""p"":[3,0],""b"":[{""id"":0,""p"":{""c"":1}},{""id"":19}]}, {""p"":[4,0],""b"":[{""id"":0,""p"":{""c"":2}}]}, {""p"":[5,0],""b"":[{""id"":0,""p"":{""c"":3}}]},
+  {""p"":[3,1],""b"":[{""id"":0,""p"":{""c"":2}},{""id"":19}]}, {""p"":[4,1],""b"":[{""id"":0,""p"":{""c"":3}}]},
+  {""p"":[3,2],""b"":[{""id"":0,""p"":{""c"":3}},{""id"":19}]}, {""p"":[4,2],""b"":[{""id"":0,""p"":{""c"":1}}]}
+ ]}");
+        Assert.Equal(7, battle.bubbleBox.grids.Count);
+        Assert.Equal(3, Birds());
+        Assert.Equal("0/3", Target());
+        Assert.Equal(3, battle.bubbleBox.rowCount);
+    }
+
+    [Fact]
+    public void ALandingShotPushesEachBubbleByItsRingFromTheLandingCell()
+    {
+        // Five full rows of blue and yellow: a red lands under them and pops nothing.
+        string grids = string.Join(",", Enumerable.Range(0, 5).SelectMany(y => Enumerable.Range(0, y % 2 == 0 ? 11 : 10)
+            .Select(x => $@"{{""p"":[{x},{y}],""b"":[{{""id"":0,""p"":{{""c"":{2 + (x + y) % 2}}}}}]}}")));
+        Battle battle = Enter(9, null, @"{""lid"": 9, ""gm"": 0, ""q"": 6, ""c"": 3, ""opc"": 10, ""sl"": [100, 200, 300], ""pq"": [1, 1], ""gl"": 0, ""fd"": {""r"": 0, ""n"": 0},
+ ""g"": [" + grids + "]}");
+        var before = battle.bubbleBox.grids.Keys.ToList();
+        Aim(5, 4);
+        Aim(5, 4, "drag");
+        Aim(5, 4, "up");
+        Play.Until(() => battle.bubbleBox.grids.Count == before.Count + 1);
+        Play.Wait(0.5f);
+        Vector2 landed = battle.bubbleBox.grids.Keys.Single(p => !before.Contains(p));
+        // A cell's ring is its fewest steps from the landing cell; ring 1 is pushed at level 6,
+        // and the level (sound volume level * 0.02 + 0.01) drops by one a ring.
+        var ring = new System.Collections.Generic.Dictionary<Vector2, int> { { landed, 0 } };
+        var next = new System.Collections.Generic.Queue<Vector2>(new[] { landed });
+        while (next.Count > 0)
+        {
+            Vector2 p = next.Dequeue();
+            for (int i = 0; i < 6; i++)
+            {
+                Vector2 q = Grid.GetAroundGridLogicPos(p, i);
+                if (q != Grid.kUnvalidGridLogicPos && At((int)q.x, (int)q.y) != null && !ring.ContainsKey(q))
+                {
+                    ring[q] = ring[p] + 1;
+                    next.Enqueue(q);
+                }
+            }
+        }
+        AudioClip crash = ResourceCarrier.GetAudioClipByName("泡泡相互撞击");
+        foreach (Vector2 p in before.Where(p => ring[p] <= 6))
+        {
+            AudioSource sound = At((int)p.x, (int)p.y).bubble.GetComponents<AudioSource>().Single(a => a.clip == crash);
+            Assert.True(Mathf.Abs((7 - ring[p]) * 0.02f + 0.01f - sound.volume) < 0.001f, p + " ring " + ring[p] + " volume " + sound.volume);
+        }
+        Assert.Empty(Play.Errors());
+    }
+
+    [Fact]
+    public void TheEditorsRandomRocketTurnsWithTheTestPlaysRounds()
+    {
+        // The editor's map shows level 3's random rocket grey; the map stays while a test play runs.
+        string levels = System.IO.Path.Combine(Play.NewDir(), "Levels");
+        System.IO.Directory.CreateDirectory(levels);
+        System.IO.File.Copy(System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets/Configs/Levels/Level3.json"), levels + "/Level3.json");
+        Play.Start("LevelEditorScene");
+        Play.Do("type LevelEditor/Settings/Path " + levels, "type LevelEditor/Settings/User alice", "type LevelEditor/Settings/Password secret",
+            "click LevelEditor/Settings/Save", "click LevelEditor/AlertViewManager/TextAlert/CloseButton",
+            "type LevelEditor/Info/LevelId 3", "click LevelEditor/Info/Go");
+        SpecialStuffRocket grey = LevelEditor.Instance.mapEditor.GetComponentsInChildren<SpecialStuffRocket>(true).Single();
+        Assert.Equal(6, grey.direction);
+        Play.Do("click LevelEditor/Info/Play");
+        Play.Until(() => Battle.Instance != null && Battle.Instance.round > 0);
+        Play.Wait(1);
+        // Each round after the first turns every rocket a step: the grey one from 6 to 0.
+        Battle.Instance.NextRound();
+        Play.Wait(1);
+        Assert.Equal(2, Battle.Instance.round);
+        Assert.Equal(0, grey.direction);
+        Assert.Empty(Play.Errors());
     }
 }
