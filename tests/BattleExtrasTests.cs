@@ -2,7 +2,9 @@
  * The ghost, save-the-birds and boss modes and the extra stuff on the board (issue 7), played
  * through the game's code as the player joins it: levels 4 (ghost), 5 (birds), 6 (boss) and 3
  * (bat, cloud, spider net, rocket), whose shot colours are scripted by their "pq" queues; and the
- * item levels' tutorial mask over the free item (level 2).
+ * item levels' tutorial mask over the free item (level 2). Cases the shipped levels lack play a
+ * level laid out as the game's data (7: a boss without tracks, 8: looped birds, 9: a full board),
+ * and the editor's test play of level 3.
  */
 using System;
 using System.Linq;
@@ -330,9 +332,12 @@ public class BattleExtrasTests
         Play.Do("click LevelEditor/Info/Play");
         Play.Until(() => Battle.Instance != null && Battle.Instance.round > 0);
         Play.Wait(1);
-        // Each round after the first turns every rocket a step: the grey one from 6 to 0.
-        Battle.Instance.NextRound();
-        Play.Wait(1);
+        Play.Do("click LevelEditor/AlertViewManager/TutorialView/CloseButton", "wait 1", "click LevelEditor/AlertViewManager/TutorialMaskView/Mask",
+            "wait 1", "click BattleUI(Clone)/Canvas1/MagicItemCancelButton", "wait 1");
+        // A shot ends the round; each round after the first turns every rocket a step: the grey
+        // one from 6 to 0.
+        foreach (string phase in new[] { "down", "drag", "up" }) Play.Do(phase + " Battle(Clone)/TouchCanvas/TouchArea 360 700");
+        Play.Wait(5);
         Assert.Equal(2, Battle.Instance.round);
         Assert.Equal(0, grey.direction);
         Assert.Empty(Play.Errors());
