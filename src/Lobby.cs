@@ -29,7 +29,6 @@ public class Lobby : Singleton<Lobby>, IUpdateSchedulable
 	void OnEnable()
 	{
 		UpdateManager.ScheduleUpdate(this);
-		PlayerPrefs.DeleteAll();
 	}
 
 	void OnDisable(){

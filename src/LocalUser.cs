@@ -363,7 +363,7 @@ public class LocalUser : User {
 				CreateNewOfferRandom ();
 				preOfferOverDate = offerOverDate.ToBinary ();
 			} else if (dayDiff < 0) {
-				DateTime offerOverDate = now.AddDays((int)ProductMeta.gemProductOfferDuration).Subtract (now.TimeOfDay);
+				DateTime offerOverDate = preOfferOverDay;
 				double nextOfferDuration = (offerOverDate - now).TotalSeconds;
 				CreateNewOfferTimer (nextOfferDuration);
 				preOfferOverDate = offerOverDate.ToBinary ();
@@ -383,6 +383,7 @@ public class LocalUser : User {
 				Clean ();
 				CreateNewOfferTimer((int)ProductMeta.gemProductOfferDuration * 24 * 3600);
 				CreateNewOfferRandom ();
+				preOfferOverDate = TimerManager.GetNowDate ().AddDays ((int)ProductMeta.gemProductOfferDuration).ToBinary ();
 				LocalUser.Instance.SaveArchive ();
 			}, nextOfferTimerDuration, 1, true);
 			nextOfferTimer.Start ();

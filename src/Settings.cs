@@ -3,9 +3,8 @@ using LitJson;
 using UnityEngine;
 
 /// <summary>
-/// Player settings and the daily flags, kept in a file of their own under persistentDataPath
-/// (the lobby wipes PlayerPrefs on every visit). Read on first use; every change is written at
-/// once.
+/// Player settings and the daily flags, kept in a file of their own under persistentDataPath.
+/// Read on first use; every change is written at once.
 /// </summary>
 public static class Settings
 {

@@ -47,8 +47,7 @@ public class ShopOfferButton : MonoBehaviour, IUpdateSchedulable
 	public void OnClicked() {
 		if (!Settings.freeRewardToday) {
 			Settings.freeRewardToday = true;
+			LocalUser.Instance.ChangeGem(30, true);
 		}
-		// 30 gems are granted on every call; the flag check above doesn't guard it.
-		LocalUser.Instance.ChangeGem(30, true);
 	}
 }

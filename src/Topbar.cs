@@ -69,7 +69,9 @@ public class TopBar : MonoBehaviour, IUpdateSchedulable
 		// Full lives swap the timer for the max label; below max the timer refresh switches it
 		// back.
 		if (LocalUser.Instance.life >= LobbyMeta.maxLife) {
-			lifeTimerText.gameObject.SetActive(false);
+			if (lifeTimerText != null) {
+				lifeTimerText.gameObject.SetActive(false);
+			}
 			maxHealthTextObj.SetActive(true);
 		}
 	}

@@ -252,4 +252,62 @@ public class LobbyTests
         Assert.Equal(1f, Engine.FindByPath("LobbyCanvas").GetComponent<CanvasScaler>().matchWidthOrHeight);
         Assert.Equal(0.8f, Engine.FindByPath("LobbyCanvas/TopBar").transform.localScale.x);
     }
+
+    [Fact]
+    public void TheStartScreenTakesNoSecondTapOnceItEntersTheLobby()
+    {
+        Play.Start();
+        Text status = Engine.FindByPath("LoadingCanvas/Loading/DoingWhatText").GetComponent<Text>();
+        string enter = TextManager.GetLocalizedText("cover_enter_game", "Cover");
+        Play.Until(() => status.text == TextManager.GetLocalizedText("cover_touch_start", "Cover"));
+        // A tap is lost when the pulse's next tween replaces it; a user taps again.
+        for (int i = 0; i < 3 && status.text != enter; i++)
+        {
+            Play.Do("click LoadingCanvas/Loading");
+            for (int frame = 0; frame < 20 && status.text != enter; frame++) Engine.Frame();
+        }
+        Assert.Equal(enter, status.text);
+        // While the lobby loads, another tap would load it and make the dialogs' manager again.
+        Play.Do("click LoadingCanvas/Loading");
+        Assert.Contains("! LoadingCanvas/Loading takes no clicks", Play.Log);
+        Play.Until(() => Play.Screen().Contains("LevelButton(Clone)"));
+        Assert.Single(Engine.FindByPath("Director/GlobalCanvas").GetComponentsInChildren<AlertViewManager>());
+        Assert.Empty(Play.Errors());
+    }
+
+    [Fact]
+    public void TheLobbyKeepsTheEditorsSettingsOfTheSameFolder()
+    {
+        string levels = Play.NewDir();
+        string dir = Play.Start("LevelEditorScene");
+        Play.Do("type LevelEditor/Settings/Path " + levels, "type LevelEditor/Settings/User alice",
+            "type LevelEditor/Settings/Password secret", "click LevelEditor/Settings/Save",
+            "click LevelEditor/AlertViewManager/TextAlert/CloseButton");
+        EnterLobby(dir);
+        // What the player writes when it quits.
+        PlayerPrefs.Save();
+        Play.Start("LevelEditorScene", dir);
+        string screen = Play.Screen() + "\n";
+        Assert.Contains("input  LevelEditor/Settings/Path: " + levels + "\n", screen);
+        Assert.Contains("input  LevelEditor/Settings/User: alice\n", screen);
+    }
+
+    [Fact]
+    public void ABarWithTheLifeTextAloneShowsFullLives()
+    {
+        string dir = EnterLobby();
+        LocalUser user = LocalUser.Instance;
+        // The class allows a bar without the timer text, e.g. one that shows the lives alone.
+        TopBar bar = ViewKit.Node("LifeBar", Engine.FindByPath("LobbyCanvas").transform, typeof(RectTransform), typeof(TopBar)).GetComponent<TopBar>();
+        bar.lifeText = ViewKit.Label("LifeText", bar.transform);
+        bar.maxHealthTextObj = ViewKit.Label("MaxHealthText", bar.transform).gameObject;
+        Play.Wait(0.1f);
+        Assert.Equal("5", bar.lifeText.text);
+        Assert.True(user.ChangeLife(-1));
+        Assert.True(user.ChangeLife(1));
+        Assert.Equal("5", bar.lifeText.text);
+        Assert.True(bar.maxHealthTextObj.activeSelf);
+        Assert.Equal(5, (int)Archive(dir)["life"]);
+        Assert.Empty(Play.Errors());
+    }
 }

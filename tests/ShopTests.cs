@@ -191,4 +191,77 @@ public class ShopTests
             TimerManager.timeDiff = 0;
         }
     }
+
+    [Fact]
+    public void FreeGemsComeBackOnTheDevicesNewDayInAnyTimeZone()
+    {
+        string zone = Environment.GetEnvironmentVariable("TZ");
+        try
+        {
+            // East of UTC the first second of the local day is still yesterday in UTC; west of it the last
+            // second of yesterday is already today in UTC.
+            foreach (var (tz, fromMidnight, newDay) in new[] { ("Asia/Tokyo", 1, false), ("Pacific/Honolulu", -1, true) })
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+                string dir = Play.NewDir();
+                ToLobby(dir);
+                Settings.freeRewardToday = true;
+                Settings.preLoginDate = new DateTimeOffset(DateTime.Today).ToUnixTimeSeconds() + fromMidnight;
+                ToLobby(dir);
+                OpenShop();
+                Assert.Equal(newDay, Engine.FindByPath("ShopCanvas/Shop/ShopOfferButton").activeInHierarchy);
+            }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+        }
+    }
+
+    [Fact]
+    public void AnOfferKeepsItsDrawAndItsEndAcrossRestarts()
+    {
+        string dir = Play.NewDir();
+        ToLobby(dir);
+        LocalUser.ShopOfferInfo offer = LocalUser.Instance.shopOfferInfo;
+        double duration = ProductMeta.gemProductOfferDuration;
+        try
+        {
+            // The last offer ended six days ago: the next one opens at midnight while the game runs.
+            offer.preOfferOverDate = TimerManager.GetNowDate().Date.AddDays(-6).ToBinary();
+            offer.RefreshOfferTimers();
+            TimerManager.timeDiff += offer.nextOfferTimer.time + 60;
+            Play.Wait(0.1f);
+            Assert.True(offer.offerTimer.running);
+            offer.OnBought();
+            int product = offer.productId, bonus = offer.bonusItemIndex;
+            double end = TimerManager.GetCurrentTimeStamp() + offer.offerTimer.time;
+            ToLobby(dir);
+            offer = LocalUser.Instance.shopOfferInfo;
+            Assert.Equal(product, offer.productId);
+            Assert.Equal(bonus, offer.bonusItemIndex);
+            Assert.True(offer.hasBought);
+            Assert.InRange(TimerManager.GetCurrentTimeStamp() + offer.offerTimer.time - end, -1, 1);
+
+            // A three-day offer, drawn now, ends at the same time when the game starts again the next day.
+            ToLobby();
+            offer = LocalUser.Instance.shopOfferInfo;
+            ProductMeta.gemProductOfferDuration = 3;
+            offer.preOfferOverDate = TimerManager.GetNowDate().AddDays(-8).ToBinary();
+            offer.RefreshOfferTimers();
+            long anchor = offer.preOfferOverDate;
+            end = TimerManager.GetCurrentTimeStamp() + offer.offerTimer.time;
+            TimerManager.timeDiff += 86400;
+            offer.RefreshOfferTimers();
+            Assert.Equal(anchor, offer.preOfferOverDate);
+            Assert.InRange(TimerManager.GetCurrentTimeStamp() + offer.offerTimer.time - end, -1, 1);
+        }
+        finally
+        {
+            TimerManager.timeDiff = 0;
+            ProductMeta.gemProductOfferDuration = duration;
+        }
+    }
 }
