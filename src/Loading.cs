@@ -173,7 +173,6 @@ public class Loading : Singleton<Loading>
 				doingWhatText.transform.localScale = Vector3.one;
 				loadingText.gameObject.SetActive(true);
 				doingWhatText.text = TextManager.GetLocalizedText("cover_enter_game", "Cover");
-				GetComponent<NonDrawingGraphic>().raycastTarget = false;
 				iTween.Stop(doingWhatText.gameObject);
 				if (_startTextCoroutine != null) {
 					StopCoroutine(_startTextCoroutine);

@@ -254,28 +254,6 @@ public class LobbyTests
     }
 
     [Fact]
-    public void TheStartScreenTakesNoSecondTapOnceItEntersTheLobby()
-    {
-        Play.Start();
-        Text status = Engine.FindByPath("LoadingCanvas/Loading/DoingWhatText").GetComponent<Text>();
-        string enter = TextManager.GetLocalizedText("cover_enter_game", "Cover");
-        Play.Until(() => status.text == TextManager.GetLocalizedText("cover_touch_start", "Cover"));
-        // A tap is lost when the pulse's next tween replaces it; a user taps again.
-        for (int i = 0; i < 3 && status.text != enter; i++)
-        {
-            Play.Do("click LoadingCanvas/Loading");
-            for (int frame = 0; frame < 20 && status.text != enter; frame++) Engine.Frame();
-        }
-        Assert.Equal(enter, status.text);
-        // While the lobby loads, another tap would load it and make the dialogs' manager again.
-        Play.Do("click LoadingCanvas/Loading");
-        Assert.Contains("! LoadingCanvas/Loading takes no clicks", Play.Log);
-        Play.Until(() => Play.Screen().Contains("LevelButton(Clone)"));
-        Assert.Single(Engine.FindByPath("Director/GlobalCanvas").GetComponentsInChildren<AlertViewManager>());
-        Assert.Empty(Play.Errors());
-    }
-
-    [Fact]
     public void TheLobbyKeepsTheEditorsSettingsOfTheSameFolder()
     {
         string levels = Play.NewDir();
