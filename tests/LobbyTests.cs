@@ -252,4 +252,40 @@ public class LobbyTests
         Assert.Equal(1f, Engine.FindByPath("LobbyCanvas").GetComponent<CanvasScaler>().matchWidthOrHeight);
         Assert.Equal(0.8f, Engine.FindByPath("LobbyCanvas/TopBar").transform.localScale.x);
     }
+
+    [Fact]
+    public void TheLobbyKeepsTheEditorsSettingsOfTheSameFolder()
+    {
+        string levels = Play.NewDir();
+        string dir = Play.Start("LevelEditorScene");
+        Play.Do("type LevelEditor/Settings/Path " + levels, "type LevelEditor/Settings/User alice",
+            "type LevelEditor/Settings/Password secret", "click LevelEditor/Settings/Save",
+            "click LevelEditor/AlertViewManager/TextAlert/CloseButton");
+        EnterLobby(dir);
+        // What the player writes when it quits.
+        PlayerPrefs.Save();
+        Play.Start("LevelEditorScene", dir);
+        string screen = Play.Screen() + "\n";
+        Assert.Contains("input  LevelEditor/Settings/Path: " + levels + "\n", screen);
+        Assert.Contains("input  LevelEditor/Settings/User: alice\n", screen);
+    }
+
+    [Fact]
+    public void ABarWithTheLifeTextAloneShowsFullLives()
+    {
+        string dir = EnterLobby();
+        LocalUser user = LocalUser.Instance;
+        // The class allows a bar without the timer text, e.g. one that shows the lives alone.
+        TopBar bar = ViewKit.Node("LifeBar", Engine.FindByPath("LobbyCanvas").transform, typeof(RectTransform), typeof(TopBar)).GetComponent<TopBar>();
+        bar.lifeText = ViewKit.Label("LifeText", bar.transform);
+        bar.maxHealthTextObj = ViewKit.Label("MaxHealthText", bar.transform).gameObject;
+        Play.Wait(0.1f);
+        Assert.Equal("5", bar.lifeText.text);
+        Assert.True(user.ChangeLife(-1));
+        Assert.True(user.ChangeLife(1));
+        Assert.Equal("5", bar.lifeText.text);
+        Assert.True(bar.maxHealthTextObj.activeSelf);
+        Assert.Equal(5, (int)Archive(dir)["life"]);
+        Assert.Empty(Play.Errors());
+    }
 }
