@@ -9,8 +9,8 @@ using Debug = UnityEngine.Debug;
 public class CommandExecuter
 {
     /// <summary>
-    /// An empty or null command skips the run and leaves both outputs null; seconds is passed to
-    /// WaitForExit in milliseconds, and 0 waits without a limit.
+    /// An empty or null command skips the run and leaves both outputs null; a child still running
+    /// after the given seconds is ended, and 0 waits without a limit.
     /// </summary>
     public static void Execute(string filename, string command, out string output, out string error, int seconds = 0)
     {
@@ -34,19 +34,21 @@ public class CommandExecuter
 
             if (p.Start())
             {
+                // Both streams are read while the child runs, so it never blocks on a full pipe.
+                var outputTask = p.StandardOutput.ReadToEndAsync();
+                var errorTask = p.StandardError.ReadToEndAsync();
                 if (seconds == 0)
                 {
-                    // Output is read only after exit, so a child that fills a redirected pipe can
-                    // block and never exit.
                     p.WaitForExit();
                 }
-                else
+                else if (!p.WaitForExit(seconds * 1000))
                 {
-                    p.WaitForExit(seconds);
+                    // Ended, so the reads below end too, with what it wrote until then.
+                    p.Kill();
                 }
 
-                output = p.StandardOutput.ReadToEnd();
-                error = p.StandardError.ReadToEnd();
+                output = outputTask.Result;
+                error = errorTask.Result;
 
                 // An empty error string is turned into null, so callers test only for null.
                 if (string.IsNullOrEmpty(error))

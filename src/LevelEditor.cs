@@ -6,8 +6,9 @@ using UnityEngine.UI;
 
 
 /// <summary>
-/// Root of the editor: holds the level folder and version-control login (persisted in PlayerPrefs),
-/// runs update and commit on that folder, and owns the shared alert and log output.
+/// Root of the editor: holds the level folder and version-control user (persisted in PlayerPrefs) and
+/// password (kept for this session only), runs update and commit on that folder, and owns the shared
+/// alert and log output.
 /// </summary>
 public class LevelEditor : Singleton<LevelEditor>
 {
@@ -29,8 +30,8 @@ public class LevelEditor : Singleton<LevelEditor>
 	public ScrollRect outputScrollView;
 
 	/// <summary>
-	/// Stored values are filled in before any config loads, so the fields show the last saved login
-	/// even while loading is still in progress.
+	/// Stored values are filled in before any config loads, so the fields show the last saved folder
+	/// and user even while loading is still in progress; the password is typed again each session.
 	/// </summary>
 	IEnumerator Start()
 	{
@@ -70,7 +71,8 @@ public class LevelEditor : Singleton<LevelEditor>
 		svnUsename = svnUsernameInputField.text;
 		PlayerPrefs.SetString ("svn_username", svnUsename);
 		svnPassword = svnPasswordInputField.text;
-		PlayerPrefs.SetString ("svn_password", svnPassword);
+		// Not stored in plain text: this also clears a password that an older version stored.
+		PlayerPrefs.SetString ("svn_password", string.Empty);
 		PlayerPrefs.Save ();
 
 		ShowAlert ("保存成功！", null);

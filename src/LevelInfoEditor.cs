@@ -63,9 +63,9 @@ public class LevelInfoEditor : MonoBehaviour
             return;
         }
 
-        // The path uses the raw text typed by the user, so input such as "007" builds a path with
-        // "Level007", while the id check above sees 7.
-        LevelEditor.Instance.levelMeta = new LevelMeta(LevelEditor.Instance.levelConfigFilePath + "/Level" + levelIdInputField.text + ".json");
+        // The path uses the parsed id, so input such as "007" loads "Level7", the file that a save
+        // writes.
+        LevelEditor.Instance.levelMeta = new LevelMeta(LevelEditor.Instance.levelConfigFilePath + "/Level" + levelId + ".json");
         LevelMeta meta = LevelEditor.Instance.levelMeta;
         levelTargetDropDown.value = (int)meta.levelMode;
         if (meta.levelMode == LevelMeta.LevelMode.SaveBird)
@@ -438,7 +438,9 @@ public class LevelInfoEditor : MonoBehaviour
                 LevelMeta.BossReliveBubbleCreateToken.BossReliveBubbleRandomIdAndProperty randomIdAndProperty = new LevelMeta.BossReliveBubbleCreateToken.BossReliveBubbleRandomIdAndProperty();
                 randomIdAndProperty.randomId = Int32.Parse(cell.idField.text);
                 randomIdAndProperty.bubbles = cell.bubbleView.GetBubbles();
-                if (randomIdAndProperty.bubbles == null) { continue; }
+                // An invalid stack (already reported) fails the refresh, so no rate is kept without
+                // its bubbles.
+                if (randomIdAndProperty.bubbles == null) { return false; }
                 // Dictionary.Add throws on a duplicate key, so two cells with the same id stop the
                 // refresh partway, with part of the meta already overwritten.
                 meta.levelModeProperty.bossReliveBubbleCreateToken.bossReliveBubbleRandomIdAndProperties.Add(randomIdAndProperty.randomId, randomIdAndProperty);
@@ -456,11 +458,15 @@ public class LevelInfoEditor : MonoBehaviour
         meta.gridLoop = Int32.Parse(gridLoopInputField.text);
         meta.spriteDistribution.row = Int32.Parse(fairyDistributionRowInputField.text);
         meta.spriteDistribution.number = Int32.Parse(fairyDistributionCountInputField.text);
-        // An empty queue field leaves the previous shot order in the meta instead of clearing it.
+        // An empty queue field clears the shot order.
         if (!String.IsNullOrEmpty(popQueueInputField.text))
         {
             var popQueue = new List<string>(popQueueInputField.text.Split(','));
             meta.queneColors = popQueue.ConvertAll(input => (LevelMeta.BubbleColor)Int32.Parse(input));
+        }
+        else
+        {
+            meta.queneColors = new List<LevelMeta.BubbleColor>();
         }
 
         // The map is always taken from the map editor, replacing the loaded grids whatever the

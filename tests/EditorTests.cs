@@ -72,8 +72,10 @@ public class EditorTests
         string screen = Play.Screen() + "\n";
         Assert.Contains("input  LevelEditor/Settings/Path: " + levels + "\n", screen);
         Assert.Contains("input  LevelEditor/Settings/User: alice\n", screen);
-        Assert.Contains("input  LevelEditor/Settings/Password: secret\n", screen);
-        Play.Do("type LevelEditor/Settings/Path " + levels + "/none", "click LevelEditor/Settings/Save");
+        // The password is kept for the session only, never written in plain text: typed again after a restart.
+        Assert.Contains("input  LevelEditor/Settings/Password: \n", screen);
+        Assert.DoesNotContain("secret", File.ReadAllText(dir + "/PlayerPrefs.json"));
+        Play.Do("type LevelEditor/Settings/Password secret", "type LevelEditor/Settings/Path " + levels + "/none", "click LevelEditor/Settings/Save");
         Assert.Equal("错误 : 路径不存在", Said());
         Assert.Equal(levels, PlayerPrefs.GetString("level_config_file_path"));
     }
@@ -150,6 +152,15 @@ public class EditorTests
         meta = new LevelMeta(levels + "/Level6.json");
         Assert.Equal(2, meta.levelModeProperty.bossReliveBubblePoses.Count);
         Assert.Equal(2, meta.levelModeProperty.bossReliveBubbleCreateToken.bossReliveBubbleRandomIdAndProperties.Single().Key);
+
+        // A rate row added while the stack above was empty has no valid bubbles: the save is refused, not written without them.
+        Play.Do(Close, "click " + Info + "Boss/RateBubbles/Content/Cell(Clone)/Remove", "type " + Info + "Boss/RateId 3", "type " + Info + "Boss/Rate 0.5",
+            "click " + Info + "Boss/AddRate", Close, "click " + Info + "Save");
+        Assert.Equal("错误 : 一个球必须有且只有一个底层泡泡", Said());
+        Assert.DoesNotContain(3, new LevelMeta(levels + "/Level6.json").levelModeProperty.bossReliveBubbleCreateToken.bossReliveBubbleCreateArangements[0].rateOfRandomIds.Select(r => r.randomId));
+        Play.Do(Close);
+        Go(6);
+        Assert.Equal("已加载关卡6", Said());
         Assert.Empty(Play.Errors());
     }
 
@@ -201,6 +212,23 @@ public class EditorTests
             Assert.Equal((LevelMeta.LevelMode)Array.IndexOf(levels, id), Battle.Instance.levelMeta.levelMode);
         }
         Assert.Empty(Play.Errors());
+    }
+
+    [Fact]
+    public void UpdateAllOfManyNewLevelsEndsAndShowsTheirList()
+    {
+        // svn lists every new file, more than a pipe holds, so its output must be read while it runs.
+        string root = Play.NewDir(), wc = root + "/wc";
+        Run("svnadmin", "create " + root + "/repo");
+        Run("svn", "checkout file://" + root + "/repo " + wc);
+        Directory.CreateDirectory(root + "/new");
+        for (int i = 1; i <= 3000; i++) File.WriteAllText(root + "/new/Level" + i + ".json", "{}");
+        Run("svn", "import -q " + root + "/new file://" + root + "/repo -m levels");
+        Editor(wc);
+        Assert.True(System.Threading.Tasks.Task.Run(() => Play.Do("click LevelEditor/Settings/UpdateAll")).Wait(60000), "UpdateAll hangs");
+        Assert.StartsWith("更新成功！ : Updating", Said());
+        Assert.Contains("Level3000.json", Said());
+        Assert.True(File.Exists(wc + "/Level3000.json"));
     }
 
     [Fact]
