@@ -21,6 +21,8 @@ public class BubbleBehaviour : MonoBehaviour
     
     public void SetTypeAndColor(LevelMeta.BubbleType type, LevelMeta.BubbleColor color)
     {
+        // A gray tint from an earlier colorless setting is cleared first.
+        _spriteRenderer.color = Color.white;
         if (type == LevelMeta.BubbleType.Normal)
         {
             if (color == LevelMeta.BubbleColor.Random)

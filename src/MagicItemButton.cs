@@ -31,6 +31,8 @@ public class MagicItemButton : MonoBehaviour
     /// </summary>
     public GameObject lightObj;
 
+    private Coroutine _lightCoroutine;
+
     private void Start()
     {
         string magicItemMetaId = SubMagicItem.GetItemMetaIdByType(type);
@@ -94,7 +96,11 @@ public class MagicItemButton : MonoBehaviour
             countButton.gameObject.SetActive(true);
             buyButton.gameObject.SetActive(false);
             countText.text = "∞";
-            StartCoroutine(RunLightAction());
+            if (_lightCoroutine != null)
+            {
+                StopCoroutine(_lightCoroutine);
+            }
+            _lightCoroutine = StartCoroutine(RunLightAction());
         }
         else
         {

@@ -51,6 +51,7 @@ public class RandomFloat : MonoBehaviour
             StopCoroutine(_floatCoroutine);
             _floatCoroutine = null;
         }
+        iTween.Stop(gameObject);
         transform.localPosition = _initPos;
     }
 }

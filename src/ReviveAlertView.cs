@@ -33,7 +33,7 @@ public class ReviveAlertView : AnimationAlertView
         gemCostText.text = ((int)ProductMeta.reviveProduct.gemCost).ToString();
         addMoveCountText.text = "+" + (int)ProductMeta.reviveProduct.moveAdd;
         freeButton.interactable = !Singleton<Battle>.Instance.hasFreeRevived && BusinessManager.IsVideoAdAvailable();
-        freeButton.interactable = BusinessManager.ifshowvideo;
+        freeButton.interactable |= !Singleton<Battle>.Instance.hasFreeRevived && BusinessManager.ifshowvideo;
         BusinessManager.kOnVideoAdAvailable += OnVideoAdAvailable;
         BusinessManager.kOnVideoAdFinished += OnVideoAdFinished;
     }

@@ -135,10 +135,10 @@ public class WinAlertView : AnimationAlertView
             {
                 if (arg0.name.Equals("LobbyScene"))
                 {
-                    // When there is no next level the handler returns before unsubscribing, so it
-                    // stays attached.
+                    // When there is no next level the handler unsubscribes and returns.
                     if (!LevelInfoMeta.levelInfos.ContainsKey(levelId + 1))
                     {
+                        SceneManager.sceneLoaded -= callback;
                         return;
                     }
                     // The map moves on only when this was the furthest level reached.
@@ -166,6 +166,7 @@ public class WinAlertView : AnimationAlertView
                 {
                     if (!LevelInfoMeta.levelInfos.ContainsKey(levelId + 1))
                     {
+                        SceneManager.sceneLoaded -= callback;
                         return;
                     }
                     Lobby.Instance.levelMap.moveNext = levelId == LocalUser.Instance.level;

@@ -56,10 +56,15 @@ public class BattleTests
     // Aims at a cell of the board (press, drag, release on the touch area) and waits for the round.
     static void ShootAt(Vector2 cell)
     {
-        Vector3 s = Screen(cell);
-        Play.Do($"down TouchCanvas/TouchArea {s.x} {s.y}", $"drag TouchCanvas/TouchArea {s.x + 2} {s.y}", $"up TouchCanvas/TouchArea {s.x + 2} {s.y}");
+        Aim(cell);
         Play.Wait(2.5f);
         Ready();
+    }
+
+    static void Aim(Vector2 cell)
+    {
+        Vector3 s = Screen(cell);
+        Play.Do($"down TouchCanvas/TouchArea {s.x} {s.y}", $"drag TouchCanvas/TouchArea {s.x + 2} {s.y}", $"up TouchCanvas/TouchArea {s.x + 2} {s.y}");
     }
 
     // An empty cell where the shot's colour meets fewer than two of its own: the lowest first.
@@ -146,12 +151,17 @@ public class BattleTests
         Assert.Equal(battle.removeEffectPool.capacity, battle.removeEffectPool.count);
         ShootAt(new Vector2(4, 0));
         Play.Until(() => Play.Screen().Contains("Star1: on"));
-        ShootAt(new Vector2(6, 0));
-        Assert.Equal(Battle.GameOverResultType.Win, battle.gameOverResult);
-        int score = battle.score, left = battle.remaindBubbles;
+        Aim(new Vector2(6, 0));
+        Play.Until(() => battle.gameOverResult == Battle.GameOverResultType.Win);
+        int left = battle.remaindBubbles;
+        Assert.True(left > 1);
+        // The thrown bubbles score where they land, on a fan above the shooter; falling ones score below it.
+        float above = battle.shooter.transform.position.y + 1;
+        List<int> throws = new List<int>();
+        Battle.kBattleScoreChangeEvent += (change, position) => { if (((Vector3)position).y > above) throws.Add((int)change); };
         Play.Until(() => Text("WinAlertView/ScoreText") != null, 20);
         // Each bubble left is thrown and scores the base remain score times its own place in the throw.
-        Assert.Equal(score + (int)BattleMeta.baseRemainScore * left * (left - 1) / 2, battle.score);
+        Assert.Equal(Enumerable.Range(0, left).Select(i => (int)BattleMeta.baseRemainScore * i), throws);
         Assert.Equal(battle.score.ToString(), Text("WinAlertView/ScoreText"));
         Assert.Equal(battle.GetStar(), LocalUser.Instance.levelInfos[1].star);
         Assert.Equal(battle.score, LocalUser.Instance.levelInfos[1].maxScore);
