@@ -1,5 +1,5 @@
 /*
- * The ghost, save-the-birds and boss modes and the extra stuff on the board (issue 7), played
+ * The ghost, save-the-birds and boss modes and the extra stuff on the board, played
  * through the game's code as the player joins it: levels 4 (ghost), 5 (birds), 6 (boss) and 3
  * (bat, cloud, spider net, rocket), whose shot colours are scripted by their "pq" queues; and the
  * item levels' tutorial mask over the free item (level 2). Cases the shipped levels lack play a

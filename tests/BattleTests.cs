@@ -1,5 +1,5 @@
 /*
- * Battle (issue 6): levels played through the game's code as the player joins it: aiming and
+ * Battle: levels played through the game's code as the player joins it: aiming and
  * shooting with the pointer on the touch area, popping, dropping, winning, losing and reviving.
  */
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 /*
- * Level editor (issue 9): settings, load, edit, save, test play and svn, through LevelEditorScene as
+ * Level editor: settings, load, edit, save, test play and svn, through LevelEditorScene as
  * the player joins it. The editor works on a copy of the game's data.
  */
 using System;

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Headless;
 using Xunit;
 
-/// <summary>The shop (issue 8): opened over the lobby, its products, unpaid purchases, free gems, the timed offer.</summary>
+/// <summary>The shop: opened over the lobby, its products, unpaid purchases, free gems, the timed offer.</summary>
 public class ShopTests
 {
     static void ToLobby(string dir = null, params string[] options)

@@ -1,5 +1,5 @@
 /*
- * The prefabs of the ghost, birds and boss modes and the extra stuff on the board (issue 7): the
+ * The prefabs of the ghost, birds and boss modes and the extra stuff on the board: the
  * ghost, the boss with its state machine, the relive track head, and the bat, bird, cloud, spider
  * net and fairy that sit on a bubble. Each Animator gets the states, triggers and clip lengths
  * its code waits on.

@@ -1,5 +1,5 @@
 /*
- * BattleScene and the prefabs a battle loads (issue 6): the board with its walls, the shooter with
+ * BattleScene and the prefabs a battle loads: the board with its walls, the shooter with
  * its slots and aim line, the role, the assistant, the shield, the drop triggers, the HUD and the
  * effect pools; the bubble, special bubbles, items, backgrounds, star and effect prefabs. Effects
  * that the code never puts back end themselves when their particles end (ParticleDeadTrigger).

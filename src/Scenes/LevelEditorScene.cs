@@ -1,5 +1,5 @@
 /*
- * The level editor's scene and prefabs (issue 9): the settings and svn bar with the log, the level
+ * The level editor's scene and prefabs: the settings and svn bar with the log, the level
  * fields (LevelInfoEditor), the map (LevelMapEditor) with its templates, its own services and
  * alert manager, and the inactive Battle/BattleUI templates of a test play.
  * Option labels start with "<id>：", the id the editor parses.
