@@ -228,9 +228,9 @@ public class Bubble : MonoBehaviour, IShootable
                     transform.localScale = Vector3.one * initScale * (1 - v * 0.6f);
                 }), "oncomplete", (iTween.iTweenCallbackType)((object param) =>
                 {
-                    var obj = Singleton<Battle>.Instance.dropOutEffectPool.GetObj();
-                    obj.SetActive(true);
-                    obj.transform.position = transform.position;
+                    var dropOutEffect = Singleton<Battle>.Instance.dropOutEffectPool.GetObj();
+                    dropOutEffect.SetActive(true);
+                    dropOutEffect.transform.position = transform.position;
                     if (special != null) {
                         Singleton<Battle>.Instance.Score((int)BattleMeta.dropScoreSpecial, transform.position);
                     }
@@ -279,7 +279,7 @@ public class Bubble : MonoBehaviour, IShootable
     public void Crashed(int level, Vector3 fromPos, CrashFactors factors) {
         var delay = factors.delayFactor * (6 - level) + factors.delayConstant; 
         var time = factors.timeFactor * (6 - level) + factors.timeConstant; 
-        var dis = level * factors.moveFactor + factors.moveConstant;
+        var pushDistance = level * factors.moveFactor + factors.moveConstant;
         var powerFactor = level * factors.scaleFactor + factors.scaleConstant;
         // The scale tween runs only when the factors change the scale. It returns the bubble to
         // 0.463, the same base factor used for the peak.
@@ -288,13 +288,13 @@ public class Bubble : MonoBehaviour, IShootable
                 iTween.ScaleTo(this.gameObject, iTween.Hash("scale", Vector3.one * 0.463f, "time", 0.1f, "easetype", iTween.EaseType.easeInQuad));
             })));
         }
-        if (dis != 0) {
+        if (pushDistance != 0) {
             // The push points away from fromPos, then a second tween of the same duration brings
             // the bubble back to its grid centre.
             iTween.MoveAdd(gameObject, iTween.Hash(
                 "islocal", true, 
                 "delay", delay, 
-                "amount", (grid.transform.position - fromPos).normalized * dis, 
+                "amount", (grid.transform.position - fromPos).normalized * pushDistance, 
                 "easetype", iTween.EaseType.easeOutQuad, 
                 "time", time,
                 "oncomplete", (iTween.iTweenCallbackType)((object param)=>{
