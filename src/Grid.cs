@@ -19,9 +19,9 @@ public class Grid : MonoBehaviour
         }
         public int Compare(Vector2 x, Vector2 y)
         {
-            float dis = Vector2.Distance(x, _sourcePos);
-            float dis2 = Vector2.Distance(y, _sourcePos);
-            return Comparer<float>.Default.Compare(dis, dis2);
+            float xDistance = Vector2.Distance(x, _sourcePos);
+            float yDistance = Vector2.Distance(y, _sourcePos);
+            return Comparer<float>.Default.Compare(xDistance, yDistance);
         }
     }
 
@@ -139,11 +139,11 @@ public class Grid : MonoBehaviour
             var bubbleGameObject = Instantiate(DynamicResourceManager.GetPrefab("Bubble"), this.transform);
             bubble = bubbleGameObject.GetComponent<Bubble>();
 
-            foreach (var b in gridMeta.bubbles)
+            foreach (var bubbleMeta in gridMeta.bubbles)
             {
-                if (b.type == LevelMeta.BubbleType.Normal)
+                if (bubbleMeta.type == LevelMeta.BubbleType.Normal)
                 {
-                    bubble.color = b.color;
+                    bubble.color = bubbleMeta.color;
                     // A Normal entry without a colour gets a random one from 1 to colorCount
                     // through the replay RNG, so replays reproduce it. Colour 0 (None) is never
                     // picked.
@@ -153,24 +153,24 @@ public class Grid : MonoBehaviour
                             0, Singleton<Battle>.Instance.levelMeta.colorCount, "default") + 1);
                     }
 
-                    bubble.type = b.type;
+                    bubble.type = bubbleMeta.type;
                     bubble.Refresh();
                     continue;
                 }
                 
-                if (IsSpecialBubbleType(b.type))
+                if (IsSpecialBubbleType(bubbleMeta.type))
                 {
-                    bubble.type = b.type;
+                    bubble.type = bubbleMeta.type;
                     bubble.Refresh();
 
-                    if (b.type == LevelMeta.BubbleType.Rocket)
+                    if (bubbleMeta.type == LevelMeta.BubbleType.Rocket)
                     {
                         // A rocket direction of 6 means random. The random value is drawn from
                         // 0..3 and then shifted like an explicit one, so random rockets only ever
                         // get directions 5, 0, 1 or 2.
-                        if (b.rocketDirection != 6)
+                        if (bubbleMeta.rocketDirection != 6)
                         {
-                            (bubble.special as SpecialStuffRocket).direction = (b.rocketDirection + 5) % 6;
+                            (bubble.special as SpecialStuffRocket).direction = (bubbleMeta.rocketDirection + 5) % 6;
                         }
                         else
                         {
@@ -181,9 +181,9 @@ public class Grid : MonoBehaviour
                     continue;
                 }
 
-                if (IsExtraStuffType(b.type))
+                if (IsExtraStuffType(bubbleMeta.type))
                 {
-                    AddExtraStuff(b.type);
+                    AddExtraStuff(bubbleMeta.type);
                     continue;
                 }
             }
@@ -415,22 +415,22 @@ public class Grid : MonoBehaviour
             if (aroundLogicPos == kUnvalidGridLogicPos)
                 continue;
 
-            var g = Singleton<Battle>.Instance.bubbleBox.GetGrid(aroundLogicPos);
-            if (g == null && skipEmpty)
+            var aroundGrid = Singleton<Battle>.Instance.bubbleBox.GetGrid(aroundLogicPos);
+            if (aroundGrid == null && skipEmpty)
                 continue;
 
-            if (g != null)
+            if (aroundGrid != null)
             {
-                if (g.bubble == null || g.bubble.type == LevelMeta.BubbleType.Boss)
+                if (aroundGrid.bubble == null || aroundGrid.bubble.type == LevelMeta.BubbleType.Boss)
                 {
                     continue;
                 }
 
-                if (grids.Contains(g))
+                if (grids.Contains(aroundGrid))
                     continue;
-                grids.Add(g);
+                grids.Add(aroundGrid);
 
-                g.bubble.Crashed(level, Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(GetRenderPosFromLogicPos(centerPos.Value)), factors);
+                aroundGrid.bubble.Crashed(level, Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(GetRenderPosFromLogicPos(centerPos.Value)), factors);
             }
 
             // Level 1 is the last ring. The next ring is queued behind every cell of this one, so
@@ -450,8 +450,8 @@ public class Grid : MonoBehaviour
 
     public static Vector2 GetWorldRenderPosFromLogicPos(Vector2 pos)
     {
-        var poss = GetRenderPosFromLogicPos(pos);
-        return Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(poss);
+        var renderPos = GetRenderPosFromLogicPos(pos);
+        return Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(renderPos);
     }
 
     /// <summary>
