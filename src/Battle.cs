@@ -199,7 +199,7 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
         {
             backgroundId = (int)LevelInfoMeta.levelInfos[(double) levelId].backgroundId;
         }
-        GameObject background = (GameObject) (UnityEngine.Object.Instantiate(DynamicResourceManager.GetPrefab(string.Format("Background{0}", backgroundId)), sceneObjs.transform));
+        GameObject background = UnityEngine.Object.Instantiate(DynamicResourceManager.GetPrefab(string.Format("Background{0}", backgroundId)), sceneObjs.transform);
         background.transform.localPosition = Vector3.zero;
         background.transform.localScale = Vector3.one * 0.8f;
         if (levelMeta.levelMode == LevelMeta.LevelMode.SaveBird)
@@ -284,10 +284,10 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
                 }
                 // Tutorials for this level are shown in the order of their index field, not their
                 // meta id.
-                tutorialMetaIds.Sort(delegate (int a, int b)
+                tutorialMetaIds.Sort(delegate (int metaIdA, int metaIdB)
                 {
-                    TutorialMeta.Tutorial tutorialA = TutorialMeta.tutorials[(double) a];
-                    TutorialMeta.Tutorial tutorialB = TutorialMeta.tutorials[(double) b];
+                    TutorialMeta.Tutorial tutorialA = TutorialMeta.tutorials[(double) metaIdA];
+                    TutorialMeta.Tutorial tutorialB = TutorialMeta.tutorials[(double) metaIdB];
                     return Comparer<int>.Default.Compare((int)tutorialA.index, (int)tutorialB.index);
                 });
                 // The finish handler is subscribed only when there is a tutorial to show. It
@@ -584,7 +584,7 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
     IEnumerator RunWinAction()
     {
         Singleton<BattleUI>.Instance.gameObject.SetActive(false);
-        Instantiate((GameObject) DynamicResourceManager.GetPrefab("WinExpEffect"), transform);
+        Instantiate(DynamicResourceManager.GetPrefab("WinExpEffect"), transform);
         bool complete = false;
         iTween.MoveAdd(Camera.main.gameObject, iTween.Hash("amount", Vector3.up * 12f, "time", 1.5f, "easetype", iTween.EaseType.easeInOutExpo, "oncomplete", new iTween.iTweenCallbackType(delegate (object param)
         {
@@ -654,15 +654,13 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
 
     CallFunctionUtils.CallFunction ProcessAfterRemove(CallFunctionUtils.CallFunction callback)
     {
-        CallFunctionUtils.CallFunction refreshBehaviourCall = null;
-        refreshBehaviourCall = bubbleBox.RefreshGridsInfo(delegate ()
+        return bubbleBox.RefreshGridsInfo(delegate ()
         {
             if (callback != null)
             {
                 callback.Invoke();
             }
         }, false);
-        return refreshBehaviourCall;
     }
 
     /// <summary>
