@@ -113,8 +113,8 @@ public class Shooter : MonoBehaviour
     /// </summary>
     public void InitBubbles()
     {
-        var shooter = _slatsLink.Last.Value;
-        shooter.bubble = GetRandomBubble(shooter.transform);
+        var lastSlot = _slatsLink.Last.Value;
+        lastSlot.bubble = GetRandomBubble(lastSlot.transform);
     }
 
     /// <summary>
@@ -122,8 +122,8 @@ public class Shooter : MonoBehaviour
     /// </summary>
     private Bubble GetRandomBubble(Transform slat)
     {
-        var temBubbleObj = GameObject.Instantiate(DynamicResourceManager.GetPrefab("Bubble"), slat);
-        var bubble = temBubbleObj.GetComponent<Bubble>();
+        var bubbleObj = GameObject.Instantiate(DynamicResourceManager.GetPrefab("Bubble"), slat);
+        var bubble = bubbleObj.GetComponent<Bubble>();
         bubble.transform.localPosition = Vector3.zero;
         bubble.transform.localScale = Vector3.one * Grid.defaultScale;
         var color = LevelMeta.BubbleColor.Random;
@@ -160,7 +160,7 @@ public class Shooter : MonoBehaviour
             {
                 // With an empty board, a colour is drawn from 1 to colorCount, and the +1 skips
                 // the enum value 0. For example, colorCount = 4 gives colours 1 through 4.
-                color = (LevelMeta.BubbleColor)((int)Singleton<ReplayManager>.Instance.GetRandomRange(0, Singleton<Battle>.Instance.levelMeta.colorCount, "default") + 1);
+                color = (LevelMeta.BubbleColor)(Singleton<ReplayManager>.Instance.GetRandomRange(0, Singleton<Battle>.Instance.levelMeta.colorCount, "default") + 1);
             }
         }
         else
@@ -355,8 +355,8 @@ public class Shooter : MonoBehaviour
 
         CallFunctionUtils.CallFunction call = () =>
         {
-            var shooter = _slatsLink.Last.Value;
-            if (shooter.bubble == null)
+            var lastSlot = _slatsLink.Last.Value;
+            if (lastSlot.bubble == null)
             {
                 int usefullSlotNumber = 0;
 
@@ -369,7 +369,7 @@ public class Shooter : MonoBehaviour
                 // The last slot is refilled only while more bubbles remain than the slots already
                 // hold. Otherwise the slot is dropped and the queue shrinks.
                 if (Singleton<Battle>.Instance.remaindBubbles > usefullSlotNumber)
-                    shooter.bubble = GetRandomBubble(shooter.transform);
+                    lastSlot.bubble = GetRandomBubble(lastSlot.transform);
                 else
                 {
                     _slatsLink.RemoveLast();
@@ -522,17 +522,17 @@ public class Shooter : MonoBehaviour
         var index = 0;
         foreach (var slot in _slatsLink)
         {
-            var ti = index;
-            var sc = _slatsLink.Count;
-            var sb = _slatsLink.First.Value.bubble;
+            var slotIndex = index;
+            var slotCount = _slatsLink.Count;
+            var firstBubble = _slatsLink.First.Value.bubble;
 
             // The callback runs only when the last slot's move completes and the new first slot
             // holds something. It captures count and bubble before the moves start.
             slot.ExchangeTo(index, () => {
 
-                if (ti == sc - 1 && sb != null)
+                if (slotIndex == slotCount - 1 && firstBubble != null)
                 {
-                    _behaviour.SetLineType(sb.GetLineType());
+                    _behaviour.SetLineType(firstBubble.GetLineType());
 
 					if (callback != null)
 					    callback();
@@ -757,17 +757,17 @@ public class Shooter : MonoBehaviour
                 if (_cachedRaycastHits[i].collider.tag == "Bubble")
                 {
                     var colPos = _cachedRaycastHits[i].point;
-                    var col = _cachedRaycastHits[i].collider.GetComponent<Bubble>().grid;
+                    var hitGrid = _cachedRaycastHits[i].collider.GetComponent<Bubble>().grid;
 
                     // Power-up items target the grid they hit directly. Ordinary bubbles snap to
                     // the nearest empty grid next to it.
                     if (currentSlot.bubble as SubMagicItem != null)
                     {
-                        _currentShootGridLogicPos = col.logicPos;
+                        _currentShootGridLogicPos = hitGrid.logicPos;
                     }
                     else
                     {
-                        _currentShootGridLogicPos = Singleton<Battle>.Instance.bubbleBox.GetNearestEmptyGridFromGridLogicPos(col, colPos);
+                        _currentShootGridLogicPos = Singleton<Battle>.Instance.bubbleBox.GetNearestEmptyGridFromGridLogicPos(hitGrid, colPos);
                     }
                     stop = true;
                     _cachedLinePoses[poseIndex] = (Vector3)colPos + (Vector3)_cachedRaycastHits[i].normal * (float)BattleMeta.bubbleRadius * 0.5f;
@@ -866,11 +866,11 @@ public class Shooter : MonoBehaviour
 
         foreach (var pos in poses)
         {
-            var flags = shootAreaEffectPool.GetElement();
+            var flag = shootAreaEffectPool.GetElement();
 
-            flags.gameObject.SetActive(true);
+            flag.gameObject.SetActive(true);
 
-            _effectGridFlags.Add(flags);
+            _effectGridFlags.Add(flag);
 
             var grid = Singleton<Battle>.Instance.bubbleBox.GetGrid(pos);
 
@@ -878,14 +878,14 @@ public class Shooter : MonoBehaviour
             // Boss.
             if (grid != null && grid.bubble != null && grid.bubble.type != LevelMeta.BubbleType.Boss)
             {
-                flags.transform.GetChild(1).gameObject.SetActive(true);
+                flag.transform.GetChild(1).gameObject.SetActive(true);
             }
             else
             {
-                flags.transform.GetChild(1).gameObject.SetActive(false);
+                flag.transform.GetChild(1).gameObject.SetActive(false);
             }
 
-            flags.transform.position = Singleton<Battle>.Instance.bubbleBox.gridsContaner.transform.
+            flag.transform.position = Singleton<Battle>.Instance.bubbleBox.gridsContaner.transform.
                                        TransformPoint(Grid.GetRenderPosFromLogicPos(pos));
         }
 
@@ -949,8 +949,8 @@ public class Shooter : MonoBehaviour
             if (currentSlot.bubble as MagicItem3 == null)
                 poses[poses.Length - 1] = Grid.GetWorldRenderPosFromLogicPos(_currentShootGridLogicPos);
         }
-        var v = RotationHelper.PlayAudio(gameObject, ResourceCarrier.GetAudioClipByName("发射出去泡泡，声音调小"));
-        v.volume = 0.5f;
+        var audio = RotationHelper.PlayAudio(gameObject, ResourceCarrier.GetAudioClipByName("发射出去泡泡，声音调小"));
+        audio.volume = 0.5f;
 		currentSlot.bubble.Launch(poses, _currentShootGridLogicPos);
         currentSlot.bubble = null;
 
@@ -1001,14 +1001,14 @@ public class Shooter : MonoBehaviour
         // it is on its way to the assistant.
         _slatsLink.First.Value.bubble = null;
 
-        var effect1 = Singleton<Battle>.Instance.assistant.bubbleSendEffectPool.GetObj();
-        effect1.transform.position = tempBubble.transform.position;
-        effect1.SetActive(true);
-        iTween.MoveTo(effect1, iTween.Hash("position", Singleton<Battle>.Instance.assistant.magicBallObj.transform.position, "easetype", iTween.EaseType.easeInOutQuad,
+        var sendEffect = Singleton<Battle>.Instance.assistant.bubbleSendEffectPool.GetObj();
+        sendEffect.transform.position = tempBubble.transform.position;
+        sendEffect.SetActive(true);
+        iTween.MoveTo(sendEffect, iTween.Hash("position", Singleton<Battle>.Instance.assistant.magicBallObj.transform.position, "easetype", iTween.EaseType.easeInOutQuad,
                                            "time", 0.6f, "oncomplete", (iTween.iTweenCallbackType)((param) =>
         {
-            effect1.transform.SetParent(Singleton<Battle>.Instance.assistant.bubbleSendEffectPool.objParent);
-            effect1.GetComponent<GameObjectPoolElement>().Disable();
+            sendEffect.transform.SetParent(Singleton<Battle>.Instance.assistant.bubbleSendEffectPool.objParent);
+            sendEffect.GetComponent<GameObjectPoolElement>().Disable();
 
             if (callback != null)
                 callback(tempBubble.color);
