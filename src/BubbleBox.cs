@@ -34,10 +34,7 @@ public class BubbleBox : MonoBehaviour
         public int Compare(RemoveInfo info1, RemoveInfo info2)
         {
 
-            int value1 = info1.index;
-            int value2 = info2.index;
-
-            return Comparer<int>.Default.Compare(value1, value2);
+            return Comparer<int>.Default.Compare(info1.index, info2.index);
         }
     }
 
@@ -74,7 +71,7 @@ public class BubbleBox : MonoBehaviour
             float bubbleRadius = (float)BattleMeta.bubbleRadius;
             // Hex rows are sqrt(3)·r apart. For example, 10 rows with r 0.5 give 9·0.866 + 1 ≈
             // 8.79 before the bottom area is added.
-            float result = (rowCount - 1) * bubbleRadius * 1.732f + bubbleRadius * 2;
+            float result = (rowCount - 1) * bubbleRadius * Grid.kSqr3 + bubbleRadius * 2;
             if (Singleton<Battle>.Instance.levelMeta.levelMode == LevelMeta.LevelMode.SendGhostToTop)
             {
                 return Mathf.Max(result + kBottomAreaHeight + 1.5f, Singleton<Battle>.Instance.kScreenHeight);
@@ -96,8 +93,8 @@ public class BubbleBox : MonoBehaviour
             yield return null;
             yield break;
         }
-        int callback = 0;
-        int doNothingCount = 0;
+        int finishedCount = 0;
+        int startedCount = 0;
         foreach (var grid in _grids.Values)
         {
             if (grid.bubble.type == LevelMeta.BubbleType.Boss)
@@ -106,15 +103,15 @@ public class BubbleBox : MonoBehaviour
             }
             // Removals are staggered 0.02 s apart. Bosses are skipped but remain in _grids until
             // it is cleared.
-            grid.Remove(doNothingCount * 0.02f, () =>
+            grid.Remove(startedCount * 0.02f, () =>
             {
-                callback++;
+                finishedCount++;
             }, RemoveScoreType.WinClean);
-            doNothingCount++;
+            startedCount++;
         }
         yield return new WaitUntil(() =>
         {
-            return callback == doNothingCount;
+            return finishedCount == startedCount;
         });	
         _grids.Clear();
     }
@@ -305,9 +302,9 @@ public class BubbleBox : MonoBehaviour
         // loopCount times above it.
         rowCount = rowBeforeGridLoop + loopCount * levelMeta.gridLoop;
 
-        foreach (LevelMeta.Grid metaGrid1 in levelMeta.grids)
+        foreach (LevelMeta.Grid sourceMetaGrid in levelMeta.grids)
         {
-            LevelMeta.Grid metaGrid = metaGrid1;
+            LevelMeta.Grid metaGrid = sourceMetaGrid;
             Grid grid = Grid.Create(gridsContaner); 
             // The original copy of each looped row keeps its position, and copies 1 to loopCount-1
             // are stacked further down. Tail rows shift down by gridLoop*(loopCount-1) to sit
@@ -330,15 +327,15 @@ public class BubbleBox : MonoBehaviour
                 } else
                 {
                     metaGrid = new LevelMeta.Grid();
-                    metaGrid.bubbles = new List<LevelMeta.Grid.Bubble>(metaGrid1.bubbles);
-                    metaGrid.position = new Vector2(metaGrid1.position.x, metaGrid1.position.y + levelMeta.gridLoop * (loopCount - 1));
+                    metaGrid.bubbles = new List<LevelMeta.Grid.Bubble>(sourceMetaGrid.bubbles);
+                    metaGrid.position = new Vector2(sourceMetaGrid.position.x, sourceMetaGrid.position.y + levelMeta.gridLoop * (loopCount - 1));
                 }
             } else
             {
                 metaGrid = new LevelMeta.Grid()
                 {
-                    bubbles = new List<LevelMeta.Grid.Bubble>(metaGrid1.bubbles),
-                    position = new Vector2(metaGrid1.position.x, metaGrid1.position.y)
+                    bubbles = new List<LevelMeta.Grid.Bubble>(sourceMetaGrid.bubbles),
+                    position = new Vector2(sourceMetaGrid.position.x, sourceMetaGrid.position.y)
                 };
             }
             grid.SetMeta(metaGrid);
@@ -664,15 +661,15 @@ public class BubbleBox : MonoBehaviour
                 // Grids that are themselves being removed stay in their remove entry and do not
                 // also drop. Every other hanging grid leaves _grids at once and joins the shared
                 // drop total.
-                dropGrids.RemoveWhere(obj =>
+                dropGrids.RemoveWhere(grid =>
                 {
-                    bool ret = removeInfos.ContainsKey(obj.logicPos);
-                    if (ret == false)
+                    bool isRemoved = removeInfos.ContainsKey(grid.logicPos);
+                    if (isRemoved == false)
                     {
-                        _grids.Remove(obj.logicPos);
-                        totalDropGrids.Add(obj);
+                        _grids.Remove(grid.logicPos);
+                        totalDropGrids.Add(grid);
                     }
-                    return ret;
+                    return isRemoved;
                 });
             };
             HashSet<Grid> cloneGrids = new HashSet<Grid>();
@@ -681,16 +678,16 @@ public class BubbleBox : MonoBehaviour
                 if (removeInfo.type == RemoveType.SameColor)
                 {
                     SpecialStuffClone.BuildCloneGrids(removeInfo.grid, cloneGrids);
-                    cloneGrids.RemoveWhere(obj =>
+                    cloneGrids.RemoveWhere(grid =>
                     {
                         // A bubble is cloned at most once, and never when it is being removed or
                         // dropped in this same step.
-                        bool ret = removeInfos.ContainsKey(obj.logicPos) || totalDropGrids.Contains(obj) || totalCloneGrids.Contains(obj);
-                        if (ret == false)
+                        bool isExcluded = removeInfos.ContainsKey(grid.logicPos) || totalDropGrids.Contains(grid) || totalCloneGrids.Contains(grid);
+                        if (isExcluded == false)
                         {
-                            totalCloneGrids.Add(obj);
+                            totalCloneGrids.Add(grid);
                         }
-                        return ret;
+                        return isExcluded;
                     });
                 }
             };
@@ -723,9 +720,9 @@ public class BubbleBox : MonoBehaviour
                         callback();
                     }
 
-                    foreach (var tmpGrid in dropGrids)
+                    foreach (var dropGrid in dropGrids)
                     {
-                        tmpGrid.Drop(() =>
+                        dropGrid.Drop(() =>
                         {
                             callbackCount--;
                             if (callback != null && callbackCount == 0)
@@ -760,11 +757,11 @@ public class BubbleBox : MonoBehaviour
                                     RemoveInfo info = new RemoveInfo(RemoveType.SameColor, totalCloneGrid, 0, RemoveScoreType.Normal);
                                     totalRemoveInfos.Add(totalCloneGrid.logicPos, info);
                                 }
-                                var proFunc = Singleton<Battle>.Instance.Process(totalRemoveInfos, () =>
+                                var processCall = Singleton<Battle>.Instance.Process(totalRemoveInfos, () =>
                                 {
                                     Singleton<Battle>.Instance.AfterProcess();
                                 });
-                                CallFunctionUtils.CallDelay(this, 0.5f, proFunc);
+                                CallFunctionUtils.CallDelay(this, 0.5f, processCall);
                             }
 
                         });
@@ -1093,13 +1090,13 @@ public class BubbleBox : MonoBehaviour
         }
 
         CallFunctionUtils.CallFunction func = null;
-        foreach (var gridAroundKv in gridRemoveInfo.grid.aroundGridLogicPoses)
+        foreach (var aroundLogicPos in gridRemoveInfo.grid.aroundGridLogicPoses)
         {
-            if (gridAroundKv == Grid.kUnvalidGridLogicPos)
+            if (aroundLogicPos == Grid.kUnvalidGridLogicPos)
             {
                 continue;
             }
-            Grid grid = GetGrid(gridAroundKv);
+            Grid grid = GetGrid(aroundLogicPos);
             if (grid == null)
             {
                 continue;
