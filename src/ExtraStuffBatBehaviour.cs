@@ -73,44 +73,44 @@ public class ExtraStuffBatBehaviour : ExtraStuffFlyDropBehaviour, IUpdateSchedul
 					return this._audioSource == null || !this._audioSource.isPlaying; 
 				})) });
 		}
-		GridDynamicZorder[] componentsInChildren = GetComponentsInChildren<GridDynamicZorder>();
-		for (int i = 0; i < componentsInChildren.Length; i++)
+		GridDynamicZorder[] zorders = GetComponentsInChildren<GridDynamicZorder>();
+		for (int i = 0; i < zorders.Length; i++)
 		{
-			componentsInChildren[i].SetLayer("HigherThanBubbles");
+			zorders[i].SetLayer("HigherThanBubbles");
 		}
 		// Set before scheduling updates so ScheduledUpdate tilts by the bat's own movement rather
 		// than the grid's.
 		this._isRemoved = true;
 		CallFunctionUtils.CallDelay(this, 0.5f, callback);
-		UnityEngine.Vector3 position = base.transform.position;
+		UnityEngine.Vector3 startPos = base.transform.position;
 		// Exit target is x = -3 or +3 at random, with y within one unit of the current height.
-		float num = -3f;
+		float exitX = -3f;
 		if (UnityEngine.Random.value >= 0.5f)
 		{
-			num *= -1f;
+			exitX *= -1f;
 		}
-		UnityEngine.Vector3 vector = new UnityEngine.Vector3(num, base.transform.position.y + UnityEngine.Random.value * 2f - 1f);
+		UnityEngine.Vector3 exitPos = new UnityEngine.Vector3(exitX, base.transform.position.y + UnityEngine.Random.value * 2f - 1f);
 		// The control point sits halfway to the exit, jittered by up to one unit sideways and up
 		// to one unit downward, so each exit arc differs.
-		UnityEngine.Vector3 vector2 = UnityEngine.Vector3.Lerp(base.transform.position, vector, 0.5f);
-		vector2.x += (UnityEngine.Random.value * 2f - 1f) * 1f;
-		vector2.y += -UnityEngine.Random.value;
-		float num2 = 1.5f;
+		UnityEngine.Vector3 controlPoint = UnityEngine.Vector3.Lerp(base.transform.position, exitPos, 0.5f);
+		controlPoint.x += (UnityEngine.Random.value * 2f - 1f) * 1f;
+		controlPoint.y += -UnityEngine.Random.value;
+		float moveTime = 1.5f;
 		// Unscheduled and destroyed together in the move's completion callback, so no update runs
 		// on a destroyed bat.
 		UpdateManager.ScheduleUpdate(this);
-		RotationHelper.iTweenRandomLerpMove(base.gameObject, position, vector, num2, iTween.EaseType.easeInQuad, 
+		RotationHelper.iTweenRandomLerpMove(base.gameObject, startPos, exitPos, moveTime, iTween.EaseType.easeInQuad, 
 			new iTween.iTweenCallbackType((object param1) => 
 			{
 				UpdateManager.UnscheduleUpdate(this);
 				UnityEngine.Object.Destroy(base.gameObject);
-			}), vector2, false, string.Empty);
+			}), controlPoint, false, string.Empty);
 		iTween.ScaleTo(base.gameObject, iTween.Hash(new object[]
 			{
 				"scale",
 				UnityEngine.Vector3.one * 0.7f,
 				"time",
-				num2,
+				moveTime,
 				"easetype",
 				iTween.EaseType.easeInQuad
 			}));
@@ -187,56 +187,56 @@ public class ExtraStuffBatBehaviour : ExtraStuffFlyDropBehaviour, IUpdateSchedul
 		{
 			if (!(this._grid == null) && !(this._grid.transform.localPosition == this._prePos))
 			{
-				float num = 0f;
+				float heading = 0f;
 				// Within 0.25 units of the target the bat levels out (90 degrees gives zero tilt).
 				if (UnityEngine.Vector2.Distance(this._targetPos, this._grid.transform.localPosition) < 0.25f)
 				{
-					num = 90f;
+					heading = 90f;
 				}
 				else
 				{
-					num = RotationHelper.Vector2AngleInDegree(this._grid.transform.localPosition - this._prePos);
-					num = UnityEngine.Mathf.Abs(num);
+					heading = RotationHelper.Vector2AngleInDegree(this._grid.transform.localPosition - this._prePos);
+					heading = UnityEngine.Mathf.Abs(heading);
 					// The heading is clamped to 45..135 degrees, so tilt stays within ±45 degrees.
-					num = UnityEngine.Mathf.Max(num, 45f);
-					num = UnityEngine.Mathf.Min(num, 135f);
+					heading = UnityEngine.Mathf.Max(heading, 45f);
+					heading = UnityEngine.Mathf.Min(heading, 135f);
 				}
-				float z = num - 90f;
+				float tilt = heading - 90f;
 				UnityEngine.Vector3 eulerAngles = base.transform.localEulerAngles;
 				// Rotation turns at most 5 degrees per update toward the wanted tilt, smoothing
 				// sudden changes of direction.
-				float num2 = RotationHelper.AngleDiff(z, eulerAngles.z);
-				if (num2 < 0f)
+				float tiltDiff = RotationHelper.AngleDiff(tilt, eulerAngles.z);
+				if (tiltDiff < 0f)
 				{
-					eulerAngles.z += UnityEngine.Mathf.Max(-5f, num2);
+					eulerAngles.z += UnityEngine.Mathf.Max(-5f, tiltDiff);
 				}
 				else
 				{
-					eulerAngles.z += UnityEngine.Mathf.Min(5f, num2);
+					eulerAngles.z += UnityEngine.Mathf.Min(5f, tiltDiff);
 				}
 				base.transform.localEulerAngles = eulerAngles;
 				this._prePos = this._grid.transform.localPosition;
 			}
 			return;
 		}
-		float num3 = RotationHelper.Vector2AngleInDegree(base.transform.localPosition - this._prePos);
-		num3 = UnityEngine.Mathf.Abs(num3);
+		float exitHeading = RotationHelper.Vector2AngleInDegree(base.transform.localPosition - this._prePos);
+		exitHeading = UnityEngine.Mathf.Abs(exitHeading);
 		// During the exit the clamp is wider, 30..150 degrees, allowing up to ±60 degrees of tilt.
-		num3 = UnityEngine.Mathf.Max(num3, 30f);
-		num3 = UnityEngine.Mathf.Min(num3, 150f);
-		float z2 = num3 - 90f;
-		UnityEngine.Vector3 eulerAngles2 = base.transform.localEulerAngles;
-		float num4 = RotationHelper.AngleDiff(z2, eulerAngles2.z);
-		if (num4 < 0f)
+		exitHeading = UnityEngine.Mathf.Max(exitHeading, 30f);
+		exitHeading = UnityEngine.Mathf.Min(exitHeading, 150f);
+		float exitTilt = exitHeading - 90f;
+		UnityEngine.Vector3 exitEulerAngles = base.transform.localEulerAngles;
+		float exitTiltDiff = RotationHelper.AngleDiff(exitTilt, exitEulerAngles.z);
+		if (exitTiltDiff < 0f)
 		{
-			eulerAngles2.z += UnityEngine.Mathf.Max(-5f, num4);
+			exitEulerAngles.z += UnityEngine.Mathf.Max(-5f, exitTiltDiff);
 		}
 		else
 		{
-			eulerAngles2.z += UnityEngine.Mathf.Min(5f, num4);
+			exitEulerAngles.z += UnityEngine.Mathf.Min(5f, exitTiltDiff);
 		}
-		base.transform.localEulerAngles = eulerAngles2;
-		base.transform.localEulerAngles = eulerAngles2;
+		base.transform.localEulerAngles = exitEulerAngles;
+		base.transform.localEulerAngles = exitEulerAngles;
 		this._prePos = base.transform.localPosition;
 	}
 }
