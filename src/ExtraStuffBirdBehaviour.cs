@@ -79,35 +79,35 @@ public class ExtraStuffBirdBehaviour : ExtraStuffFlyDropBehaviour
 
 	public override void Remove(CallFunctionUtils.CallFunction callback)
 	{
-		Grid componentInParent = base.GetComponentInParent<Grid>();
-		UnityEngine.Vector2 renderPosFromLogicPos = Grid.GetRenderPosFromLogicPos(componentInParent.logicPos);
+		Grid grid = base.GetComponentInParent<Grid>();
+		UnityEngine.Vector2 renderPos = Grid.GetRenderPosFromLogicPos(grid.logicPos);
 		// World position of the bird's logical cell, used instead of its current position so the
 		// effects appear where the cell settles.
-		UnityEngine.Vector3 vector = Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(renderPosFromLogicPos);
-		iTween.StopByName(componentInParent.gameObject, "fly");
+		UnityEngine.Vector3 cellWorldPos = Singleton<Battle>.Instance.bubbleBox.gridsContaner.TransformPoint(renderPos);
+		iTween.StopByName(grid.gameObject, "fly");
 		CallFunctionUtils.CallDelay(this, 0.5f, callback);
 		Singleton<BattleUI>.Instance.RunBlackPanelFade(0.1f, 0f);
 		this._animator.SetTrigger("remove");
-		UnityEngine.GameObject obj = Singleton<Battle>.Instance.birdSpinePool.GetObj();
-		obj.SetActive(true);
+		UnityEngine.GameObject bird = Singleton<Battle>.Instance.birdSpinePool.GetObj();
+		bird.SetActive(true);
 		// Starts at zero scale so the spring tween pops it up to half size.
-		obj.transform.localScale = UnityEngine.Vector3.zero;
-		obj.transform.position = vector;
-		SkeletonAnimation birdSpineAnimation = obj.GetComponent<SkeletonAnimation>();
+		bird.transform.localScale = UnityEngine.Vector3.zero;
+		bird.transform.position = cellWorldPos;
+		SkeletonAnimation birdSpineAnimation = bird.GetComponent<SkeletonAnimation>();
 		birdSpineAnimation.skeleton.SetSkin(spineSkinNames[this._color]);
 		// Exit goes to x = -3, or to +3 with the skeleton flipped so the bird faces its direction
 		// of travel.
-		float moveAmount = -3f;
+		float exitX = -3f;
 		if (UnityEngine.Random.value >= 0.5f)
 		{
 			birdSpineAnimation.skeleton.FlipX = true;
-			moveAmount *= -1f;
+			exitX *= -1f;
 		}
 		else
 		{
 			birdSpineAnimation.skeleton.FlipX = false;
 		}
-		iTween.ScaleTo(obj, iTween.Hash(new object[]
+		iTween.ScaleTo(bird, iTween.Hash(new object[]
 			{
 				"scale",
 				UnityEngine.Vector3.one * 0.5f,
@@ -122,33 +122,33 @@ public class ExtraStuffBirdBehaviour : ExtraStuffFlyDropBehaviour
 					// one second while leaving.
 					CallFunctionUtils.CallDelay(birdSpineAnimation, 0.5f, new CallFunctionUtils.CallFunction(() => 
 					{
-						UnityEngine.Vector3 position = obj.transform.position;
-						UnityEngine.Vector3 vector2 = new UnityEngine.Vector3(moveAmount, obj.transform.position.y + UnityEngine.Random.value * 2f - 1f);
-						UnityEngine.Vector3 vector3 = UnityEngine.Vector3.Lerp(obj.transform.position, vector2, 0.5f);
-						vector3.x += (UnityEngine.Random.value * 2f - 1f) * 1f;
-						vector3.y += -UnityEngine.Random.value;
-						float num = 1f;
-						RotationHelper.iTweenRandomLerpMove(obj, position, vector2, num, iTween.EaseType.easeInQuad, new iTween.iTweenCallbackType((object param1) =>
+						UnityEngine.Vector3 startPos = bird.transform.position;
+						UnityEngine.Vector3 exitPos = new UnityEngine.Vector3(exitX, bird.transform.position.y + UnityEngine.Random.value * 2f - 1f);
+						UnityEngine.Vector3 controlPoint = UnityEngine.Vector3.Lerp(bird.transform.position, exitPos, 0.5f);
+						controlPoint.x += (UnityEngine.Random.value * 2f - 1f) * 1f;
+						controlPoint.y += -UnityEngine.Random.value;
+						float moveTime = 1f;
+						RotationHelper.iTweenRandomLerpMove(bird, startPos, exitPos, moveTime, iTween.EaseType.easeInQuad, new iTween.iTweenCallbackType((object param1) =>
 						{
 							// Returned to its pool instead of destroyed so birdSpinePool can reuse
 							// it.
-							obj.GetComponent<GameObjectPoolElement>().Disable();
-						}), vector3, false, string.Empty);
-						iTween.ScaleTo(obj, iTween.Hash(new object[]
+							bird.GetComponent<GameObjectPoolElement>().Disable();
+						}), controlPoint, false, string.Empty);
+						iTween.ScaleTo(bird, iTween.Hash(new object[]
 						{
 							"scale",
 							UnityEngine.Vector3.one * 1.2f,
 							"time",
-							num,
+							moveTime,
 							"easetype",
 							iTween.EaseType.easeInQuad
 						}));
 					}));
 				})
 			}));
-		UnityEngine.GameObject obj2 = Singleton<Battle>.Instance.birdRemoveEffectPool.GetObj();
-		obj2.SetActive(true);
-		obj2.transform.position = vector;
+		UnityEngine.GameObject removeEffect = Singleton<Battle>.Instance.birdRemoveEffectPool.GetObj();
+		removeEffect.SetActive(true);
+		removeEffect.transform.position = cellWorldPos;
 	}
 
 	public void OnBirdStateEnter(AnimatorStateInfo state)
