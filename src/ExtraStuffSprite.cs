@@ -45,18 +45,18 @@ public class ExtraStuffSprite : ExtraStuff
 			return;
 		}
 		// The hit bubble and its same-colour group are all processed as Bombed.
-		BubbleBox.RemoveInfo value = new BubbleBox.RemoveInfo(BubbleBox.RemoveType.Bombed, grid, 0, BubbleBox.RemoveScoreType.Normal);
-		System.Collections.Generic.Dictionary<Vector2, BubbleBox.RemoveInfo> dictionary = new System.Collections.Generic.Dictionary<Vector2, BubbleBox.RemoveInfo>();
-		dictionary.Add(grid.logicPos, value);
-		Singleton<Battle>.Instance.bubbleBox.BuildSameColorGrids(value, dictionary);
+		BubbleBox.RemoveInfo hitRemoveInfo = new BubbleBox.RemoveInfo(BubbleBox.RemoveType.Bombed, grid, 0, BubbleBox.RemoveScoreType.Normal);
+		System.Collections.Generic.Dictionary<Vector2, BubbleBox.RemoveInfo> removeInfos = new System.Collections.Generic.Dictionary<Vector2, BubbleBox.RemoveInfo>();
+		removeInfos.Add(grid.logicPos, hitRemoveInfo);
+		Singleton<Battle>.Instance.bubbleBox.BuildSameColorGrids(hitRemoveInfo, removeInfos);
 		Singleton<Battle>.Instance.BeforeProcess();
-		foreach (BubbleBox.RemoveInfo removeInfo in dictionary.Values)
+		foreach (BubbleBox.RemoveInfo removeInfo in removeInfos.Values)
 		{
 			removeInfo.type = BubbleBox.RemoveType.Bombed;
 		}
 		// Process returns the call that plays the removal; it runs only after the fairy reaches
 		// its target.
-		CallFunctionUtils.CallFunction behaviourCall = Singleton<Battle>.Instance.Process(dictionary, delegate()
+		CallFunctionUtils.CallFunction behaviourCall = Singleton<Battle>.Instance.Process(removeInfos, delegate()
 		{
 			Singleton<Battle>.Instance.AfterProcess();
 			if (callback != null)
@@ -97,8 +97,8 @@ public class ExtraStuffSprite : ExtraStuff
 		{
 			return Singleton<Battle>.Instance.boss.bossGrids[Singleton<ReplayManager>.Instance.GetRandomRange(0, Singleton<Battle>.Instance.boss.bossGrids.Count, "default")];
 		}
-		System.Collections.Generic.List<Grid> list = new System.Collections.Generic.List<Grid>();
-		System.Collections.Generic.List<Grid> list2 = new System.Collections.Generic.List<Grid>();
+		System.Collections.Generic.List<Grid> isolatedGrids = new System.Collections.Generic.List<Grid>();
+		System.Collections.Generic.List<Grid> fallbackGrids = new System.Collections.Generic.List<Grid>();
 		System.Collections.Generic.Dictionary<Vector2, Grid> grids = Singleton<Battle>.Instance.bubbleBox.grids;
 		foreach (Grid grid in grids.Values)
 		{
@@ -110,46 +110,46 @@ public class ExtraStuffSprite : ExtraStuff
 					{
 						if (grid.bubble.color == LevelMeta.BubbleColor.Random)
 						{
-							list2.Add(grid);
+							fallbackGrids.Add(grid);
 						}
 						else
 						{
-							bool flag = false;
+							bool hasSameColorNeighbour = false;
 							foreach (Vector2 logicPos in grid.aroundGridLogicPoses)
 							{
 								if (!(logicPos == Grid.kUnvalidGridLogicPos))
 								{
 									if (grids.ContainsKey(logicPos))
 									{
-										Grid grid2 = grids[logicPos];
-										if (!(grid2.bubble == null))
+										Grid aroundGrid = grids[logicPos];
+										if (!(aroundGrid.bubble == null))
 										{
-											if (grid2.bubble.color == grid.bubble.color)
+											if (aroundGrid.bubble.color == grid.bubble.color)
 											{
-												list2.Add(grid);
-												flag = true;
+												fallbackGrids.Add(grid);
+												hasSameColorNeighbour = true;
 												break;
 											}
 										}
 									}
 								}
 							}
-							if (!flag)
+							if (!hasSameColorNeighbour)
 							{
-								list.Add(grid);
+								isolatedGrids.Add(grid);
 							}
 						}
 					}
 				}
 			}
 		}
-		if (list.Count > 0)
+		if (isolatedGrids.Count > 0)
 		{
-			return list[Singleton<ReplayManager>.Instance.GetRandomRange(0, list.Count, "default")];
+			return isolatedGrids[Singleton<ReplayManager>.Instance.GetRandomRange(0, isolatedGrids.Count, "default")];
 		}
-		if (list2.Count > 0)
+		if (fallbackGrids.Count > 0)
 		{
-			return list2[Singleton<ReplayManager>.Instance.GetRandomRange(0, list2.Count, "default")];
+			return fallbackGrids[Singleton<ReplayManager>.Instance.GetRandomRange(0, fallbackGrids.Count, "default")];
 		}
 		// Null when nothing qualifies; Remove then just destroys the fairy.
 		return null;
