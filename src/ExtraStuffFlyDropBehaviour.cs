@@ -34,16 +34,16 @@ public abstract class ExtraStuffFlyDropBehaviour : ExtraStuffBehaviour
 
 	public virtual void FlyToGrid(UnityEngine.Vector2 logicPos, CallFunctionUtils.CallFunction callback)
 	{
-		UnityEngine.Vector2 renderPosFromLogicPos = Grid.GetRenderPosFromLogicPos(logicPos);
-		UnityEngine.GameObject gameObject = base.GetComponentInParent<Grid>().gameObject;
-		UnityEngine.Vector3 localPosition = gameObject.transform.localPosition;
+		UnityEngine.Vector2 targetPos = Grid.GetRenderPosFromLogicPos(logicPos);
+		UnityEngine.GameObject gridObject = base.GetComponentInParent<Grid>().gameObject;
+		UnityEngine.Vector3 startPos = gridObject.transform.localPosition;
 		float flyTime = this.GetFlyTime();
 		// Callback is timed on the Battle instance for the fly time, so it still fires if this
 		// object is disabled.
 		CallFunctionUtils.CallDelay(Singleton<Battle>.Instance, flyTime, callback);
 		// Replaces any earlier flight, since only one "fly" tween may move the grid at a time.
-		iTween.StopByName(gameObject, "fly");
-		RotationHelper.iTweenRandomLerpMove(gameObject, localPosition, renderPosFromLogicPos, flyTime, 
+		iTween.StopByName(gridObject, "fly");
+		RotationHelper.iTweenRandomLerpMove(gridObject, startPos, targetPos, flyTime, 
 			this.GetFlyEaseType(), null, this.GetMidPos(), true, "fly");
 	}
 

@@ -33,7 +33,7 @@ public class ExtraStuffSpriteBehaviour : ExtraStuffBehaviour, IUpdateSchedulable
 		this._currentAngle += this._angleSpeed * UnityEngine.Time.deltaTime;
 		// Circle of radius _r, angle in degrees converted to radians; at 120 degrees per second
 		// one lap takes 3 seconds.
-		this.headParticle.transform.localPosition = new UnityEngine.Vector3(UnityEngine.Mathf.Cos(this._currentAngle * 0.017453292f) * this._r, UnityEngine.Mathf.Sin(this._currentAngle * 0.017453292f) * this._r, 0f);
+		this.headParticle.transform.localPosition = new UnityEngine.Vector3(UnityEngine.Mathf.Cos(this._currentAngle * UnityEngine.Mathf.Deg2Rad) * this._r, UnityEngine.Mathf.Sin(this._currentAngle * UnityEngine.Mathf.Deg2Rad) * this._r, 0f);
 	}
 
 	private void Awake()
@@ -57,12 +57,12 @@ public class ExtraStuffSpriteBehaviour : ExtraStuffBehaviour, IUpdateSchedulable
 		// Reparented to the grid container so its local position matches the target grid's local
 		// position.
 		this.headParticle.transform.SetParent(Singleton<Battle>.Instance.bubbleBox.gridsContaner);
-		UnityEngine.GameObject obj = Singleton<Battle>.Instance.fairyHitEffectPool.GetObj();
+		UnityEngine.GameObject hitEffect = Singleton<Battle>.Instance.fairyHitEffectPool.GetObj();
 		// The hit effect rides along with the particle until it lands.
-		obj.transform.SetParent(this.headParticle.transform);
-		obj.SetActive(true);
-		RotationHelper.PlayAudio(obj, this.enterClip);
-		obj.transform.localPosition = UnityEngine.Vector3.zero;
+		hitEffect.transform.SetParent(this.headParticle.transform);
+		hitEffect.SetActive(true);
+		RotationHelper.PlayAudio(hitEffect, this.enterClip);
+		hitEffect.transform.localPosition = UnityEngine.Vector3.zero;
 		iTween.MoveTo(this.headParticle.gameObject, iTween.Hash(new object[]
 			{
 				"islocal",
@@ -78,10 +78,10 @@ public class ExtraStuffSpriteBehaviour : ExtraStuffBehaviour, IUpdateSchedulable
 				{
 					// Handed back to the pool parent before the particle is destroyed, so the
 					// pooled effect survives the destruction.
-					obj.transform.SetParent(Singleton<Battle>.Instance.fairyHitEffectPool.objParent);
+					hitEffect.transform.SetParent(Singleton<Battle>.Instance.fairyHitEffectPool.objParent);
 					CallFunctionUtils.CallDelay(this, 0.1f, new CallFunctionUtils.CallFunction(() =>
 						{
-							RotationHelper.PlayAudio(obj, this.hitClip);
+							RotationHelper.PlayAudio(hitEffect, this.hitClip);
 							UnityEngine.Object.Destroy(headParticle.gameObject);
 							if (callback != null)
 							{
