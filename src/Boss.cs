@@ -111,7 +111,7 @@ public class Boss : MonoBehaviour
 
     public static Boss Create(Transform parent)
     {
-        GameObject obj = (GameObject)(Instantiate(DynamicResourceManager.GetPrefab("Boss"), parent));
+        GameObject obj = Instantiate(DynamicResourceManager.GetPrefab("Boss"), parent);
         return obj.GetComponent<Boss>();
     }
 }

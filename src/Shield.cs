@@ -71,17 +71,17 @@ public class Shield : MonoBehaviour, IUpdateSchedulable, IBaseSchedulable
 
 	public void AddWillRelatedDropGrid(Grid willDropGrid, Grid relatedGrid)
 	{
-		List<Grid> value = null;
+		List<Grid> relatedGrids = null;
 		if (!_willRelatedDropGrids.ContainsKey(willDropGrid))
 		{
-			value = new List<Grid>();
-			_willRelatedDropGrids.Add(willDropGrid, value);
+			relatedGrids = new List<Grid>();
+			_willRelatedDropGrids.Add(willDropGrid, relatedGrids);
 		}
 		else
 		{
-			value = _willRelatedDropGrids[willDropGrid];
+			relatedGrids = _willRelatedDropGrids[willDropGrid];
 		}
-		value.Add(relatedGrid);
+		relatedGrids.Add(relatedGrid);
 	}
 
 	private void DropAllWillDropGrids()
@@ -113,14 +113,14 @@ public class Shield : MonoBehaviour, IUpdateSchedulable, IBaseSchedulable
 			willDropGrid.Drop(null);
 			if (_willRelatedDropGrids.ContainsKey(willDropGrid))
 			{
-				List<Grid> list = _willRelatedDropGrids[willDropGrid];
-				foreach (Grid item in list)
+				List<Grid> relatedGrids = _willRelatedDropGrids[willDropGrid];
+				foreach (Grid relatedGrid in relatedGrids)
 				{
-					item.Drop(null);
+					relatedGrid.Drop(null);
 				}
 				// Each related list is cleared and its key removed after use, so a later batch
 				// starts empty.
-				list.Clear();
+				relatedGrids.Clear();
 				_willRelatedDropGrids.Remove(willDropGrid);
 			}
 		}
