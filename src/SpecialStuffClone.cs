@@ -107,7 +107,7 @@ public class SpecialStuffClone : SpecialStuff
 
         // The grid name is captured before the delay, so it can still be logged if the callback
         // throws.
-        var tname = this.bubble.grid.name;
+        var gridName = this.bubble.grid.name;
 
         CallFunctionUtils.CallDelay(Battle.Instance, 0.75f, delegate ()
         {
@@ -121,7 +121,7 @@ public class SpecialStuffClone : SpecialStuff
             }
             catch (Exception exception)
             {
-                Debug.Log(tname);
+                Debug.Log(gridName);
                 throw exception;
             }
         });
