@@ -14,8 +14,8 @@ public class MagicItem1 : SubMagicItem
 	public override void OnRemove(Vector2 targetGridLogicPos, CallFunctionUtils.CallFunction callback)
 	{
 		Singleton<BattleUI>.Instance.RunBlackPanelFade(0f, 0.4f);
-		GameObject @object = Object.Instantiate(DynamicResourceManager.GetPrefab("MagicItemRemove1"));
-		@object.transform.position = base.transform.position;
+		GameObject removeEffect = Object.Instantiate(DynamicResourceManager.GetPrefab("MagicItemRemove1"));
+		removeEffect.transform.position = base.transform.position;
 		// OnRemove returns at once; the callback waits 0.7 s so the burst effect can play first.
 		CallFunctionUtils.CallDelay(this, 0.7f, delegate
 		{
@@ -30,10 +30,9 @@ public class MagicItem1 : SubMagicItem
 	{
 		GameObject moveEffect = Object.Instantiate(DynamicResourceManager.GetPrefab("MagicItemMove1"));
 		LineRenderer[] moveEffectLines = moveEffect.GetComponentsInChildren<LineRenderer>();
-		LineRenderer[] array = moveEffectLines;
 		// Both ends start on the first path point, so each trail has zero length until the first
 		// tween update moves its end.
-		foreach (LineRenderer lineRenderer in array)
+		foreach (LineRenderer lineRenderer in moveEffectLines)
 		{
 			lineRenderer.positionCount = 2;
 			lineRenderer.SetPosition(0, pathPoints[0]);
@@ -45,13 +44,12 @@ public class MagicItem1 : SubMagicItem
 		// shot.
 		iTween.ValueTo(moveEffect, iTween.Hash("from", pathPoints[0], "to", pathPoints[pathPoints.Length - 1], "speed", (float)BattleMeta.shootSpeed / 2f, "easetype", iTween.EaseType.linear, "onupdate", new iTween.iTweenCallbackType(delegate(object param)
 		{
-			Vector3 vector = (Vector3)param;
-			LineRenderer[] array2 = moveEffectLines;
-			foreach (LineRenderer lineRenderer2 in array2)
+			Vector3 movePos = (Vector3)param;
+			foreach (LineRenderer lineRenderer in moveEffectLines)
 			{
-				lineRenderer2.SetPosition(1, vector);
+				lineRenderer.SetPosition(1, movePos);
 			}
-			base.transform.position = vector;
+			base.transform.position = movePos;
 		}), "oncomplete", new iTween.iTweenCallbackType(delegate
 		{
 			complete = true;
@@ -71,19 +69,19 @@ public class MagicItem1 : SubMagicItem
 
 	public override HashSet<Vector2> GetRemovePoses(Vector3[] pathPoints, Vector2 targetGridLogicPos)
 	{
-		HashSet<Vector2> hashSet = new HashSet<Vector2>();
-		hashSet.Add(targetGridLogicPos);
+		HashSet<Vector2> removePoses = new HashSet<Vector2>();
+		removePoses.Add(targetGridLogicPos);
 		// Indices 0 to 5 cover the six neighbouring cells. Neighbours reported as
 		// kUnvalidGridLogicPos, such as those past an edge, are skipped, so the set holds 1 to 7
 		// positions.
 		for (int i = 0; i < 6; i++)
 		{
 			Vector2 aroundGridLogicPos = Grid.GetAroundGridLogicPos(targetGridLogicPos, i);
-			if (!(aroundGridLogicPos == Grid.kUnvalidGridLogicPos) && !hashSet.Contains(aroundGridLogicPos))
+			if (!(aroundGridLogicPos == Grid.kUnvalidGridLogicPos) && !removePoses.Contains(aroundGridLogicPos))
 			{
-				hashSet.Add(aroundGridLogicPos);
+				removePoses.Add(aroundGridLogicPos);
 			}
 		}
-		return hashSet;
+		return removePoses;
 	}
 }

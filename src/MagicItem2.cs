@@ -12,8 +12,8 @@ public class MagicItem2 : SubMagicItem
 {
 	public override void OnRemove(Vector2 targetGridLogicPos, CallFunctionUtils.CallFunction callback)
 	{
-		GameObject @object = Object.Instantiate(DynamicResourceManager.GetPrefab("MagicItemRemove2"));
-		@object.transform.position = base.transform.position;
+		GameObject removeEffect = Object.Instantiate(DynamicResourceManager.GetPrefab("MagicItemRemove2"));
+		removeEffect.transform.position = base.transform.position;
 		// OnRemove returns immediately; the caller continues only when this callback fires after
 		// 0.4 s.
 		CallFunctionUtils.CallDelay(this, 0.4f, delegate
@@ -30,8 +30,7 @@ public class MagicItem2 : SubMagicItem
 		Singleton<BattleUI>.Instance.RunBlackPanelFade(0f, 0.6f);
 		GameObject moveEffect = Object.Instantiate(DynamicResourceManager.GetPrefab("MagicItemMove2"));
 		LineRenderer[] moveEffectLines = moveEffect.GetComponentsInChildren<LineRenderer>();
-		LineRenderer[] array = moveEffectLines;
-		foreach (LineRenderer lineRenderer in array)
+		foreach (LineRenderer lineRenderer in moveEffectLines)
 		{
 			// Each trail renderer is put on the Effect sorting layer before it is stretched.
 			lineRenderer.sortingLayerName = "Effect";
@@ -45,13 +44,12 @@ public class MagicItem2 : SubMagicItem
 		// point, and completion sets the flag the coroutine waits on.
 		iTween.ValueTo(moveEffect, iTween.Hash("from", pathPoints[0], "to", pathPoints[pathPoints.Length - 1], "speed", (float)BattleMeta.shootSpeed, "easetype", iTween.EaseType.linear, "onupdate", new iTween.iTweenCallbackType(delegate(object param)
 		{
-			Vector3 vector = (Vector3)param;
-			LineRenderer[] array2 = moveEffectLines;
-			foreach (LineRenderer lineRenderer2 in array2)
+			Vector3 movePos = (Vector3)param;
+			foreach (LineRenderer lineRenderer in moveEffectLines)
 			{
-				lineRenderer2.SetPosition(1, vector);
+				lineRenderer.SetPosition(1, movePos);
 			}
-			base.transform.position = vector;
+			base.transform.position = movePos;
 		}), "oncomplete", new iTween.iTweenCallbackType(delegate
 		{
 			complete = true;
@@ -69,31 +67,31 @@ public class MagicItem2 : SubMagicItem
 
 	public override HashSet<Vector2> GetRemovePoses(Vector3[] pathPoints, Vector2 targetGridLogicPos)
 	{
-		HashSet<Vector2> hashSet = new HashSet<Vector2>();
+		HashSet<Vector2> removePoses = new HashSet<Vector2>();
 		// The target is added without an availability check; only the four side cells are tested.
 		// For target (5,3) the result is (3,3) through (7,3), minus any side cell that
 		// IsGridLogicPosAvailible rejects, such as one near the ends of the row.
-		hashSet.Add(targetGridLogicPos);
-		Vector2 vector = targetGridLogicPos + new Vector2(-1f, 0f);
-		if (Grid.IsGridLogicPosAvailible(vector))
+		removePoses.Add(targetGridLogicPos);
+		Vector2 leftPos1 = targetGridLogicPos + new Vector2(-1f, 0f);
+		if (Grid.IsGridLogicPosAvailible(leftPos1))
 		{
-			hashSet.Add(vector);
+			removePoses.Add(leftPos1);
 		}
-		Vector2 vector2 = targetGridLogicPos + new Vector2(-2f, 0f);
-		if (Grid.IsGridLogicPosAvailible(vector2))
+		Vector2 leftPos2 = targetGridLogicPos + new Vector2(-2f, 0f);
+		if (Grid.IsGridLogicPosAvailible(leftPos2))
 		{
-			hashSet.Add(vector2);
+			removePoses.Add(leftPos2);
 		}
-		Vector2 vector3 = targetGridLogicPos + new Vector2(1f, 0f);
-		if (Grid.IsGridLogicPosAvailible(vector3))
+		Vector2 rightPos1 = targetGridLogicPos + new Vector2(1f, 0f);
+		if (Grid.IsGridLogicPosAvailible(rightPos1))
 		{
-			hashSet.Add(vector3);
+			removePoses.Add(rightPos1);
 		}
-		Vector2 vector4 = targetGridLogicPos + new Vector2(2f, 0f);
-		if (Grid.IsGridLogicPosAvailible(vector4))
+		Vector2 rightPos2 = targetGridLogicPos + new Vector2(2f, 0f);
+		if (Grid.IsGridLogicPosAvailible(rightPos2))
 		{
-			hashSet.Add(vector4);
+			removePoses.Add(rightPos2);
 		}
-		return hashSet;
+		return removePoses;
 	}
 }

@@ -41,30 +41,30 @@ public class MagicItem3 : SubMagicItem
 
 	public override HashSet<Vector2> GetRemovePoses(Vector3[] pathPoints, Vector2 targetGridLogicPos)
 	{
-		HashSet<Vector2> hashSet = new HashSet<Vector2>();
-		Vector3 vector = Singleton<Battle>.Instance.shooter.transform.position;
+		HashSet<Vector2> removePoses = new HashSet<Vector2>();
+		Vector3 shooterPos = Singleton<Battle>.Instance.shooter.transform.position;
 		// The cast starts at the shooter, not at pathPoints[0], and follows the direction of the
 		// first segment, so pathPoints needs at least two entries. No distance is given, so the
 		// cast has no length limit.
-		int num = Physics2D.CircleCastNonAlloc(vector, (float)BattleMeta.bubbleRadius, pathPoints[1] - pathPoints[0], cachedResults);
-		for (int i = 0; i < num; i++)
+		int hitCount = Physics2D.CircleCastNonAlloc(shooterPos, (float)BattleMeta.bubbleRadius, pathPoints[1] - pathPoints[0], cachedResults);
+		for (int i = 0; i < hitCount; i++)
 		{
-			RaycastHit2D raycastHit2D = cachedResults[i];
-			if (!(raycastHit2D.collider.tag != "Bubble"))
+			RaycastHit2D hit = cachedResults[i];
+			if (!(hit.collider.tag != "Bubble"))
 			{
-				if (raycastHit2D.collider.gameObject.layer != LayerMask.NameToLayer("ActiveBubble"))
+				if (hit.collider.gameObject.layer != LayerMask.NameToLayer("ActiveBubble"))
 				{
 					continue;
 				}
-				Bubble component = raycastHit2D.collider.GetComponent<Bubble>();
+				Bubble bubble = hit.collider.GetComponent<Bubble>();
 				// Bubbles without a grid cell, or whose y is below bubbleBox.minYInScreen, are
 				// left alone.
-				if (!(component == null) && !(component.grid == null) && !(component.grid.logicPos.y < Singleton<Battle>.Instance.bubbleBox.minYInScreen))
+				if (!(bubble == null) && !(bubble.grid == null) && !(bubble.grid.logicPos.y < Singleton<Battle>.Instance.bubbleBox.minYInScreen))
 				{
-					hashSet.Add(component.grid.logicPos);
+					removePoses.Add(bubble.grid.logicPos);
 				}
 			}
 		}
-		return hashSet;
+		return removePoses;
 	}
 }
