@@ -126,12 +126,12 @@ public class ShooterBehaviour : MonoBehaviour, IUpdateSchedulable, IBaseSchedula
 				{
 					this._rootParticle.Play();
 				}
-				UnityEngine.Vector3 position = this.lineRenderer.GetPosition(0);
-				UnityEngine.Vector3 position2 = this.lineRenderer.GetPosition(1);
+				UnityEngine.Vector3 rootPos = this.lineRenderer.GetPosition(0);
+				UnityEngine.Vector3 nextPos = this.lineRenderer.GetPosition(1);
 				UnityEngine.Vector3 eulerAngles = this._rootParticle.transform.eulerAngles;
 				// Points the root particle along the first segment; minus 90 turns "up" into the
 				// segment direction.
-				eulerAngles.z = Mathf.Atan2(position2.y - position.y, position2.x - position.x) * 57.29578f - 90f;
+				eulerAngles.z = Mathf.Atan2(nextPos.y - rootPos.y, nextPos.x - rootPos.x) * 57.29578f - 90f;
 				this._rootParticle.transform.eulerAngles = eulerAngles;
 			}
 			if (this._terminalParticle != null)
@@ -144,12 +144,12 @@ public class ShooterBehaviour : MonoBehaviour, IUpdateSchedulable, IBaseSchedula
 				this._terminalParticle.transform.eulerAngles = UnityEngine.Vector3.forward * (RotationHelper.Vector2AngleInDegree(this.lineRenderer.GetPosition(this.lineRenderer.positionCount - 1) - this.lineRenderer.GetPosition(this.lineRenderer.positionCount - 2)) - 270f);
 			}
 			// Offsets are read from the instanced materials but written to the shared ones.
-			UnityEngine.Vector2 vector = this.lineRenderer.materials[0].GetTextureOffset("_MainTex");
-			vector.x += UnityEngine.Time.deltaTime * this.baseSpeed;
-			this.lineRenderer.sharedMaterials[0].SetTextureOffset("_MainTex", vector);
-			UnityEngine.Vector2 vector2 = this.lineRenderer.materials[1].GetTextureOffset("_MainTex");
-			vector2.x += UnityEngine.Time.deltaTime * this.topSpeed;
-			this.lineRenderer.sharedMaterials[1].SetTextureOffset("_MainTex", vector2);
+			UnityEngine.Vector2 baseOffset = this.lineRenderer.materials[0].GetTextureOffset("_MainTex");
+			baseOffset.x += UnityEngine.Time.deltaTime * this.baseSpeed;
+			this.lineRenderer.sharedMaterials[0].SetTextureOffset("_MainTex", baseOffset);
+			UnityEngine.Vector2 topOffset = this.lineRenderer.materials[1].GetTextureOffset("_MainTex");
+			topOffset.x += UnityEngine.Time.deltaTime * this.topSpeed;
+			this.lineRenderer.sharedMaterials[1].SetTextureOffset("_MainTex", topOffset);
 			float lineLength = this.GetLineLength();
 			// Tiling grows with length so the pattern keeps its size, e.g. a 10-unit line with
 			// factor 0.5 tiles 5 times.
@@ -164,12 +164,12 @@ public class ShooterBehaviour : MonoBehaviour, IUpdateSchedulable, IBaseSchedula
 		{
 			return 0f;
 		}
-		float num = 0f;
+		float length = 0f;
 		for (int i = 0; i < this.lineRenderer.positionCount - 1; i++)
 		{
-			num += UnityEngine.Vector3.Distance(this.lineRenderer.GetPosition(i), this.lineRenderer.GetPosition(i + 1));
+			length += UnityEngine.Vector3.Distance(this.lineRenderer.GetPosition(i), this.lineRenderer.GetPosition(i + 1));
 		}
-		return num;
+		return length;
 	}
 
 	public enum LineType
