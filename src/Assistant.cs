@@ -72,8 +72,8 @@ public class Assistant : MonoBehaviour {
 		if (Battle.Instance.shooter.ContainsMagicItem()) {
 			return;
 		}
-		Battle.Instance.shooter.SendCurrentBubbleToAssistant((object arg1) => {
-			var color = (LevelMeta.BubbleColor)arg1;
+		Battle.Instance.shooter.SendCurrentBubbleToAssistant((object boxedColor) => {
+			var color = (LevelMeta.BubbleColor)boxedColor;
 			_sentColors.Add(color);
 			// A hand-over adds a quarter of a full meter, so four hand-overs fill it from empty.
 			currentPoint += Battle.Instance.levelMeta.opc/4f;

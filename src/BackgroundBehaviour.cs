@@ -10,8 +10,8 @@ public class BackgroundBehaviour : MonoBehaviour
     
     private void Awake()
     {
-        float scale = (float)Screen.width / Screen.height;
-        if (Mathf.Abs(scale - (9.0f / 16.0f)) < 0.01)
+        float aspect = (float)Screen.width / Screen.height;
+        if (Mathf.Abs(aspect - (9.0f / 16.0f)) < 0.01)
         {
             // do nothing
             

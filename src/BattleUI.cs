@@ -294,12 +294,12 @@ public class BattleUI : Singleton<BattleUI>
         }
     }
 
-    private void OnScoreChanged(object param1, object param2)
+    private void OnScoreChanged(object boxedScoreAdd, object boxedWorldPos)
     {
         // Event arguments are boxed: the score gained (int) and its world position (Vector3);
         // other types throw on unboxing.
-        int scoreAdd = (int)param1;
-        Vector3 worldPos = (Vector3)param2;
+        int scoreAdd = (int)boxedScoreAdd;
+        Vector3 worldPos = (Vector3)boxedWorldPos;
 
         GameObject scoreChangeTextObj = scoreTextPool.GetObj();
         scoreChangeTextObj.SetActive(true);

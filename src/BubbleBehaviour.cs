@@ -77,9 +77,9 @@ public class BubbleBehaviour : MonoBehaviour
         
         // The effect appears when the tween starts, independently of the tween's completion.
         CallFunctionUtils.CallDelay(this, delay, () => {
-            GameObject obj = Singleton<Battle>.Instance.removeEffectPool.GetObj();
-            obj.SetActive(true);
-            obj.transform.position = transform.position;
+            GameObject removeEffect = Singleton<Battle>.Instance.removeEffectPool.GetObj();
+            removeEffect.SetActive(true);
+            removeEffect.transform.position = transform.position;
         });
     }
     
