@@ -698,30 +698,30 @@ public class LevelInfoEditor : MonoBehaviour
                 randomIdAndPropertyJson.SetJsonType(JsonType.Object);
                 randomIdAndPropertyJson["b"] = new JsonData();
                 randomIdAndPropertyJson["b"].SetJsonType(JsonType.Array);
-                foreach (var b in randomIdAndProperty.bubbles)
+                foreach (var bubble in randomIdAndProperty.bubbles)
                 {
                     var bubbleJson = new JsonData();
                     bubbleJson.SetJsonType(JsonType.Object);
-                    if (b.type == LevelMeta.BubbleType.Normal)
+                    if (bubble.type == LevelMeta.BubbleType.Normal)
                     {
                         bubbleJson["p"] = new JsonData();
                         bubbleJson["p"].SetJsonType(JsonType.Object);
-                        bubbleJson["p"]["c"] = (int)b.color;
+                        bubbleJson["p"]["c"] = (int)bubble.color;
                     }
-                    else if (b.type == LevelMeta.BubbleType.Rocket)
+                    else if (bubble.type == LevelMeta.BubbleType.Rocket)
                     {
                         bubbleJson["p"] = new JsonData();
                         bubbleJson["p"].SetJsonType(JsonType.Object);
-                        bubbleJson["p"]["d"] = b.rocketDirection;
+                        bubbleJson["p"]["d"] = bubble.rocketDirection;
                     }
-                    else if (b.type == LevelMeta.BubbleType.Boss)
+                    else if (bubble.type == LevelMeta.BubbleType.Boss)
                     {
                         bubbleJson["p"] = new JsonData();
                         bubbleJson["p"].SetJsonType(JsonType.Object);
                         // A boss bubble always carries a fixed flag of 1 and no other properties.
                         bubbleJson["p"]["g"] = 1;
                     }
-                    bubbleJson["id"] = (int)b.type;
+                    bubbleJson["id"] = (int)bubble.type;
                     randomIdAndPropertyJson["b"].Add(bubbleJson);
                 }
                 randomIdAndPropertyJson["id"] = randomIdAndProperty.randomId;
