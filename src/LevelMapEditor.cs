@@ -130,26 +130,26 @@ public class LevelMapEditor: MonoBehaviour {
                         continue;
                     } // skip head element
                     track.AddPos(trackPos);
-                    GameObject obj1 = GameObject.Instantiate(gridSlotTemplate.gameObject, gridsContainer);
-                    obj1.SetActive(true);
-                    LevelMapGridSlot gridSlot1 = obj1.GetComponent<LevelMapGridSlot>();
+                    GameObject nodeSlotObj = GameObject.Instantiate(gridSlotTemplate.gameObject, gridsContainer);
+                    nodeSlotObj.SetActive(true);
+                    LevelMapGridSlot nodeSlot = nodeSlotObj.GetComponent<LevelMapGridSlot>();
                     LevelMeta.Grid newGridMeta = new LevelMeta.Grid();
                     newGridMeta.position = trackPos;
-                    gridSlot1.SetMeta(newGridMeta);
+                    nodeSlot.SetMeta(newGridMeta);
 
-                    GameObject trackNodeObj = GameObject.Instantiate(DynamicResourceManager.GetPrefab("LevelEditorBossTrackNode"), gridSlot1.transform);
+                    GameObject trackNodeObj = GameObject.Instantiate(DynamicResourceManager.GetPrefab("LevelEditorBossTrackNode"), nodeSlot.transform);
                     trackNodeObj.transform.localPosition = Vector3.zero;
-                    gridSlot1.bossTrackNode = trackNodeObj;
+                    nodeSlot.bossTrackNode = trackNodeObj;
 
                     // Add throws if a track node shares a position with another track's node or
                     // with a head created earlier. Saved tracks are assumed not to overlap.
-                    _gridSlots.Add(newGridMeta.position, gridSlot1);
+                    _gridSlots.Add(newGridMeta.position, nodeSlot);
                     counter++;
                 }
 
-                GameObject obj2 = GameObject.Instantiate(bossTrackCellTemplate.gameObject, bossTrackViewContent);
-                obj2.SetActive(true);
-                LevelEditorBossTrackCell bossTrackCell = obj2.GetComponent<LevelEditorBossTrackCell>();
+                GameObject trackCellObj = GameObject.Instantiate(bossTrackCellTemplate.gameObject, bossTrackViewContent);
+                trackCellObj.SetActive(true);
+                LevelEditorBossTrackCell bossTrackCell = trackCellObj.GetComponent<LevelEditorBossTrackCell>();
                 bossTrackCell.track = track;
             }
         }
@@ -294,9 +294,9 @@ public class LevelMapEditor: MonoBehaviour {
     /// </summary>
     public void OnBossTrackSelected(BossReliveTrack track) {
         CleanSelections();
-        foreach(var x in track.trackPoses) {
-            _gridSlots[x].Select();
-            _selectedSlots.Add(_gridSlots[x]);
+        foreach(var pos in track.trackPoses) {
+            _gridSlots[pos].Select();
+            _selectedSlots.Add(_gridSlots[pos]);
         }
     }
 
@@ -305,12 +305,12 @@ public class LevelMapEditor: MonoBehaviour {
     /// left as empty cells.
     /// </summary>
     public void OnBossTrackRemoved(BossReliveTrack track) {
-        foreach (var x in track.trackPoses) {
-            if (x == track.headPos) {
+        foreach (var pos in track.trackPoses) {
+            if (pos == track.headPos) {
                 continue;
             }
-            GameObject.Destroy(_gridSlots[x].bossTrackNode);
-            _gridSlots[x].bossTrackNode = null;
+            GameObject.Destroy(_gridSlots[pos].bossTrackNode);
+            _gridSlots[pos].bossTrackNode = null;
         }
         _gridSlots[track.headPos].bossTracks.Remove(track);
         GameObject.Destroy(track.gameObject);
@@ -511,10 +511,10 @@ public class LevelMapEditor: MonoBehaviour {
             newGridMeta.position = pos;
             GameObject obj = GameObject.Instantiate(gridSlotTemplate.gameObject, gridsContainer);
             obj.SetActive(true);
-            LevelMapGridSlot LevelMapGridSlot = obj.GetComponent<LevelMapGridSlot>();
-            LevelMapGridSlot.SetMeta(newGridMeta);
-            _gridSlots.Add(newGridMeta.position, LevelMapGridSlot);
-            bottomRowIndex = Mathf.Max(bottomRowIndex, (int)LevelMapGridSlot.logicPos.y + 1);
+            LevelMapGridSlot newGridView = obj.GetComponent<LevelMapGridSlot>();
+            newGridView.SetMeta(newGridMeta);
+            _gridSlots.Add(newGridMeta.position, newGridView);
+            bottomRowIndex = Mathf.Max(bottomRowIndex, (int)newGridView.logicPos.y + 1);
         }
 
         // The height grows linearly with the row count. For 10 rows: 10 * 38.1 + 52.7 = 433.7.
@@ -536,11 +536,11 @@ public class LevelMapEditor: MonoBehaviour {
 
     public List<List<Vector2>> GetBossTrackPoses() {
         List<List<Vector2>> ret = new List<List<Vector2>>();
-        foreach (var x in _gridSlots.Values) {
-            foreach (var trackPoses in x.bossTracks) {
+        foreach (var slot in _gridSlots.Values) {
+            foreach (var track in slot.bossTracks) {
                 // Copied so that edits made in the editor after saving do not change the returned
                 // lists.
-                List<Vector2> trackPosesClone = new List<Vector2>(trackPoses.trackPoses);
+                List<Vector2> trackPosesClone = new List<Vector2>(track.trackPoses);
                 ret.Add(trackPosesClone);
             }
         }
