@@ -71,7 +71,7 @@ public class BossReliveTrack : MonoBehaviour
         // checked. A run of bubbles can therefore shift one step together in a single pass.
         var pos = trackPoses.Last;
         CallFunctionUtils.CallFunctionOneArgument combinedCallback = null;
-        var mode = Singleton<Battle>.Instance.levelMeta.levelModeProperty;
+        var modeProperty = Singleton<Battle>.Instance.levelMeta.levelModeProperty;
         while(true) {
             if (pos.Next != null) {
                 var grid = Singleton<Battle>.Instance.bubbleBox.GetGrid(pos.Next.Value);
@@ -83,20 +83,20 @@ public class BossReliveTrack : MonoBehaviour
                         effectGrid = Grid.Create(Singleton<Battle>.Instance.bubbleBox.gridsContaner);
                         var meta = new LevelMeta.Grid();
                         meta.position = _headPos;
-                        var rr = Singleton<Battle>.Instance.levelMeta
+                        var rateOfRandomIds = Singleton<Battle>.Instance.levelMeta
 						    .levelModeProperty
 						    .bossReliveBubbleCreateToken
 						    .bossReliveBubbleCreateArangements[0]
 						    .rateOfRandomIds;
 					    var randomList = new List<float>();
-					    foreach (var rr1 in rr) {
-						    randomList.Add(rr1.randomPercentage);
+					    foreach (var rateOfRandomId in rateOfRandomIds) {
+						    randomList.Add(rateOfRandomId.randomPercentage);
 					    }
-					    var runningNewFairyRandom = Singleton<ReplayManager>.Instance.GetRandomIndex(randomList, "default");
+					    var pickedIndex = Singleton<ReplayManager>.Instance.GetRandomIndex(randomList, "default");
                         // An index of -1 means no weighted preset was picked, so a random
                         // single-colour bubble is built instead. Only arrangement 0 supplies the
                         // weights.
-                        if (runningNewFairyRandom == -1) {
+                        if (pickedIndex == -1) {
                             meta.bubbles = new List<LevelMeta.Grid.Bubble>();
 						    var bubble = new LevelMeta.Grid.Bubble();
 						    bubble.type = LevelMeta.BubbleType.Normal;
@@ -108,10 +108,10 @@ public class BossReliveTrack : MonoBehaviour
                             var fairyCount = Singleton<Battle>.Instance.boss.fairyCount;
                             // The chance of adding a fairy falls as the boss's fairy count grows:
                             // 60% below minFairyCount, 40% below maxFairyCount, 1% otherwise.
-                            if (fairyCount < mode.minFairyCount) {
+                            if (fairyCount < modeProperty.minFairyCount) {
                                 createSprite = Singleton<ReplayManager>.Instance.GetRandomValue("default") < 0.6f;
                             }
-                            else if (fairyCount < mode.maxFairyCount) {
+                            else if (fairyCount < modeProperty.maxFairyCount) {
                                 createSprite = Singleton<ReplayManager>.Instance.GetRandomValue("default") < 0.4f;
                             }
                             else {
@@ -128,8 +128,8 @@ public class BossReliveTrack : MonoBehaviour
                         else {
                             // The picked weight entry's randomId selects a preset bubble list.
                             // That list is assigned to the meta as is.
-                            var pproperty = mode.bossReliveBubbleCreateToken.bossReliveBubbleRandomIdAndProperties[rr[runningNewFairyRandom].randomId];
-					        meta.bubbles = pproperty.bubbles;
+                            var randomIdAndProperty = modeProperty.bossReliveBubbleCreateToken.bossReliveBubbleRandomIdAndProperties[rateOfRandomIds[pickedIndex].randomId];
+					        meta.bubbles = randomIdAndProperty.bubbles;
 					        effectGrid.SetMeta(meta);
                             // A preset's fairy is counted as a random one is, since its removal lowers the count.
                             if (effectGrid.GetExtraStuffByType(LevelMeta.BubbleType.Sprite)) {
@@ -181,7 +181,7 @@ public class BossReliveTrack : MonoBehaviour
         });
     }
     public static BossReliveTrack Create(Transform parent) {
-        var embedBubble = GameObject.Instantiate(DynamicResourceManager.GetPrefab("BossReliveTrackHead"), parent);
-        return embedBubble.GetComponent<BossReliveTrack>();
+        var trackHeadObj = GameObject.Instantiate(DynamicResourceManager.GetPrefab("BossReliveTrackHead"), parent);
+        return trackHeadObj.GetComponent<BossReliveTrack>();
     }
 }
