@@ -33,7 +33,7 @@ public class LevelEditorBubbleView : MonoBehaviour
 			bubble.type = cell.GetSelectionBubbleType ();
 			// Special types and type 0 are the bottom layer. A stack needs exactly one of them; 0
 			// or 2 rows like that make this return null.
-			if (Grid.IsSpecialBubbleType (bubble.type) || (int)bubble.type == 0) {
+			if (Grid.IsSpecialBubbleType (bubble.type) || bubble.type == LevelMeta.BubbleType.Normal) {
 				bottomBubbleCount++;
 			}
 			// Direction and color are saved for every type, even where their dropdowns are hidden.

@@ -111,7 +111,7 @@ public class LevelMapGridSlot : Grid {
         else {
             renderPos.x = (pos.x - (bubblePerRow / 2 - 0.5f)) * r * 2;
         }
-        renderPos.y = (-(float)1.732 * pos.y - 1) * r;
+        renderPos.y = (-Grid.kSqr3 * pos.y - 1) * r;
         return renderPos;
     }
 
