@@ -207,8 +207,8 @@ public class LocalUser : User {
 		}
 		JsonData jsonData = null;
 		if (!String.IsNullOrEmpty (content)) {
-			string entious = Encrypter.Decrypt(content);
-			jsonData = JsonMapper.ToObject(entious);
+			string decrypted = Encrypter.Decrypt(content);
+			jsonData = JsonMapper.ToObject(decrypted);
 		} else {
 			jsonData = new JsonData ();
 			jsonData.SetJsonType (JsonType.Object);
@@ -228,8 +228,8 @@ public class LocalUser : User {
 		jsonData.SetJsonType (JsonType.Object);
 		Encode (jsonData);
 		string content = JsonMapper.ToJson (jsonData);
-		string entious = Encrypter.Encrypt (content);
-		System.IO.File.WriteAllText (archivePath, entious);
+		string encrypted = Encrypter.Encrypt (content);
+		System.IO.File.WriteAllText (archivePath, encrypted);
 	}
 
 	private static LocalUser _instance;
@@ -251,12 +251,12 @@ public class LocalUser : User {
 	/// life 4, change +3 gives 5.
 	/// </summary>
 	public bool ChangeLife(int change) {
-		bool flag = true;
+		bool succeeded = true;
 		if (life + change >= (int)LobbyMeta.maxLife) {
 			life = (int)LobbyMeta.maxLife;
 			lifeTimer.Stop ();
 		} else if (life + change <  0) {
-			flag = false;
+			succeeded = false;
 			AlertViewBehaviour currentView = Singleton<AlertViewManager>.Instance.GetCurrentAlertView ();
 			if (currentView != null) {
 				AlertViewBehaviour view = Singleton<AlertViewManager>.Instance.GetAlertViewByName ("BuyHealthView");
@@ -280,7 +280,7 @@ public class LocalUser : User {
 			RotationHelper.PlayAudio (Singleton<Director>.Instance.gameObject, ResourceCarrier.GetAudioClipByName ("购买体力"));
 		}
 		SaveArchive ();
-		return flag;
+		return succeeded;
 	}
 
 	/// <summary>
@@ -440,9 +440,9 @@ public class LocalUser : User {
 			productId = productIds [GetRandomIndex (productRandomWeights)];
 			List<float> itemRandomWeights = new List<float> ();
 			List<int> itemIds = new List<int> ();
-			ProductMeta.GemProduct gemProduct2 = ProductMeta.gemProducts [productId];
+			ProductMeta.GemProduct offerProduct = ProductMeta.gemProducts [productId];
 			int index = 0;
-			foreach (ProductMeta.GemProduct.OfferInfo.BonusItem bonusItem in gemProduct2.offerInfo.bonusItems) {
+			foreach (ProductMeta.GemProduct.OfferInfo.BonusItem bonusItem in offerProduct.offerInfo.bonusItems) {
 				int unlockLevel = (int)ItemMeta.items [bonusItem.itemId].unlockLevel;
 				// Bonus items locked above the player's level are skipped, but itemIds keeps
 				// positions in the full bonusItems list, so bonusItemIndex indexes it directly.
