@@ -49,9 +49,9 @@ public class DynamicResourceManager : MonoBehaviour
             foreach (string key in jsonData["res_infos"].Keys)
             {
                 JsonData data = jsonData["res_infos"][key];
-                DynamicResourceInfo ri = new DynamicResourceInfo();
-                ri.Decode(data);
-                resInfos.Add(ri.name, ri);
+                DynamicResourceInfo resInfo = new DynamicResourceInfo();
+                resInfo.Decode(data);
+                resInfos.Add(resInfo.name, resInfo);
             }
         }
 
@@ -97,9 +97,9 @@ public class DynamicResourceManager : MonoBehaviour
     {
         string error = null;
 
-        yield return InitLocalResourceConfig((error1) =>
+        yield return InitLocalResourceConfig((initError) =>
         {
-            error = error1;
+            error = initError;
         });
 
         if (!string.IsNullOrEmpty(error))
@@ -146,8 +146,8 @@ public class DynamicResourceManager : MonoBehaviour
                 yield break;
             }
 
-            string dataVal = dynamicConfigWWW.responseHeaders["DATE"];
-            DateTime time = DateTime.Parse(dataVal);
+            string dateHeader = dynamicConfigWWW.responseHeaders["DATE"];
+            DateTime time = DateTime.Parse(dateHeader);
 
             TimerManager.timeDiff = (time - DateTime.Now).TotalSeconds;
 
@@ -207,20 +207,20 @@ public class DynamicResourceManager : MonoBehaviour
                 yield break;
             }
 
-            foreach (string i in remoteConfig.resInfos.Keys)
+            foreach (string resName in remoteConfig.resInfos.Keys)
             {
-                if(Path.GetExtension(i) == ".zya" && !i.Contains("_android"))
+                if(Path.GetExtension(resName) == ".zya" && !resName.Contains("_android"))
                     continue;
 
-                if (currentConfig.resInfos.ContainsKey(i) && currentConfig.resInfos[i].md5 == remoteConfig.resInfos[i].md5)
+                if (currentConfig.resInfos.ContainsKey(resName) && currentConfig.resInfos[resName].md5 == remoteConfig.resInfos[resName].md5)
                 {
                     continue;
                 }
 
-                if (Path.GetExtension(i) == ".assetbundle" && !i.Contains("_android"))
+                if (Path.GetExtension(resName) == ".assetbundle" && !resName.Contains("_android"))
                     continue;
 
-                WWW www = new WWW((Debug.isDebugBuild ? dynamicResourceUrlDebug : dynamicResourceUrlRelease) + "/" + i + UrlRandomSuffix());
+                WWW www = new WWW((Debug.isDebugBuild ? dynamicResourceUrlDebug : dynamicResourceUrlRelease) + "/" + resName + UrlRandomSuffix());
                 
                 Debug.Log(www.url);
                 
@@ -241,7 +241,7 @@ public class DynamicResourceManager : MonoBehaviour
                 {
                     if (callback != null)
                     {
-                        callback("timeout: " + i);
+                        callback("timeout: " + resName);
                     }
                     yield break;
                 }
@@ -284,16 +284,16 @@ public class DynamicResourceManager : MonoBehaviour
 
                         string remoteMd5 = Encrypter.GetMd5(remoteData);
 
-                        if (remoteMd5 != remoteConfig.resInfos[i].md5)
+                        if (remoteMd5 != remoteConfig.resInfos[resName].md5)
                         {
                             if (callback != null)
                             {
-                                callback("md5 error:" + i + " download: " + remoteMd5 + " config: " + remoteConfig.resInfos[i].md5);
+                                callback("md5 error:" + resName + " download: " + remoteMd5 + " config: " + remoteConfig.resInfos[resName].md5);
                             }
                             yield break;
                         }
 
-                        string fullPath = dynamicResourcePath + "/" + i;
+                        string fullPath = dynamicResourcePath + "/" + resName;
 
                         if (Path.GetExtension(fullPath) == ".json")
                         {
@@ -308,7 +308,7 @@ public class DynamicResourceManager : MonoBehaviour
                         {
                             if (callback != null)
                             {
-                                callback("path error: " + i);
+                                callback("path error: " + resName);
                             }
                             yield break;
                         }
@@ -490,10 +490,10 @@ public class DynamicResourceManager : MonoBehaviour
         string error = null;
         byte[] retData = null;
 
-        yield return GetResourceBytes(name, ext, (retData1, error1) =>
+        yield return GetResourceBytes(name, ext, (bytes, bytesError) =>
         {
-            retData = retData1;
-            error = error1;
+            retData = bytes;
+            error = bytesError;
         });
 
         if (string.IsNullOrEmpty(error))
