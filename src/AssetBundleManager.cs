@@ -33,10 +33,10 @@ public class AssetBundleManager
         }
         // The suffix is always appended again, so the fetch uses "name_android" with the .zya
         // extension.
-        yield return DynamicResourceManager.GetResourceBytes(bundleName+kAssetBundleSuffix, kAssetBundleExt, (bytes, error1) =>
+        yield return DynamicResourceManager.GetResourceBytes(bundleName+kAssetBundleSuffix, kAssetBundleExt, (bytes, bytesError) =>
         {
             bundleContent = bytes;
-            error = error1;
+            error = bytesError;
         });
 		if (!string.IsNullOrEmpty(error)) 
 		{
@@ -64,8 +64,8 @@ public class AssetBundleManager
     {
         // Needs "Prefabs/prefabs" loaded first; if it is not, bundle is null and this throws.
         AssetBundle bundle = GetBundle("Prefabs/prefabs");
-        GameObject golden = bundle.LoadAsset<GameObject>(name);    
-        return golden;
+        GameObject prefab = bundle.LoadAsset<GameObject>(name);    
+        return prefab;
     }
     
     public static bool ContainsGameObject(string name)

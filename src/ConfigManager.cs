@@ -38,10 +38,10 @@ public static class ConfigManager
             "Configs/" + fileName,
             kEncryptConfigExt,
 
-            (str, error1) =>
+            (str, textError) =>
             {
                 configContent = str;
-                error = error1;
+                error = textError;
             });
 
         if (!string.IsNullOrEmpty(error))

@@ -27,10 +27,10 @@ public class TextManager
         yield return DynamicResourceManager.GetResourceText(
             "Texts/" + fileName, ".zyc",
 
-            (str, error1) =>
+            (str, textError) =>
             {
                 textContent = str;
-                error = error1;
+                error = textError;
             });
 
         if (!string.IsNullOrEmpty(error))
@@ -45,14 +45,14 @@ public class TextManager
 
         foreach(string textKey in textJsonData.Keys)
         {
-            Dictionary<string, string> dic = new Dictionary<string, string>();
+            Dictionary<string, string> languageTexts = new Dictionary<string, string>();
 
             foreach(string languageKey in textJsonData[textKey].Keys)
             {
-                dic.Add(languageKey, (string)textJsonData[textKey][languageKey]);
+                languageTexts.Add(languageKey, (string)textJsonData[textKey][languageKey]);
             }
 
-            fileTexts.Add(textKey, dic);
+            fileTexts.Add(textKey, languageTexts);
         }
 
         _texts.Add(fileName, fileTexts);
