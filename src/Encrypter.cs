@@ -19,7 +19,7 @@ public class Encrypter
         return resultArray;
     }
 
-    public static byte[] Decrypt(byte[] toEncryptArray)
+    public static byte[] Decrypt(byte[] toDecryptArray)
     {
         RijndaelManaged rDel = new RijndaelManaged();
         rDel.Key = _keyDatas;
@@ -27,7 +27,7 @@ public class Encrypter
         rDel.Padding = System.Security.Cryptography.PaddingMode.PKCS7;
 
         ICryptoTransform cTransform = rDel.CreateDecryptor();
-        byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+        byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
         return resultArray;
     }
 
@@ -41,8 +41,8 @@ public class Encrypter
 
     public static string Decrypt(string text)
     {
-        byte[] toEncryptArray = Convert.FromBase64String(text);
-        byte[] resultArray = Decrypt(toEncryptArray);
+        byte[] toDecryptArray = Convert.FromBase64String(text);
+        byte[] resultArray = Decrypt(toDecryptArray);
         string result = Encoding.UTF8.GetString(resultArray);
         return result;
     }
