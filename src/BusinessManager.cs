@@ -293,8 +293,8 @@ public class BusinessManager : MonoBehaviour
         // Game audio is paused while the native video plays.
         AudioListener.pause = true;
 
-        AndroidJavaClass class1 = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject activity = class1.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
         // The activity is expected to have a ShowVideo method.
         activity.Call("ShowVideo");
     }
@@ -340,8 +340,8 @@ public class BusinessManager : MonoBehaviour
             return;
         }
 
-        AndroidJavaClass class1 = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-        AndroidJavaObject activity = class1.GetStatic<AndroidJavaObject>("currentActivity");
+        AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+        AndroidJavaObject activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
         // The activity is expected to have a ShowVerticalInterstitial method.
         activity.Call("ShowVerticalInterstitial");
     }

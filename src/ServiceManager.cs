@@ -20,15 +20,15 @@ public class ServiceManager : MonoBehaviour
 
         if (Application.platform == RuntimePlatform.Android)
         {
-            AndroidJavaClass class1 = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject activity = class1.GetStatic<AndroidJavaObject>("currentActivity");
+            AndroidJavaClass unityPlayerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+            AndroidJavaObject activity = unityPlayerClass.GetStatic<AndroidJavaObject>("currentActivity");
             // versionCode is read from the PackageManager entry for this app's identifier, with
             // flags 0.
             AndroidJavaObject pkManager = activity.Call<AndroidJavaObject>("getPackageManager");
             string packageName = Application.identifier;
             AndroidJavaObject pkinfo = pkManager.Call<AndroidJavaObject>("getPackageInfo", packageName, 0);
-            string m_VersionCode = pkinfo.Get<int>("versionCode").ToString();
-            return m_VersionCode;
+            string versionCode = pkinfo.Get<int>("versionCode").ToString();
+            return versionCode;
         }
         else
         {
