@@ -356,11 +356,11 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
     public int GetRandomIndex(List<float> rates, string key = "default")
     {
         float threshold = this.GetRandomValue(key);
-        float res = .0f;
+        float cumulative = .0f;
         for (int i = 0; i < rates.Count; ++i)
         {
-            res += rates[i];
-            if (threshold < res)
+            cumulative += rates[i];
+            if (threshold < cumulative)
             {
                 return i;
             }
