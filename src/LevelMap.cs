@@ -155,20 +155,20 @@ public class LevelMap : MonoBehaviour
         var levelInfo = LevelInfoMeta.levelInfos[levelId];
         var firstModuleTransform = firstLevelModule.transform as RectTransform;
         Vector2 localPosition = new Vector2((float)levelInfo.localPositionX, (float)levelInfo.localPositionY);
-        Vector2 localPositionInContent = Vector2.zero;
+        Vector2 worldPosition = Vector2.zero;
         if (levelInfo.moduleIndex > 1)
         {
             // Modules above the first are assumed 750 units tall and stacked from the top edge of
             // the first module; module 2's centre is half the first module's height plus 375 above
             // its centre.
-            Vector2 tempVector = new Vector2(localPosition.x, (float)(levelInfo.moduleIndex - 2) * 750 + firstModuleTransform.rect.height / 2 + 375 + localPosition.y);
-            localPositionInContent = firstModuleTransform.TransformPoint(tempVector);
+            Vector2 localPositionInFirstModule = new Vector2(localPosition.x, (float)(levelInfo.moduleIndex - 2) * 750 + firstModuleTransform.rect.height / 2 + 375 + localPosition.y);
+            worldPosition = firstModuleTransform.TransformPoint(localPositionInFirstModule);
         }
         else
         {
-            localPositionInContent = firstLevelModule.transform.GetChild(0).TransformPoint(localPosition);
+            worldPosition = firstLevelModule.transform.GetChild(0).TransformPoint(localPosition);
         }
-        Vector2 posInContent = levelListPanel.content.InverseTransformPoint(localPositionInContent);
+        Vector2 posInContent = levelListPanel.content.InverseTransformPoint(worldPosition);
         return posInContent;
     }
 
