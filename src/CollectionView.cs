@@ -30,8 +30,8 @@ public class CollectionView : MonoBehaviour {
     /// Cells per horizontal row, computed in ReloadData; it stays zero until then, which turns
     /// ResetVisibleCells into a no-op.
     /// </summary>
-    private int row;
-    private int line;
+    private int cellsPerRow;
+    private int rowCount;
     private List<GameObject> reusableCells;
     private Dictionary<int, GameObject> visibleCells;
 
@@ -101,8 +101,8 @@ public class CollectionView : MonoBehaviour {
     /// content rect instead of the viewport.
     /// </summary>
     bool GetCellVisible(int index) {
-        int pCol = index % row;
-        int pRow = index / row;
+        int pCol = index % cellsPerRow;
+        int pRow = index / cellsPerRow;
         float posX = - contentView.rect.width / 2.0f + padding.x + (pCol) * (cellTempate.rect.width + padding.x);
         float posY = contentView.rect.height - padding.y - (pRow + 1) * (cellTempate.rect.height + padding.y);
         Rect cellBounds = new Rect (posX, posY, cellTempate.rect.width, cellTempate.rect.height);
@@ -111,7 +111,7 @@ public class CollectionView : MonoBehaviour {
     }
     
     void ResetVisibleCells() {
-        if (row == 0) {
+        if (cellsPerRow == 0) {
             return;
         }
         Rect viewBounds = new Rect ();
@@ -121,10 +121,10 @@ public class CollectionView : MonoBehaviour {
         viewBounds.size = scrollRect.viewport.rect.size;
         if (direction == Direction.Vertical) {
             for (int i = 0; i < cellsCount; i++) {
-                int pCol = i % row;
-                int pRow = i / row;
+                int pCol = i % cellsPerRow;
+                int pRow = i / cellsPerRow;
                 
-                // Column is i % row and grid row is i / row; with 3 per row, index 7 is column 1
+                // Column is i % cellsPerRow and grid row is i / cellsPerRow; with 3 per row, index 7 is column 1
                 // of row 2. The x offset steps by cell width plus padding and adds the pivot share
                 // of the width.
                 float posX = - contentView.rect.width / 2.0f + padding.x + (pCol) * (cellTempate.rect.width + padding.x) + (cellTempate.rect.width * cellTempate.pivot.x);
@@ -176,7 +176,7 @@ public class CollectionView : MonoBehaviour {
     
     public void ReloadData() {
         // Returns before Start has created the collections, and also while the content has no
-        // width, since row would then come out zero or negative.
+        // width, since cellsPerRow would then come out zero or negative.
         if ((visibleCells == null) || (reusableCells == null)) {
             return;
         }
@@ -195,12 +195,12 @@ public class CollectionView : MonoBehaviour {
         if (direction == Direction.Vertical) {
             // Integer division of the usable width by the cell pitch: width 700, padding.x 10 and
             // cell width 100 give 690 / 110 = 6 cells per row.
-            row = (int)(contentView.rect.width - padding.x) / (int)(cellTempate.rect.width + padding.x);
+            cellsPerRow = (int)(contentView.rect.width - padding.x) / (int)(cellTempate.rect.width + padding.x);
             // Rounds up: 20 cells at 6 per row gives 3 + 1 = 4 rows.
-            line = cellsCount / row + (cellsCount % row != 0 ? 1 : 0);
+            rowCount = cellsCount / cellsPerRow + (cellsCount % cellsPerRow != 0 ? 1 : 0);
             // Each row adds cell height plus padding, with one trailing padding: 4 rows of 100
             // with padding.y 10 gives 450.
-            contentView.SetSizeWithCurrentAnchors (RectTransform.Axis.Vertical, line * (padding.y + cellTempate.rect.height) + padding.y);
+            contentView.SetSizeWithCurrentAnchors (RectTransform.Axis.Vertical, rowCount * (padding.y + cellTempate.rect.height) + padding.y);
             ResetVisibleCells ();
         }
     }
