@@ -21,8 +21,6 @@ using System.Collections.Generic;
         }
 
         private void Start() {
-            int pageCount = pageView.pageList.Count;
-
             pageView.OnPageChanged.AddListener(OnScrollPageChanged);
             OnScrollPageChanged(0);
         }
