@@ -70,11 +70,11 @@ public class BuyHealthView : AnimationAlertView, IUpdateSchedulable
         {
             timeLeftTextsObj.SetActive(true);
             maxHealthTextObj.SetActive(false);
-            double overflowTime = LocalUser.Instance.lifeTimer.time;
+            double timeLeft = LocalUser.Instance.lifeTimer.time;
             // Whole seconds split into minutes and seconds, e.g. 125.7 gives 02:05; minutes are
             // not capped at 59.
-            int timeLeftSecond = (int)overflowTime % 60;
-            int timeLeftMinute = (int)overflowTime / 60;
+            int timeLeftSecond = (int)timeLeft % 60;
+            int timeLeftMinute = (int)timeLeft / 60;
             timeText.text = string.Format("{0:D2}:{1:D2}", timeLeftMinute, timeLeftSecond);
             
             buyHealthBarsObj.SetActive(true);
