@@ -47,7 +47,7 @@ public class BuyMagicItemView : AnimationAlertView
     {
         // cards, magicButtonShadow and magicItemButtons are indexed together, so all three lists
         // must share the same order.
-        int cardId = 0;
+        int cardIndex = 0;
         foreach (BuyItemCard card in cards)
         {
             int itemId = (int)ProductMeta.itemProducts[card.itemProductId].itemId;
@@ -58,22 +58,22 @@ public class BuyMagicItemView : AnimationAlertView
             if (requiredLevel <= LocalUser.Instance.level || Singleton<Battle>.Instance.levelId == requiredLevel)
             {
                 card.gameObject.SetActive(true);
-                magicButtonShadow[cardId].SetActive(true);
+                magicButtonShadow[cardIndex].SetActive(true);
                 // Preselects the item the HUD asked for; OnDisable clears every toggle so
                 // reopening starts fresh.
                 if (itemId == (int)defaultItemType)
                 {
                     card.toggle.isOn = true;
                 }
-                magicItemButtons[cardId].gameObject.SetActive(true);
+                magicItemButtons[cardIndex].gameObject.SetActive(true);
             }
             else
             {
                 card.gameObject.SetActive(false);
-                magicButtonShadow[cardId].SetActive(false);
-                magicItemButtons[cardId].gameObject.SetActive(false);
+                magicButtonShadow[cardIndex].SetActive(false);
+                magicItemButtons[cardIndex].gameObject.SetActive(false);
             }
-            cardId++;
+            cardIndex++;
         }
     }
 
@@ -88,8 +88,8 @@ public class BuyMagicItemView : AnimationAlertView
     public void OnMagicItemButtonClicked(SubMagicItem.Type type)
     {
         // Assumes card order matches item types starting at 1, e.g. MagicItem2 selects cards[1].
-        Toggle card = cards[(int)type - 1].toggle;
-        card.isOn = true;
+        Toggle cardToggle = cards[(int)type - 1].toggle;
+        cardToggle.isOn = true;
     }
 
     public void OnMagicItemCardToggleValueChanged(BuyItemCard card, bool isOn)
