@@ -29,8 +29,8 @@ public class Loading : Singleton<Loading>
 		string error = null;
 		// The callback only records the error; the coroutine decides after the update finishes
 		// whether to stop or carry on.
-		yield return DynamicResourceManager.UpdateResource(delegate(string error1) {
-			error = error1;
+		yield return DynamicResourceManager.UpdateResource(delegate(string updateError) {
+			error = updateError;
 		});
 		if (!string.IsNullOrEmpty(error)) {
 			// Only this error aborts loading, leaving the dots stopped and the screen untappable;
