@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -131,9 +130,9 @@ public class WinAlertView : AnimationAlertView
             UnityAction<Scene, LoadSceneMode> callback = null;
             // The handler removes itself after one lobby load so it does not run on later scene
             // loads; it is assigned in two steps so the lambda can refer to itself.
-            callback = (Scene arg0, LoadSceneMode arg1) =>
+            callback = (Scene scene, LoadSceneMode mode) =>
             {
-                if (arg0.name.Equals("LobbyScene"))
+                if (scene.name.Equals("LobbyScene"))
                 {
                     // When there is no next level the handler unsubscribes and returns.
                     if (!LevelInfoMeta.levelInfos.ContainsKey(levelId + 1))
@@ -160,9 +159,9 @@ public class WinAlertView : AnimationAlertView
             Director.Instance.LoadLobby();
 
             UnityAction<Scene, LoadSceneMode> callback = null;
-            callback = (Scene arg0, LoadSceneMode arg1) =>
+            callback = (Scene scene, LoadSceneMode mode) =>
             {
-                if (arg0.name.Equals("LobbyScene"))
+                if (scene.name.Equals("LobbyScene"))
                 {
                     if (!LevelInfoMeta.levelInfos.ContainsKey(levelId + 1))
                     {
