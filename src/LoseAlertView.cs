@@ -28,9 +28,8 @@ public class LoseAlertView : AnimationAlertView
     /// </summary>
     public void OnRetryButtonClicked()
     {
-        int levelId = Singleton<Battle>.Instance.levelId;
         EnterLevelAlertView enterLevelView = Singleton<AlertViewManager>.Instance.GetAlertViewByName("EnterLevelAlertView") as EnterLevelAlertView;
-        enterLevelView.levelId = levelId;
+        enterLevelView.levelId = Singleton<Battle>.Instance.levelId;
         // Retry pushes the level entry dialog for the same level id.
         PushView(enterLevelView);
     }

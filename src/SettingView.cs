@@ -76,9 +76,8 @@ public class SettingView : AnimationAlertView
 	}
 
 	public void OnRetryButtonClicked(){
-		int levelId = Battle.Instance.levelId;
 		EnterLevelAlertView enterLevelAlertView = (AlertViewManager.Instance.GetAlertViewByName("EnterLevelAlertView") as EnterLevelAlertView);
-		enterLevelAlertView.levelId = levelId;
+		enterLevelAlertView.levelId = Battle.Instance.levelId;
 		// The enter-level view opens before this one hides, so the current-alert slot never
 		// empties in between.
 		AlertViewManager.Instance.ShowAlertView(enterLevelAlertView);
