@@ -45,8 +45,8 @@ public class ScreenRatiosFilter : MonoBehaviour
         foreach (var ratioInScreenWH in ratios)
         {
             // A 1080x1920 screen gives 0.5625, which matches a (9, 16) entry.
-            var result = Mathf.Abs((float)Screen.width / Screen.height - ratioInScreenWH.x / ratioInScreenWH.y) <= 0.01;
-            if (result) {
+            var isMatch = Mathf.Abs((float)Screen.width / Screen.height - ratioInScreenWH.x / ratioInScreenWH.y) <= 0.01;
+            if (isMatch) {
                 if (fitType == FitType.Anyone) {
                     Fit();
                     return;
