@@ -59,11 +59,11 @@ public class VirtualJoystick : MonoBehaviour,
         joystickHandlePos.z = 0;
 
         //设置操作柄距中心点的距离不超过设定的半径
-        Vector3 dir = Vector3.ClampMagnitude(joystickHandlePos, _joystickHandleRadius);
-        joystickHandle.localPosition = dir;
+        Vector3 clampedHandlePos = Vector3.ClampMagnitude(joystickHandlePos, _joystickHandleRadius);
+        joystickHandle.localPosition = clampedHandlePos;
 
-        _horizontalVirtualAxis.Update(dir.x / _joystickHandleRadius);
-        _verticalVirtualAxis.Update(dir.y / _joystickHandleRadius);
+        _horizontalVirtualAxis.Update(clampedHandlePos.x / _joystickHandleRadius);
+        _verticalVirtualAxis.Update(clampedHandlePos.y / _joystickHandleRadius);
     }
 
     public void OnPointerDown(PointerEventData eventData)
@@ -74,17 +74,17 @@ public class VirtualJoystick : MonoBehaviour,
         joystickHandlePos.z = 0;
 
         //设置操作柄距中心点的距离不超过设定的半径
-        Vector3 dir = Vector3.ClampMagnitude(joystickHandlePos, _joystickHandleRadius);
+        Vector3 clampedHandlePos = Vector3.ClampMagnitude(joystickHandlePos, _joystickHandleRadius);
         
         // 移动摇杆基座
-        Vector3 offset = joystickHandlePos - dir;
+        Vector3 offset = joystickHandlePos - clampedHandlePos;
         joystickPanel.localPosition += offset;
         
         // 移动操作杆
-        joystickHandle.localPosition = dir;
+        joystickHandle.localPosition = clampedHandlePos;
         
-        _horizontalVirtualAxis.Update(dir.x / _joystickHandleRadius);
-        _verticalVirtualAxis.Update(dir.y / _joystickHandleRadius);
+        _horizontalVirtualAxis.Update(clampedHandlePos.x / _joystickHandleRadius);
+        _verticalVirtualAxis.Update(clampedHandlePos.y / _joystickHandleRadius);
     }
     
     //操作杆抬起时处理
