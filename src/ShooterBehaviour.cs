@@ -131,7 +131,7 @@ public class ShooterBehaviour : MonoBehaviour, IUpdateSchedulable, IBaseSchedula
 				UnityEngine.Vector3 eulerAngles = this._rootParticle.transform.eulerAngles;
 				// Points the root particle along the first segment; minus 90 turns "up" into the
 				// segment direction.
-				eulerAngles.z = Mathf.Atan2(nextPos.y - rootPos.y, nextPos.x - rootPos.x) * 57.29578f - 90f;
+				eulerAngles.z = Mathf.Atan2(nextPos.y - rootPos.y, nextPos.x - rootPos.x) * Mathf.Rad2Deg - 90f;
 				this._rootParticle.transform.eulerAngles = eulerAngles;
 			}
 			if (this._terminalParticle != null)
