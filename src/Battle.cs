@@ -195,9 +195,9 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
         }
         int backgroundId = 1;
         // Background 1 is used when the level has no entry in the info table.
-        if (LevelInfoMeta.levelInfos.ContainsKey((double) levelId))
+        if (LevelInfoMeta.levelInfos.ContainsKey(levelId))
         {
-            backgroundId = (int)LevelInfoMeta.levelInfos[(double) levelId].backgroundId;
+            backgroundId = (int)LevelInfoMeta.levelInfos[levelId].backgroundId;
         }
         GameObject background = UnityEngine.Object.Instantiate(DynamicResourceManager.GetPrefab(string.Format("Background{0}", backgroundId)), sceneObjs.transform);
         background.transform.localPosition = Vector3.zero;
@@ -286,8 +286,8 @@ public class Battle : Singleton<Battle>, IUpdateSchedulable
                 // meta id.
                 tutorialMetaIds.Sort(delegate (int metaIdA, int metaIdB)
                 {
-                    TutorialMeta.Tutorial tutorialA = TutorialMeta.tutorials[(double) metaIdA];
-                    TutorialMeta.Tutorial tutorialB = TutorialMeta.tutorials[(double) metaIdB];
+                    TutorialMeta.Tutorial tutorialA = TutorialMeta.tutorials[metaIdA];
+                    TutorialMeta.Tutorial tutorialB = TutorialMeta.tutorials[metaIdB];
                     return Comparer<int>.Default.Compare((int)tutorialA.index, (int)tutorialB.index);
                 });
                 // The finish handler is subscribed only when there is a tutorial to show. It

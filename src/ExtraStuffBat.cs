@@ -85,7 +85,7 @@ public class ExtraStuffBat : ExtraStuffDropFly
 						otherColorBelowNearPoses.Add(aroundPos);
 					}
 				}
-				else if (aroundPos.y > (float)(rowCount - 5))
+				else if (aroundPos.y > rowCount - 5)
 				{
 					if (sameColor)
 					{

@@ -28,7 +28,7 @@ public class ExtraStuffCloud : ExtraStuff
 	private void Start()
 	{
 		// Picks idle variant 0 or 1 (upper bound exclusive) and a speed of 1.0 to 1.5.
-		this._animtor.SetFloat("idle_index", (float)UnityEngine.Random.Range(0, 2));
+		this._animtor.SetFloat("idle_index", UnityEngine.Random.Range(0, 2));
 		this._animtor.SetFloat("idle_speed", UnityEngine.Random.value * 0.5f + 1f);
 	}
 

@@ -138,7 +138,7 @@ public abstract class ExtraStuffDropFly : ExtraStuff
 												sameColorRowUpAroundLogicPoses.Add(aroundPos);
 											}
 										}
-										else if (aroundPos.y > (float)(rowCount - 5) && !sameColorRowDownEmptyAroundLogicPoses.Contains(aroundPos))
+										else if (aroundPos.y > rowCount - 5 && !sameColorRowDownEmptyAroundLogicPoses.Contains(aroundPos))
 										{
 											sameColorRowDownEmptyAroundLogicPoses.Add(aroundPos);
 										}
@@ -167,7 +167,7 @@ public abstract class ExtraStuffDropFly : ExtraStuff
 												notSameColorRowDownAroundLogicPoses.Add(aroundPos);
 											}
 										}
-										else if (aroundPos.y > (float)(rowCount - 5) && !sameColorRowDownAroundLogicPoses.Contains(aroundPos))
+										else if (aroundPos.y > rowCount - 5 && !sameColorRowDownAroundLogicPoses.Contains(aroundPos))
 										{
 											sameColorRowDownAroundLogicPoses.Add(aroundPos);
 										}

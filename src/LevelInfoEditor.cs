@@ -683,7 +683,7 @@ public class LevelInfoEditor : MonoBehaviour
                     rateOfRandomId.SetJsonType(JsonType.Object);
                     // The cast to double is there because the JSON value is assigned from a double
                     // rather than from the float field.
-                    rateOfRandomId["p"] = (double)randomId.randomPercentage;
+                    rateOfRandomId["p"] = randomId.randomPercentage;
                     rateOfRandomId["id"] = randomId.randomId;
                     arangementJson["ri"].Add(rateOfRandomId);
                 }

@@ -55,7 +55,7 @@ public class ReplayManager : Singleton<ReplayManager>, IUpdateSchedulable
                 }
             }
             data["shoot_poses"] = poses;
-            data["delay"] = (double)this.delay;
+            data["delay"] = this.delay;
             data["round"] = this.round;
             JsonData targetGrid = new JsonData();
             targetGrid.SetJsonType(JsonType.Array);

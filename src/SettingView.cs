@@ -52,7 +52,7 @@ public class SettingView : AnimationAlertView
 		Settings.isSoundOn = value;
 		// Sound is the global listener volume; music sources set ignoreListenerVolume so this
 		// leaves them alone.
-		AudioListener.volume = (float)(value ? 1 : 0);
+		AudioListener.volume = value ? 1 : 0;
 	}
 
 	public void OnMusicToggleValueChanged(bool value){
@@ -60,10 +60,10 @@ public class SettingView : AnimationAlertView
 		// Only the scene's own music source is changed; elsewhere only the saved setting is
 		// updated.
 		if (SceneManager.GetActiveScene().name == "BattleScene"){
-			Battle.Instance.audioSource.volume = (float)(value ? 1 : 0);
+			Battle.Instance.audioSource.volume = value ? 1 : 0;
 		}
 		else if(SceneManager.GetActiveScene().name == "LobbyScene"){
-			Lobby.Instance.audioSource.volume = (float)(value ? 1 : 0);
+			Lobby.Instance.audioSource.volume = value ? 1 : 0;
 		}
 	}
 
