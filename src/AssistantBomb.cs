@@ -93,7 +93,7 @@ public class AssistantBomb : MagicItem {
 		return BubbleBox.RemoveScoreType.AssistantBomb;
 	}
 
-	public new static AssistantBomb Create(Transform parent) {
+	public static AssistantBomb Create(Transform parent) {
 		GameObject obj = Instantiate(DynamicResourceManager.GetPrefab("AssistantBomb"), parent);
 		AssistantBomb item = obj.GetComponent<AssistantBomb>();
 		return item;
