@@ -185,7 +185,7 @@ public class ExtraStuffBatBehaviour : ExtraStuffFlyDropBehaviour, IUpdateSchedul
 		// bat's own local movement.
 		if (!this._isRemoved)
 		{
-			if (!(this._grid == null) && !(this._grid.transform.localPosition == this._prePos))
+			if (this._grid != null && this._grid.transform.localPosition != this._prePos)
 			{
 				float heading = 0f;
 				// Within 0.25 units of the target the bat levels out (90 degrees gives zero tilt).
@@ -235,7 +235,6 @@ public class ExtraStuffBatBehaviour : ExtraStuffFlyDropBehaviour, IUpdateSchedul
 		{
 			exitEulerAngles.z += UnityEngine.Mathf.Min(5f, exitTiltDiff);
 		}
-		base.transform.localEulerAngles = exitEulerAngles;
 		base.transform.localEulerAngles = exitEulerAngles;
 		this._prePos = base.transform.localPosition;
 	}

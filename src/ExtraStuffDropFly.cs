@@ -105,11 +105,11 @@ public abstract class ExtraStuffDropFly : ExtraStuff
 		int rowCount = Singleton<Battle>.Instance.bubbleBox.rowCount;
 		foreach (Grid grid in grids.Values)
 		{
-			if (!(grid.bubble == null))
+			if (grid.bubble != null)
 			{
 				foreach (Vector2 aroundPos in grid.aroundGridLogicPoses)
 				{
-					if (!(aroundPos == Grid.kUnvalidGridLogicPos))
+					if (aroundPos != Grid.kUnvalidGridLogicPos)
 					{
 						if (aroundPos.y != 0f)
 						{

@@ -102,11 +102,11 @@ public class ExtraStuffSprite : ExtraStuff
 		System.Collections.Generic.Dictionary<Vector2, Grid> grids = Singleton<Battle>.Instance.bubbleBox.grids;
 		foreach (Grid grid in grids.Values)
 		{
-			if (!(grid == this.grid))
+			if (grid != this.grid)
 			{
 				if (grid.logicPos.y >= this.grid.logicPos.y - 5f)
 				{
-					if (!(grid.bubble == null))
+					if (grid.bubble != null)
 					{
 						if (grid.bubble.color == LevelMeta.BubbleColor.Random)
 						{
@@ -117,12 +117,12 @@ public class ExtraStuffSprite : ExtraStuff
 							bool hasSameColorNeighbour = false;
 							foreach (Vector2 logicPos in grid.aroundGridLogicPoses)
 							{
-								if (!(logicPos == Grid.kUnvalidGridLogicPos))
+								if (logicPos != Grid.kUnvalidGridLogicPos)
 								{
 									if (grids.ContainsKey(logicPos))
 									{
 										Grid aroundGrid = grids[logicPos];
-										if (!(aroundGrid.bubble == null))
+										if (aroundGrid.bubble != null)
 										{
 											if (aroundGrid.bubble.color == grid.bubble.color)
 											{

@@ -77,7 +77,7 @@ public class MagicItem1 : SubMagicItem
 		for (int i = 0; i < 6; i++)
 		{
 			Vector2 aroundGridLogicPos = Grid.GetAroundGridLogicPos(targetGridLogicPos, i);
-			if (!(aroundGridLogicPos == Grid.kUnvalidGridLogicPos) && !removePoses.Contains(aroundGridLogicPos))
+			if (aroundGridLogicPos != Grid.kUnvalidGridLogicPos && !removePoses.Contains(aroundGridLogicPos))
 			{
 				removePoses.Add(aroundGridLogicPos);
 			}

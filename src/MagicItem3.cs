@@ -50,7 +50,7 @@ public class MagicItem3 : SubMagicItem
 		for (int i = 0; i < hitCount; i++)
 		{
 			RaycastHit2D hit = cachedResults[i];
-			if (!(hit.collider.tag != "Bubble"))
+			if (hit.collider.tag == "Bubble")
 			{
 				if (hit.collider.gameObject.layer != LayerMask.NameToLayer("ActiveBubble"))
 				{
@@ -59,7 +59,7 @@ public class MagicItem3 : SubMagicItem
 				Bubble bubble = hit.collider.GetComponent<Bubble>();
 				// Bubbles without a grid cell, or whose y is below bubbleBox.minYInScreen, are
 				// left alone.
-				if (!(bubble == null) && !(bubble.grid == null) && !(bubble.grid.logicPos.y < Singleton<Battle>.Instance.bubbleBox.minYInScreen))
+				if (bubble != null && bubble.grid != null && !(bubble.grid.logicPos.y < Singleton<Battle>.Instance.bubbleBox.minYInScreen))
 				{
 					removePoses.Add(bubble.grid.logicPos);
 				}

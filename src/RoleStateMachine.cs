@@ -11,7 +11,7 @@ public class RoleStateMachine : StateMachineBehaviour
 	private void Init(Animator animator)
 	{
 		// The lookup repeats on each event until a Role is found.
-		if (!(_role != null))
+		if (_role == null)
 		{
 			_role = animator.GetComponent<Role>();
 		}
